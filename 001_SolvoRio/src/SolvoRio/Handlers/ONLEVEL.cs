@@ -1,0 +1,11 @@
+namespace SolvoRio.Handlers
+{
+    public enum ONLEVEL
+    {
+        ZERO,
+        ONE,
+        MAX,
+        MIN,
+        UNDEF
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolvoRio.Handlers
+{
+    public enum RMethod
+    {
+        CO,
+        RD,
+        KS
+    }
+}
