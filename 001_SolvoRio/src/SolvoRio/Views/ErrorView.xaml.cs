@@ -6,7 +6,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using WinForms = System.Windows.Forms;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     // Специальный класс для отображения уведомлений об ошибках в плагине
     public partial class ErrorView : Window

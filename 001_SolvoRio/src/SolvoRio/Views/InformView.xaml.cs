@@ -7,7 +7,7 @@ using System.Windows.Threading;
 
 using WinForms = System.Windows.Forms;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     // Специальный класс для отображения информационных сообщений в плагине
     public partial class InformView : Window

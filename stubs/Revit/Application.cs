@@ -1,0 +1,56 @@
+// Stand-in for Revit's application services, events, command attributes and exceptions.
+using System;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public class Application
+    {
+        public string Username { get; set; } = Environment.UserName;
+        public string VersionNumber { get; set; } = "2025";
+    }
+
+    public class ControlledApplication
+    {
+        internal ControlledApplication(Application application) { Application = application; }
+        internal Application Application { get; }
+
+        public event EventHandler<Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs>? ApplicationInitialized;
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public class ApplicationInitializedEventArgs : EventArgs { }
+}
+
+namespace Autodesk.Revit.Attributes
+{
+    public enum TransactionMode { Manual = 1, ReadOnly = 2 }
+    public enum RegenerationOption { Manual = 1 }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TransactionAttribute : Attribute
+    {
+        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
+        public TransactionMode Mode { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class RegenerationAttribute : Attribute
+    {
+        public RegenerationAttribute(RegenerationOption option) { Option = option; }
+        public RegenerationOption Option { get; }
+    }
+}
+
+namespace Autodesk.Revit.Exceptions
+{
+    /// <summary>The user pressed Esc during a pick.</summary>
+    public class OperationCanceledException : System.OperationCanceledException { }
+
+    /// <summary>The document was changed with no transaction open.</summary>
+    public class ModificationOutsideTransactionException : System.InvalidOperationException
+    {
+        public ModificationOutsideTransactionException() : base("Modification of the document outside a transaction.") { }
+    }
+}

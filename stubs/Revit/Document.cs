@@ -1,0 +1,347 @@
+// Stand-in for Revit's document model (Autodesk.Revit.DB): an in-memory document with its elements, ids, categories, parameters, collectors and transactions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public enum BuiltInCategory : long
+    {
+        INVALID = -1,
+        SOLVITIX_Walls = -2000011,
+        SOLVITIX_GenericAnnotation = -2000150,
+        SOLVITIX_GenericModel = -2000151,
+        SOLVITIX_Levels = -2000240,
+        SOLVITIX_MechanicalEquipment = -2001140,
+        SOLVITIX_ElectricalEquipment = -2001040,
+        SOLVITIX_SecurityDevices = -2008079,
+        SOLVITIX_DuctCurves = -2008000,
+        SOLVITIX_DuctFitting = -2008010,
+        SOLVITIX_DuctSystem = -2008015,
+        SOLVITIX_CableTray = -2008130,
+        SOLVITIX_Connector = -2001321,
+        SOLVITIX_ConnectorElem = -2001325,
+        SOLVITIX_FabricationDuctwork = -2008193,
+    }
+
+    public enum BuiltInParameter : long
+    {
+        INVALID = -1,
+        ALL_MODEL_DESCRIPTION = -1002001,
+        ALL_MODEL_FAMILY_NAME = -1002002,
+        ALL_MODEL_INSTANCE_COMMENTS = -1010106,
+        ALL_MODEL_MANUFACTURER = -1002003,
+        ALL_MODEL_MODEL = -1002004,
+        ALL_MODEL_TYPE_COMMENTS = -1010105,
+        ALL_MODEL_TYPE_NAME = -1002005,
+        CURVE_ELEM_LENGTH = -1004005,
+        ELEM_LOCK_STATUS = -1002500,
+        ELEM_PARTITION_PARAM = -1012100,
+        FAMILY_BASE_LEVEL_OFFSET_PARAM = -1001706,
+        INSTANCE_FREE_HOST_OFFSET_PARAM = -1001364,
+        MODEL_GRAPHICS_STYLE = -1013112,
+        RBS_CURVE_DIAMETER_PARAM = -1114132,
+        RBS_CURVE_HEIGHT_PARAM = -1114133,
+        RBS_CURVE_WIDTH_PARAM = -1114134,
+        RBS_DUCT_FLOW_PARAM = -1114101,
+        RBS_DUCT_HEIGHT_PARAM = -1114135,
+        RBS_DUCT_WIDTH_PARAM = -1114136,
+        SYMBOL_FAMILY_NAME_PARAM = -1002051,
+        SYMBOL_NAME_PARAM = -1002052,
+    }
+
+    public enum ElementTypeGroup { DuctType = 1, DuctTypeDefault = 2 }
+
+    public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
+
+    public class ElementId : IEquatable<ElementId>
+    {
+        public ElementId(long id) { Value = id; }
+        public ElementId(BuiltInCategory category) { Value = (long)category; }
+        public long Value { get; }
+        public static ElementId InvalidElementId { get; } = new ElementId(-1);
+
+        public bool Equals(ElementId? other) => other is not null && other.Value == Value;
+        public override bool Equals(object? obj) => Equals(obj as ElementId);
+        public override int GetHashCode() => Value.GetHashCode();
+        public static bool operator ==(ElementId? a, ElementId? b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(ElementId? a, ElementId? b) => !(a == b);
+        public override string ToString() => Value.ToString();
+    }
+
+    public class ElementSet : IEnumerable<Element>
+    {
+        private readonly List<Element> elements = new List<Element>();
+        public void Insert(Element element) => elements.Add(element);
+        public IEnumerator<Element> GetEnumerator() => elements.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Category
+    {
+        private Category(BuiltInCategory category)
+        {
+            Id = new ElementId(category);
+            Name = category.ToString();
+        }
+
+        public ElementId Id { get; }
+        public string Name { get; }
+
+        public static Category GetCategory(Document document, BuiltInCategory categoryId)
+        {
+            if (!document.Categories.TryGetValue(categoryId, out var category))
+                document.Categories[categoryId] = category = new Category(categoryId);
+            return category;
+        }
+    }
+
+    public class Parameter
+    {
+        private object? value;
+
+        internal Parameter(Element element, string name) { Element = element; Definition = new Definition(name); }
+
+        internal Element Element { get; }
+        public Definition Definition { get; }
+        public StorageType StorageType { get; private set; } = StorageType.None;
+        public bool IsReadOnly { get; set; }
+        public bool HasValue => value != null;
+
+        public string? AsString() => value as string;
+        public double AsDouble() => value is double d ? d : value is int i ? i : 0;
+        public int AsInteger() => value is int i ? i : 0;
+        public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
+        public string? AsValueString() => value?.ToString();
+
+        private bool Store(object newValue, StorageType type)
+        {
+            if (IsReadOnly) return false;
+            Element.Document?.CheckModifiable();
+            value = newValue;
+            StorageType = type;
+            return true;
+        }
+
+        public bool Set(string value) => Store(value, StorageType.String);
+        public bool Set(double value) => Store(value, StorageType.Double);
+        public bool Set(int value) => Store(value, StorageType.Integer);
+        public bool Set(ElementId value) => Store(value, StorageType.ElementId);
+    }
+
+    public class Definition
+    {
+        internal Definition(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    public class Element
+    {
+        private readonly Dictionary<BuiltInParameter, Parameter> builtInParameters = new Dictionary<BuiltInParameter, Parameter>();
+
+        public Document? Document { get; internal set; }
+        public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
+        public virtual string Name { get; set; } = "";
+        public virtual Category? Category { get; set; }
+        public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
+        /// <summary>The id of the element's type; the invalid id for a type itself.</summary>
+        public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
+
+        public ElementId GetTypeId() => TypeId;
+
+        /// <summary>Every element of this stand-in carries every built-in parameter, unset until it is set.</summary>
+        public Parameter get_Parameter(BuiltInParameter parameterId)
+        {
+            if (!builtInParameters.TryGetValue(parameterId, out var parameter))
+                builtInParameters[parameterId] = parameter = new Parameter(this, parameterId.ToString());
+            return parameter;
+        }
+    }
+
+    public class ElementType : Element
+    {
+        public virtual string FamilyName { get; set; } = "";
+    }
+
+    public class Family : Element
+    {
+        public Category? FamilyCategory { get; set; }
+        public ElementId FamilyCategoryId => FamilyCategory?.Id ?? ElementId.InvalidElementId;
+
+        public ISet<ElementId> GetFamilySymbolIds() =>
+            new HashSet<ElementId>(Document?.Elements.OfType<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id)
+                ?? Enumerable.Empty<ElementId>());
+    }
+
+    public class FamilySymbol : ElementType
+    {
+        public FamilySymbol(Family family) { Family = family; }
+        public Family Family { get; }
+        public override string FamilyName { get => Family.Name; set { } }
+        public override Category? Category { get => Family.FamilyCategory; set { } }
+        public bool IsActive { get; private set; }
+
+        public void Activate()
+        {
+            Document?.CheckModifiable();
+            IsActive = true;
+        }
+    }
+
+    public class Document
+    {
+        private readonly List<Element> elements = new List<Element>();
+        private readonly Dictionary<ElementTypeGroup, ElementId> defaultTypes = new Dictionary<ElementTypeGroup, ElementId>();
+        private long nextId = 1000;
+
+        public Document(string title = "Project1") { Title = title; }
+
+        public string Title { get; set; }
+        public bool IsReadOnly { get; set; }
+        public bool IsFamilyDocument { get; set; }
+        public bool IsModifiable => OpenTransaction != null;
+        internal Transaction? OpenTransaction { get; set; }
+        internal IEnumerable<Element> Elements => elements;
+        internal Dictionary<BuiltInCategory, Category> Categories { get; } = new Dictionary<BuiltInCategory, Category>();
+
+        internal void CheckModifiable()
+        {
+            if (!IsModifiable) throw new Autodesk.Revit.Exceptions.ModificationOutsideTransactionException();
+        }
+
+        /// <summary>Puts an element into the document, as it stands in the model the host opened, and gives it its id.</summary>
+        public T Add<T>(T element) where T : Element
+        {
+            element.Document = this;
+            element.Id = new ElementId(nextId++);
+            elements.Add(element);
+            return element;
+        }
+
+        /// <summary>Adds an element the add-in creates: that needs an open transaction.</summary>
+        internal T Create<T>(T element) where T : Element
+        {
+            CheckModifiable();
+            return Add(element);
+        }
+
+        public Element? GetElement(ElementId id) => elements.FirstOrDefault(e => e.Id == id);
+
+        public ICollection<ElementId> Delete(ElementId elementId)
+        {
+            CheckModifiable();
+            var element = GetElement(elementId);
+            if (element == null) throw new ArgumentException("The element does not exist in the document.");
+            elements.Remove(element);
+            return new List<ElementId> { elementId };
+        }
+
+        public void SetDefaultElementTypeId(ElementTypeGroup defaultTypeId, ElementId typeId)
+        {
+            CheckModifiable();
+            if (GetElement(typeId) is not ElementType) throw new ArgumentException("The id is not of a type in this document.");
+            defaultTypes[defaultTypeId] = typeId;
+        }
+
+        public ElementId GetDefaultElementTypeId(ElementTypeGroup defaultTypeId) =>
+            defaultTypes.TryGetValue(defaultTypeId, out var id) ? id : ElementId.InvalidElementId;
+    }
+
+    public class FilteredElementCollector : IEnumerable<Element>
+    {
+        private IEnumerable<Element> elements;
+
+        public FilteredElementCollector(Document document) { elements = document.Elements.ToList(); }
+
+        public FilteredElementCollector OfClass(Type type) { elements = elements.Where(type.IsInstanceOfType).ToList(); return this; }
+
+        public FilteredElementCollector OfCategory(BuiltInCategory category)
+        {
+            elements = elements.Where(e => e.Category?.Id.Value == (long)category).ToList();
+            return this;
+        }
+
+        public FilteredElementCollector WhereElementIsNotElementType() { elements = elements.Where(e => e is not ElementType).ToList(); return this; }
+        public FilteredElementCollector WhereElementIsElementType() { elements = elements.Where(e => e is ElementType).ToList(); return this; }
+
+        public IList<Element> ToElements() => elements.ToList();
+        public ICollection<ElementId> ToElementIds() => elements.Select(e => e.Id).ToList();
+        public Element? FirstElement() => elements.FirstOrDefault();
+        public IEnumerator<Element> GetEnumerator() => elements.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3 }
+
+    /// <summary>One transaction at a time per document; a rolled-back one keeps what it changed (the stand-in keeps no undo).</summary>
+    public class Transaction : IDisposable
+    {
+        private readonly Document document;
+        private TransactionStatus status = TransactionStatus.Uninitialized;
+
+        public Transaction(Document document) : this(document, "") { }
+        public Transaction(Document document, string name) { this.document = document; Name = name; }
+
+        public string Name { get; private set; }
+
+        public TransactionStatus Start(string name)
+        {
+            Name = name;
+            return Start();
+        }
+
+        public TransactionStatus Start()
+        {
+            if (status != TransactionStatus.Uninitialized || document.OpenTransaction != null || document.IsReadOnly)
+                throw new InvalidOperationException("The transaction cannot start.");
+            document.OpenTransaction = this;
+            return status = TransactionStatus.Started;
+        }
+
+        private TransactionStatus End(TransactionStatus end)
+        {
+            if (status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not started.");
+            document.OpenTransaction = null;
+            return status = end;
+        }
+
+        public TransactionStatus Commit() => End(TransactionStatus.Committed);
+        public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
+        public bool HasStarted() => status != TransactionStatus.Uninitialized;
+        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
+        public TransactionStatus GetStatus() => status;
+
+        public void Dispose()
+        {
+            if (status == TransactionStatus.Started) RollBack();
+        }
+    }
+
+    public class TransactionGroup : IDisposable
+    {
+        private TransactionStatus status = TransactionStatus.Uninitialized;
+
+        public TransactionGroup(Document document) : this(document, "") { }
+        public TransactionGroup(Document document, string name) { Name = name; }
+
+        public string Name { get; }
+        public TransactionStatus Start() => status = TransactionStatus.Started;
+        public TransactionStatus Assimilate() => status = TransactionStatus.Committed;
+        public TransactionStatus Commit() => status = TransactionStatus.Committed;
+        public TransactionStatus RollBack() => status = TransactionStatus.RolledBack;
+        public bool HasStarted() => status != TransactionStatus.Uninitialized;
+        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
+
+        public void Dispose()
+        {
+            if (status == TransactionStatus.Started) RollBack();
+        }
+    }
+
+    public class Reference
+    {
+        internal Reference(Element element) { ElementId = element.Id; }
+        public ElementId ElementId { get; }
+    }
+}

@@ -1,0 +1,309 @@
+// Stand-in for Revit's geometry (Autodesk.Revit.DB): points and vectors, curves, transforms, planes, loops, boxes and solids, computed for real.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public class XYZ
+    {
+        private const double Tolerance = 1e-9;
+
+        public XYZ() { }
+        public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
+
+        public double X { get; }
+        public double Y { get; }
+        public double Z { get; }
+        public double this[int index] => index switch { 0 => X, 1 => Y, 2 => Z, _ => throw new ArgumentOutOfRangeException(nameof(index)) };
+
+        public static XYZ Zero { get; } = new XYZ(0, 0, 0);
+        public static XYZ BasisX { get; } = new XYZ(1, 0, 0);
+        public static XYZ BasisY { get; } = new XYZ(0, 1, 0);
+        public static XYZ BasisZ { get; } = new XYZ(0, 0, 1);
+
+        public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        public static XYZ operator -(XYZ a) => new XYZ(-a.X, -a.Y, -a.Z);
+        public static XYZ operator *(XYZ a, double k) => new XYZ(a.X * k, a.Y * k, a.Z * k);
+        public static XYZ operator *(double k, XYZ a) => a * k;
+        public static XYZ operator /(XYZ a, double k) => new XYZ(a.X / k, a.Y / k, a.Z / k);
+
+        public XYZ Add(XYZ source) => this + source;
+        public XYZ Subtract(XYZ source) => this - source;
+        public XYZ Multiply(double value) => this * value;
+        public XYZ Divide(double value) => this / value;
+        public XYZ Negate() => -this;
+        public double DotProduct(XYZ source) => X * source.X + Y * source.Y + Z * source.Z;
+        public XYZ CrossProduct(XYZ source) =>
+            new XYZ(Y * source.Z - Z * source.Y, Z * source.X - X * source.Z, X * source.Y - Y * source.X);
+        public double GetLength() => Math.Sqrt(DotProduct(this));
+        public bool IsZeroLength() => GetLength() < Tolerance;
+        public XYZ Normalize() { double length = GetLength(); return length < Tolerance ? Zero : this / length; }
+        public double DistanceTo(XYZ source) => (this - source).GetLength();
+
+        /// <summary>The angle between the two vectors, from 0 to π.</summary>
+        public double AngleTo(XYZ source)
+        {
+            double lengths = GetLength() * source.GetLength();
+            if (lengths < Tolerance) return 0;
+            return Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(source) / lengths)));
+        }
+
+        public bool IsAlmostEqualTo(XYZ source) => IsAlmostEqualTo(source, Tolerance);
+        public bool IsAlmostEqualTo(XYZ source, double tolerance) =>
+            Math.Abs(X - source.X) <= tolerance && Math.Abs(Y - source.Y) <= tolerance && Math.Abs(Z - source.Z) <= tolerance;
+
+        public override string ToString() => $"({X}, {Y}, {Z})";
+    }
+
+    public abstract class GeometryObject { }
+
+    public abstract class Curve : GeometryObject
+    {
+        public bool IsBound { get; protected set; } = true;
+        public abstract double Length { get; }
+        public abstract XYZ GetEndPoint(int index);
+        /// <summary>The point at a parameter: a normalized one runs from 0 at the start to 1 at the end.</summary>
+        public abstract XYZ Evaluate(double parameter, bool normalized);
+        public abstract Curve CreateReversed();
+    }
+
+    public class Line : Curve
+    {
+        private readonly XYZ start;
+        private readonly double length;
+
+        private Line(XYZ origin, XYZ direction, double length, bool bound)
+        {
+            start = origin;
+            Direction = direction.Normalize();
+            this.length = length;
+            IsBound = bound;
+        }
+
+        public static Line CreateBound(XYZ endpoint1, XYZ endpoint2)
+        {
+            double length = endpoint1.DistanceTo(endpoint2);
+            if (length < 1e-9) throw new ArgumentException("The points are too close to make a line.");
+            return new Line(endpoint1, endpoint2 - endpoint1, length, true);
+        }
+
+        public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, direction, double.PositiveInfinity, false);
+
+        public XYZ Direction { get; }
+        public XYZ Origin => start;
+        public override double Length => length;
+
+        public override XYZ GetEndPoint(int index)
+        {
+            if (!IsBound) throw new InvalidOperationException("An unbound line has no end points.");
+            return index == 0 ? start : start + Direction * length;
+        }
+
+        public override XYZ Evaluate(double parameter, bool normalized) =>
+            start + Direction * (normalized ? parameter * length : parameter);
+
+        public override Curve CreateReversed() =>
+            IsBound ? CreateBound(GetEndPoint(1), GetEndPoint(0)) : CreateUnbound(start, -Direction);
+    }
+
+    public class Arc : Curve
+    {
+        private readonly XYZ xDirection;
+        private readonly XYZ yDirection;
+        private readonly double sweep;
+
+        private Arc(XYZ center, double radius, XYZ normal, XYZ xDirection, double sweep)
+        {
+            Center = center;
+            Radius = radius;
+            Normal = normal;
+            this.xDirection = xDirection;
+            yDirection = normal.CrossProduct(xDirection);
+            this.sweep = sweep;
+        }
+
+        /// <summary>The arc from end0 to end1 that passes through pointOnArc.</summary>
+        public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
+        {
+            XYZ u = pointOnArc - end0, v = end1 - end0, w = u.CrossProduct(v);
+            if (w.GetLength() < 1e-9) throw new ArgumentException("The points lie on one line.");
+            XYZ center = end0 + (u.CrossProduct(v).CrossProduct(u) * v.DotProduct(v) + v.CrossProduct(u.CrossProduct(v)) * u.DotProduct(u)) / (2 * w.DotProduct(w));
+            XYZ normal = (pointOnArc - end0).CrossProduct(end1 - pointOnArc).Normalize();
+            XYZ x = (end0 - center).Normalize();
+            XYZ y = normal.CrossProduct(x);
+            XYZ toEnd = end1 - center;
+            double sweep = Math.Atan2(toEnd.DotProduct(y), toEnd.DotProduct(x));
+            if (sweep <= 0) sweep += 2 * Math.PI;
+            return new Arc(center, end0.DistanceTo(center), normal, x, sweep);
+        }
+
+        public XYZ Center { get; }
+        public double Radius { get; }
+        public XYZ Normal { get; }
+        public override double Length => Radius * sweep;
+
+        public override XYZ GetEndPoint(int index) => Evaluate(index == 0 ? 0 : 1, true);
+
+        public override XYZ Evaluate(double parameter, bool normalized)
+        {
+            double angle = normalized ? parameter * sweep : parameter;
+            return Center + (xDirection * Math.Cos(angle) + yDirection * Math.Sin(angle)) * Radius;
+        }
+
+        public override Curve CreateReversed() => Create(GetEndPoint(1), GetEndPoint(0), Evaluate(0.5, true));
+    }
+
+    public class Transform
+    {
+        public XYZ Origin { get; set; } = XYZ.Zero;
+        public XYZ BasisX { get; set; } = XYZ.BasisX;
+        public XYZ BasisY { get; set; } = XYZ.BasisY;
+        public XYZ BasisZ { get; set; } = XYZ.BasisZ;
+
+        public static Transform Identity => new Transform();
+
+        public static Transform CreateTranslation(XYZ vector) => new Transform { Origin = vector };
+
+        /// <summary>The rotation by angle (radians, counter-clockwise seen against the axis) about the axis through origin.</summary>
+        public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
+        {
+            XYZ k = axis.Normalize();
+            XYZ Rotate(XYZ v) => v * Math.Cos(angle) + k.CrossProduct(v) * Math.Sin(angle) + k * (k.DotProduct(v) * (1 - Math.Cos(angle)));
+            return new Transform
+            {
+                BasisX = Rotate(XYZ.BasisX),
+                BasisY = Rotate(XYZ.BasisY),
+                BasisZ = Rotate(XYZ.BasisZ),
+                Origin = origin - Rotate(origin)
+            };
+        }
+
+        public XYZ OfVector(XYZ vector) => BasisX * vector.X + BasisY * vector.Y + BasisZ * vector.Z;
+        public XYZ OfPoint(XYZ point) => Origin + OfVector(point);
+    }
+
+    public class Plane
+    {
+        private Plane(XYZ normal, XYZ origin)
+        {
+            Normal = normal.Normalize();
+            Origin = origin;
+            XYZ helper = Math.Abs(Normal.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX;
+            XVec = helper.CrossProduct(Normal).Normalize();
+            YVec = Normal.CrossProduct(XVec);
+        }
+
+        public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal, origin);
+
+        public static Plane CreateByThreePoints(XYZ point1, XYZ point2, XYZ point3)
+        {
+            XYZ normal = (point2 - point1).CrossProduct(point3 - point1);
+            if (normal.GetLength() < 1e-9) throw new ArgumentException("The points lie on one line.");
+            return new Plane(normal, point1);
+        }
+
+        public XYZ Normal { get; }
+        public XYZ Origin { get; }
+        public XYZ XVec { get; }
+        public XYZ YVec { get; }
+    }
+
+    public class CurveLoop : IEnumerable<Curve>
+    {
+        private readonly List<Curve> curves = new List<Curve>();
+
+        public void Append(Curve curve) => curves.Add(curve);
+        public int NumberOfCurves() => curves.Count;
+        public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        private List<XYZ> Points() =>
+            curves.SelectMany(c => new[] { c.GetEndPoint(0), c.Evaluate(0.5, true) }).ToList();
+
+        /// <summary>Newell's normal of the loop: its length is twice the area enclosed, its direction the turning sense.</summary>
+        private XYZ AreaVector()
+        {
+            List<XYZ> points = Points();
+            XYZ sum = XYZ.Zero;
+            for (int i = 0; i < points.Count; i++)
+                sum += points[i].CrossProduct(points[(i + 1) % points.Count]);
+            return sum;
+        }
+
+        public bool IsCounterclockwise(XYZ normal) => AreaVector().DotProduct(normal) > 0;
+
+        public Plane GetPlane()
+        {
+            XYZ normal = AreaVector();
+            if (normal.GetLength() < 1e-9) throw new InvalidOperationException("The loop is not planar.");
+            return Plane.CreateByNormalAndOrigin(normal, curves[0].GetEndPoint(0));
+        }
+    }
+
+    public class BoundingBoxXYZ
+    {
+        public XYZ Min { get; set; } = XYZ.Zero;
+        public XYZ Max { get; set; } = XYZ.Zero;
+    }
+
+    public enum SolidCurveIntersectionMode { CurveSegmentsInside = 0, CurveSegmentsOutside = 1 }
+
+    public class SolidCurveIntersectionOptions
+    {
+        public SolidCurveIntersectionMode ResultType { get; set; } = SolidCurveIntersectionMode.CurveSegmentsInside;
+    }
+
+    public class SolidCurveIntersection
+    {
+        private readonly List<Curve> segments;
+        internal SolidCurveIntersection(List<Curve> segments) { this.segments = segments; }
+        public int SegmentCount => segments.Count;
+        public Curve GetCurveSegment(int index) => segments[index];
+    }
+
+    /// <summary>A closed solid held as the triangles of its boundary.</summary>
+    public class Solid : GeometryObject
+    {
+        internal Solid(List<XYZ[]> triangles) { Triangles = triangles; }
+        internal List<XYZ[]> Triangles { get; }
+
+        /// <summary>The parts of a line inside (or outside) the solid: the boundary crossings split the line.</summary>
+        public SolidCurveIntersection IntersectWithCurve(Curve curve, SolidCurveIntersectionOptions options)
+        {
+            if (curve is not Line line) throw new ArgumentException("Only lines are supported.");
+            XYZ origin = line.IsBound ? line.GetEndPoint(0) : line.Origin;
+            var crossings = new List<double>();
+            foreach (XYZ[] t in Triangles)
+            {
+                XYZ e1 = t[1] - t[0], e2 = t[2] - t[0], p = line.Direction.CrossProduct(e2);
+                double det = e1.DotProduct(p);
+                if (Math.Abs(det) < 1e-12) continue;
+                XYZ s = origin - t[0];
+                double u = s.DotProduct(p) / det;
+                XYZ q = s.CrossProduct(e1);
+                double v = line.Direction.DotProduct(q) / det;
+                if (u < -1e-9 || v < -1e-9 || u + v > 1 + 1e-9) continue;
+                double at = e2.DotProduct(q) / det;
+                if (!crossings.Any(c => Math.Abs(c - at) < 1e-7)) crossings.Add(at);
+            }
+            crossings.Sort();
+            var bounds = new List<double> { double.NegativeInfinity };
+            bounds.AddRange(crossings);
+            bounds.Add(double.PositiveInfinity);
+            double start = line.IsBound ? 0 : double.NegativeInfinity, end = line.IsBound ? line.Length : double.PositiveInfinity;
+            var segments = new List<Curve>();
+            for (int i = 0; i + 1 < bounds.Count; i++)
+            {
+                bool inside = i % 2 == 1;
+                if (inside != (options.ResultType == SolidCurveIntersectionMode.CurveSegmentsInside)) continue;
+                double from = Math.Max(bounds[i], start), to = Math.Min(bounds[i + 1], end);
+                if (to - from > 1e-9 && !double.IsInfinity(from) && !double.IsInfinity(to))
+                    segments.Add(Line.CreateBound(origin + line.Direction * from, origin + line.Direction * to));
+            }
+            return new SolidCurveIntersection(segments);
+        }
+    }
+}
