@@ -130,7 +130,7 @@ namespace Autodesk.Revit.DB
         {
             XYZ u = pointOnArc - end0, v = end1 - end0, w = u.CrossProduct(v);
             if (w.GetLength() < 1e-9) throw new ArgumentException("The points lie on one line.");
-            XYZ center = end0 + (u.CrossProduct(v).CrossProduct(u) * v.DotProduct(v) + v.CrossProduct(u.CrossProduct(v)) * u.DotProduct(u)) / (2 * w.DotProduct(w));
+            XYZ center = end0 + (w.CrossProduct(u) * v.DotProduct(v) + v.CrossProduct(w) * u.DotProduct(u)) / (2 * w.DotProduct(w));
             XYZ normal = (pointOnArc - end0).CrossProduct(end1 - pointOnArc).Normalize();
             XYZ x = (end0 - center).Normalize();
             XYZ y = normal.CrossProduct(x);
@@ -187,12 +187,12 @@ namespace Autodesk.Revit.DB
 
     public class Plane
     {
-        private Plane(XYZ normal, XYZ origin)
+        private Plane(XYZ normal, XYZ origin, XYZ? xVec = null)
         {
             Normal = normal.Normalize();
             Origin = origin;
             XYZ helper = Math.Abs(Normal.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX;
-            XVec = helper.CrossProduct(Normal).Normalize();
+            XVec = xVec?.Normalize() ?? helper.CrossProduct(Normal).Normalize();
             YVec = Normal.CrossProduct(XVec);
         }
 
@@ -202,7 +202,7 @@ namespace Autodesk.Revit.DB
         {
             XYZ normal = (point2 - point1).CrossProduct(point3 - point1);
             if (normal.GetLength() < 1e-9) throw new ArgumentException("The points lie on one line.");
-            return new Plane(normal, point1);
+            return new Plane(normal, point1, point2 - point1);
         }
 
         public XYZ Normal { get; }

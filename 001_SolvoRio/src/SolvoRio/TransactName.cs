@@ -1,4 +1,4 @@
-namespace SolvoRio
+namespace LightningProtection
 {
     /// <summary>
     /// Labels passed as transaction names, so they are the text shown for each step in the undo and

@@ -1,0 +1,32 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Xunit;
+
+// The host and RevitTask keep one session per process, as Revit does.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LightningProtection.Tests
+{
+    /// <summary>Does Revit's part for a test: a session with the document open, and RevitTask started as AppMain starts it.</summary>
+    internal static class Host
+    {
+        public static UIApplication Open(Document document)
+        {
+            var session = new UIApplication(new Autodesk.Revit.ApplicationServices.Application())
+            {
+                ActiveUIDocument = new UIDocument(document)
+            };
+            RevitAsync.RevitTask.Initialize(new UIControlledApplication(session));
+            return session;
+        }
+
+        /// <summary>Runs a change to the model inside a transaction, as the user's earlier work left it.</summary>
+        public static void Change(Document document, Action change)
+        {
+            using var transaction = new Transaction(document, "setup");
+            transaction.Start();
+            change();
+            transaction.Commit();
+        }
+    }
+}
