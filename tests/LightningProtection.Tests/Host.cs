@@ -1,3 +1,5 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Xunit;
@@ -10,6 +12,15 @@ namespace LightningProtection.Tests
     /// <summary>Does Revit's part for a test: a session with the document open, and RevitTask started as AppMain starts it.</summary>
     internal static class Host
     {
+        /// <summary>WPF does not run here: the add-in's request for PresentationFramework gets the test shim.</summary>
+        [ModuleInitializer]
+        internal static void LoadWpfShim()
+        {
+            AssemblyLoadContext.Default.Resolving += (context, name) => name.Name == "PresentationFramework"
+                ? context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "PresentationFramework.dll"))
+                : null;
+        }
+
         public static UIApplication Open(Document document)
         {
             var session = new UIApplication(new Autodesk.Revit.ApplicationServices.Application())

@@ -1,2 +1,8 @@
 // Namespaces that using directives of the add-in name and that hold nothing the add-in uses.
+namespace Autodesk.Revit.DB.Architecture { }
+namespace Autodesk.Revit.DB.Electrical { }
 namespace Autodesk.Revit.DB.ExtensibleStorage { }
+namespace Autodesk.Revit.DB.Structure { }
+namespace LightningProtection.Classes { }
+namespace MeshingGraph.Classes.Extensions { }
+namespace Ookii.Dialogs.Wpf { }

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     public partial class View_НастройкаПроводников : Window
     {
