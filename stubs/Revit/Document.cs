@@ -58,7 +58,6 @@ namespace Autodesk.Revit.DB
     public class ElementId : IEquatable<ElementId>
     {
         public ElementId(long id) { Value = id; }
-        public ElementId(BuiltInCategory category) { Value = (long)category; }
         public long Value { get; }
         public static ElementId InvalidElementId { get; } = new ElementId(-1);
 
@@ -70,19 +69,13 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString();
     }
 
-    public class ElementSet : IEnumerable<Element>
-    {
-        private readonly List<Element> elements = new List<Element>();
-        public void Insert(Element element) => elements.Add(element);
-        public IEnumerator<Element> GetEnumerator() => elements.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class ElementSet { }
 
     public class Category
     {
         private Category(BuiltInCategory category)
         {
-            Id = new ElementId(category);
+            Id = new ElementId((long)category);
             Name = category.ToString();
         }
 
@@ -107,12 +100,10 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; }
         public StorageType StorageType { get; private set; } = StorageType.None;
         public bool IsReadOnly { get; set; }
-        public bool HasValue => value != null;
 
         public string? AsString() => value as string;
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
         public int AsInteger() => value is int i ? i : 0;
-        public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
         public string? AsValueString() => value?.ToString();
 
         private bool Store(object newValue, StorageType type)
@@ -127,7 +118,6 @@ namespace Autodesk.Revit.DB
         public bool Set(string value) => Store(value, StorageType.String);
         public bool Set(double value) => Store(value, StorageType.Double);
         public bool Set(int value) => Store(value, StorageType.Integer);
-        public bool Set(ElementId value) => Store(value, StorageType.ElementId);
     }
 
     public class Definition
@@ -199,7 +189,6 @@ namespace Autodesk.Revit.DB
 
         public string Title { get; set; }
         public bool IsReadOnly { get; set; }
-        public bool IsFamilyDocument { get; set; }
         public bool IsModifiable => OpenTransaction != null;
         internal Transaction? OpenTransaction { get; set; }
         internal IEnumerable<Element> Elements => elements;
@@ -263,11 +252,8 @@ namespace Autodesk.Revit.DB
         }
 
         public FilteredElementCollector WhereElementIsNotElementType() { elements = elements.Where(e => e is not ElementType).ToList(); return this; }
-        public FilteredElementCollector WhereElementIsElementType() { elements = elements.Where(e => e is ElementType).ToList(); return this; }
 
         public IList<Element> ToElements() => elements.ToList();
-        public ICollection<ElementId> ToElementIds() => elements.Select(e => e.Id).ToList();
-        public Element? FirstElement() => elements.FirstOrDefault();
         public IEnumerator<Element> GetEnumerator() => elements.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -310,7 +296,6 @@ namespace Autodesk.Revit.DB
         public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
         public bool HasStarted() => status != TransactionStatus.Uninitialized;
         public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
-        public TransactionStatus GetStatus() => status;
 
         public void Dispose()
         {

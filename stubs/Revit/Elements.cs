@@ -80,7 +80,6 @@ namespace Autodesk.Revit.DB
 
         public static GlobalParameter Create(Document document, string name, ForgeTypeId specTypeId)
         {
-            if (document.IsFamilyDocument) throw new System.ArgumentException("Global parameters belong to projects.");
             if (GlobalParametersManager.FindByName(document, name) != ElementId.InvalidElementId)
                 throw new System.ArgumentException("A global parameter with this name exists: " + name);
             return document.Create(new GlobalParameter(name, specTypeId));
@@ -98,8 +97,6 @@ namespace Autodesk.Revit.DB
 
     public static class GlobalParametersManager
     {
-        public static bool AreGlobalParametersAllowed(Document document) => !document.IsFamilyDocument;
-
         public static ElementId FindByName(Document document, string name) =>
             document.Elements.OfType<GlobalParameter>().FirstOrDefault(p => p.Name == name)?.Id ?? ElementId.InvalidElementId;
     }

@@ -30,16 +30,13 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(double k, XYZ a) => a * k;
         public static XYZ operator /(XYZ a, double k) => new XYZ(a.X / k, a.Y / k, a.Z / k);
 
-        public XYZ Add(XYZ source) => this + source;
         public XYZ Subtract(XYZ source) => this - source;
         public XYZ Multiply(double value) => this * value;
-        public XYZ Divide(double value) => this / value;
         public XYZ Negate() => -this;
         public double DotProduct(XYZ source) => X * source.X + Y * source.Y + Z * source.Z;
         public XYZ CrossProduct(XYZ source) =>
             new XYZ(Y * source.Z - Z * source.Y, Z * source.X - X * source.Z, X * source.Y - Y * source.X);
         public double GetLength() => Math.Sqrt(DotProduct(this));
-        public bool IsZeroLength() => GetLength() < Tolerance;
         public XYZ Normalize() { double length = GetLength(); return length < Tolerance ? Zero : this / length; }
         public double DistanceTo(XYZ source) => (this - source).GetLength();
 
@@ -51,9 +48,8 @@ namespace Autodesk.Revit.DB
             return Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(source) / lengths)));
         }
 
-        public bool IsAlmostEqualTo(XYZ source) => IsAlmostEqualTo(source, Tolerance);
-        public bool IsAlmostEqualTo(XYZ source, double tolerance) =>
-            Math.Abs(X - source.X) <= tolerance && Math.Abs(Y - source.Y) <= tolerance && Math.Abs(Z - source.Z) <= tolerance;
+        public bool IsAlmostEqualTo(XYZ source) =>
+            Math.Abs(X - source.X) <= Tolerance && Math.Abs(Y - source.Y) <= Tolerance && Math.Abs(Z - source.Z) <= Tolerance;
 
         public override string ToString() => $"({X}, {Y}, {Z})";
     }
@@ -165,8 +161,6 @@ namespace Autodesk.Revit.DB
 
         public static Transform Identity => new Transform();
 
-        public static Transform CreateTranslation(XYZ vector) => new Transform { Origin = vector };
-
         /// <summary>The rotation by angle (radians, counter-clockwise seen against the axis) about the axis through origin.</summary>
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
         {
@@ -187,13 +181,10 @@ namespace Autodesk.Revit.DB
 
     public class Plane
     {
-        private Plane(XYZ normal, XYZ origin, XYZ? xVec = null)
+        private Plane(XYZ normal, XYZ origin)
         {
             Normal = normal.Normalize();
             Origin = origin;
-            XYZ helper = Math.Abs(Normal.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX;
-            XVec = xVec?.Normalize() ?? helper.CrossProduct(Normal).Normalize();
-            YVec = Normal.CrossProduct(XVec);
         }
 
         public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal, origin);
@@ -202,13 +193,11 @@ namespace Autodesk.Revit.DB
         {
             XYZ normal = (point2 - point1).CrossProduct(point3 - point1);
             if (normal.GetLength() < 1e-9) throw new ArgumentException("The points lie on one line.");
-            return new Plane(normal, point1, point2 - point1);
+            return new Plane(normal, point1);
         }
 
         public XYZ Normal { get; }
         public XYZ Origin { get; }
-        public XYZ XVec { get; }
-        public XYZ YVec { get; }
     }
 
     public class CurveLoop : IEnumerable<Curve>
@@ -216,7 +205,6 @@ namespace Autodesk.Revit.DB
         private readonly List<Curve> curves = new List<Curve>();
 
         public void Append(Curve curve) => curves.Add(curve);
-        public int NumberOfCurves() => curves.Count;
         public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 

@@ -282,8 +282,6 @@ namespace Autodesk.Revit.UI.Selection
 
         public XYZ PickPoint(string statusPrompt = "") => Next() as XYZ ?? throw new Autodesk.Revit.Exceptions.OperationCanceledException();
 
-        public ICollection<ElementId> GetElementIds() => selected.ToList();
-
         public void SetElementIds(ICollection<ElementId> elementIds) { selected = elementIds.ToList(); }
     }
 }
