@@ -9,11 +9,13 @@ namespace LightningProtection
     /// </summary>
     public static class FileLogger
     {
+        private static readonly object writing = new object();
+
         public static string LogFilePath { get; } = Path.Combine(Path.GetTempPath(), "LightningProtection.log");
 
         private static void Write(string level, string message)
         {
-            lock (LogFilePath)
+            lock (writing)
             {
                 File.AppendAllText(LogFilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}{Environment.NewLine}");
             }
