@@ -4,23 +4,23 @@ using System.Linq;
 
 namespace Autodesk.Windows
 {
-    public static class ComponentManager
+    public static partial class ComponentManager
     {
         public static RibbonControl Ribbon { get; } = new RibbonControl();
     }
 
-    public class RibbonControl
+    public partial class RibbonControl
     {
         public List<RibbonTab> Tabs { get; } = new List<RibbonTab>();
     }
 
-    public class RibbonTab
+    public partial class RibbonTab
     {
         public string Name { get; set; } = "";
         public List<RibbonPanel> Panels { get; } = new List<RibbonPanel>();
     }
 
-    public class RibbonPanel
+    public partial class RibbonPanel
     {
         public RibbonPanelSource Source { get; } = new RibbonPanelSource();
         public System.Windows.Media.Brush? CustomPanelBackground { get; set; }
@@ -28,13 +28,13 @@ namespace Autodesk.Windows
         public RibbonItem? FindItem(string id, bool searchInSubPanels) => Source.Items.FirstOrDefault(i => i.Id == id);
     }
 
-    public class RibbonPanelSource
+    public partial class RibbonPanelSource
     {
         public string Title { get; set; } = "";
         public List<RibbonItem> Items { get; } = new List<RibbonItem>();
     }
 
-    public class RibbonItem
+    public partial class RibbonItem
     {
         public string Id { get; set; } = "";
         public string Text { get; set; } = "";
@@ -44,5 +44,5 @@ namespace Autodesk.Windows
 namespace UIFramework
 {
     // Revit's UIFramework assembly; the add-in only imports the namespace.
-    internal static class Namespace { }
+    internal static partial class Namespace { }
 }

@@ -3,13 +3,13 @@ using System;
 
 namespace Autodesk.Revit.ApplicationServices
 {
-    public class Application
+    public partial class Application
     {
         public string Username { get; set; } = Environment.UserName;
         public string VersionNumber { get; set; } = "2025";
     }
 
-    public class ControlledApplication
+    public partial class ControlledApplication
     {
         internal ControlledApplication(Application application) { Application = application; }
         internal Application Application { get; }
@@ -20,7 +20,7 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.DB.Events
 {
-    public class ApplicationInitializedEventArgs : EventArgs { }
+    public partial class ApplicationInitializedEventArgs : EventArgs { }
 }
 
 namespace Autodesk.Revit.Attributes
@@ -29,14 +29,14 @@ namespace Autodesk.Revit.Attributes
     public enum RegenerationOption { Manual = 1 }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class TransactionAttribute : Attribute
+    public partial class TransactionAttribute : Attribute
     {
         public TransactionAttribute(TransactionMode mode) { Mode = mode; }
         public TransactionMode Mode { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class RegenerationAttribute : Attribute
+    public partial class RegenerationAttribute : Attribute
     {
         public RegenerationAttribute(RegenerationOption option) { Option = option; }
         public RegenerationOption Option { get; }
@@ -46,10 +46,10 @@ namespace Autodesk.Revit.Attributes
 namespace Autodesk.Revit.Exceptions
 {
     /// <summary>The user pressed Esc during a pick.</summary>
-    public class OperationCanceledException : System.OperationCanceledException { }
+    public partial class OperationCanceledException : System.OperationCanceledException { }
 
     /// <summary>The document was changed with no transaction open.</summary>
-    public class ModificationOutsideTransactionException : System.InvalidOperationException
+    public partial class ModificationOutsideTransactionException : System.InvalidOperationException
     {
         public ModificationOutsideTransactionException() : base("Modification of the document outside a transaction.") { }
     }

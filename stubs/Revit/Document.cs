@@ -55,7 +55,7 @@ namespace Autodesk.Revit.DB
 
     public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
 
-    public class ElementId : IEquatable<ElementId>
+    public partial class ElementId : IEquatable<ElementId>
     {
         public ElementId(long id) { Value = id; }
         public long Value { get; }
@@ -69,9 +69,9 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString();
     }
 
-    public class ElementSet { }
+    public partial class ElementSet { }
 
-    public class Category
+    public partial class Category
     {
         private Category(BuiltInCategory category)
         {
@@ -90,7 +90,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Parameter
+    public partial class Parameter
     {
         private object? value;
 
@@ -120,13 +120,13 @@ namespace Autodesk.Revit.DB
         public bool Set(int value) => Store(value, StorageType.Integer);
     }
 
-    public class Definition
+    public partial class Definition
     {
         internal Definition(string name) { Name = name; }
         public string Name { get; }
     }
 
-    public class Element
+    public partial class Element
     {
         private readonly Dictionary<BuiltInParameter, Parameter> builtInParameters = new Dictionary<BuiltInParameter, Parameter>();
 
@@ -149,12 +149,12 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ElementType : Element
+    public partial class ElementType : Element
     {
         public virtual string FamilyName { get; set; } = "";
     }
 
-    public class Family : Element
+    public partial class Family : Element
     {
         public Category? FamilyCategory { get; set; }
         public ElementId FamilyCategoryId => FamilyCategory?.Id ?? ElementId.InvalidElementId;
@@ -164,7 +164,7 @@ namespace Autodesk.Revit.DB
                 ?? Enumerable.Empty<ElementId>());
     }
 
-    public class FamilySymbol : ElementType
+    public partial class FamilySymbol : ElementType
     {
         public FamilySymbol(Family family) { Family = family; }
         public Family Family { get; }
@@ -179,7 +179,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Document
+    public partial class Document
     {
         private readonly List<Element> elements = new List<Element>();
         private readonly Dictionary<ElementTypeGroup, ElementId> defaultTypes = new Dictionary<ElementTypeGroup, ElementId>();
@@ -237,7 +237,7 @@ namespace Autodesk.Revit.DB
             defaultTypes.TryGetValue(defaultTypeId, out var id) ? id : ElementId.InvalidElementId;
     }
 
-    public class FilteredElementCollector : IEnumerable<Element>
+    public partial class FilteredElementCollector : IEnumerable<Element>
     {
         private IEnumerable<Element> elements;
 
@@ -261,7 +261,7 @@ namespace Autodesk.Revit.DB
     public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3 }
 
     /// <summary>One transaction at a time per document; a rolled-back one keeps what it changed (the stand-in keeps no undo).</summary>
-    public class Transaction : IDisposable
+    public partial class Transaction : IDisposable
     {
         private readonly Document document;
         private TransactionStatus status = TransactionStatus.Uninitialized;
@@ -303,7 +303,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class TransactionGroup : IDisposable
+    public partial class TransactionGroup : IDisposable
     {
         private TransactionStatus status = TransactionStatus.Uninitialized;
 
@@ -324,7 +324,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Reference
+    public partial class Reference
     {
         internal Reference(Element element) { ElementId = element.Id; }
         public ElementId ElementId { get; }

@@ -3,25 +3,25 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class Level : Element
+    public partial class Level : Element
     {
         public double Elevation { get; set; }
     }
 
-    public class View : Element
+    public partial class View : Element
     {
         public XYZ ViewDirection { get; set; } = XYZ.BasisZ;
         public Level? GenLevel { get; set; }
     }
 
-    public class Instance : Element
+    public partial class Instance : Element
     {
         /// <summary>Where the instance stands and how it is turned.</summary>
         public Transform Transform { get; set; } = Transform.Identity;
         public Transform GetTotalTransform() => Transform;
     }
 
-    public class FamilyInstance : Instance
+    public partial class FamilyInstance : Instance
     {
         public FamilyInstance(FamilySymbol symbol)
         {
@@ -32,43 +32,43 @@ namespace Autodesk.Revit.DB
         public override Category? Category { get => Symbol.Category; set { } }
     }
 
-    public class MEPCurveType : ElementType { }
+    public partial class MEPCurveType : ElementType { }
 
-    public class ForgeTypeId
+    public partial class ForgeTypeId
     {
         public ForgeTypeId(string typeId) { TypeId = typeId; }
         public string TypeId { get; }
     }
 
-    public static class SpecTypeId
+    public static partial class SpecTypeId
     {
-        public static class Int
+        public static partial class Int
         {
             public static ForgeTypeId Integer { get; } = new ForgeTypeId("autodesk.spec:spec.int64-2.0.0");
         }
 
-        public static class String
+        public static partial class String
         {
             public static ForgeTypeId Text { get; } = new ForgeTypeId("autodesk.spec:spec.string-2.0.0");
         }
     }
 
-    public abstract class ParameterValue { }
+    public abstract partial class ParameterValue { }
 
-    public class IntegerParameterValue : ParameterValue
+    public partial class IntegerParameterValue : ParameterValue
     {
         public IntegerParameterValue(int value) { Value = value; }
         public int Value { get; set; }
     }
 
-    public class StringParameterValue : ParameterValue
+    public partial class StringParameterValue : ParameterValue
     {
         public StringParameterValue(string value) { Value = value; }
         public string Value { get; set; }
     }
 
     /// <summary>A named value kept in the project document.</summary>
-    public class GlobalParameter : Element
+    public partial class GlobalParameter : Element
     {
         private ParameterValue value;
 
@@ -95,7 +95,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public static class GlobalParametersManager
+    public static partial class GlobalParametersManager
     {
         public static ElementId FindByName(Document document, string name) =>
             document.Elements.OfType<GlobalParameter>().FirstOrDefault(p => p.Name == name)?.Id ?? ElementId.InvalidElementId;
@@ -104,5 +104,5 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public class DuctType : MEPCurveType { }
+    public partial class DuctType : MEPCurveType { }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class XYZ
+    public partial class XYZ
     {
         private const double Tolerance = 1e-9;
 
@@ -54,9 +54,9 @@ namespace Autodesk.Revit.DB
         public override string ToString() => $"({X}, {Y}, {Z})";
     }
 
-    public abstract class GeometryObject { }
+    public abstract partial class GeometryObject { }
 
-    public abstract class Curve : GeometryObject
+    public abstract partial class Curve : GeometryObject
     {
         public bool IsBound { get; protected set; } = true;
         public abstract double Length { get; }
@@ -66,7 +66,7 @@ namespace Autodesk.Revit.DB
         public abstract Curve CreateReversed();
     }
 
-    public class Line : Curve
+    public partial class Line : Curve
     {
         private readonly XYZ start;
         private readonly double length;
@@ -105,7 +105,7 @@ namespace Autodesk.Revit.DB
             IsBound ? CreateBound(GetEndPoint(1), GetEndPoint(0)) : CreateUnbound(start, -Direction);
     }
 
-    public class Arc : Curve
+    public partial class Arc : Curve
     {
         private readonly XYZ xDirection;
         private readonly XYZ yDirection;
@@ -152,7 +152,7 @@ namespace Autodesk.Revit.DB
         public override Curve CreateReversed() => Create(GetEndPoint(1), GetEndPoint(0), Evaluate(0.5, true));
     }
 
-    public class Transform
+    public partial class Transform
     {
         public XYZ Origin { get; set; } = XYZ.Zero;
         public XYZ BasisX { get; set; } = XYZ.BasisX;
@@ -179,7 +179,7 @@ namespace Autodesk.Revit.DB
         public XYZ OfPoint(XYZ point) => Origin + OfVector(point);
     }
 
-    public class Plane
+    public partial class Plane
     {
         private Plane(XYZ normal, XYZ origin)
         {
@@ -200,7 +200,7 @@ namespace Autodesk.Revit.DB
         public XYZ Origin { get; }
     }
 
-    public class CurveLoop : IEnumerable<Curve>
+    public partial class CurveLoop : IEnumerable<Curve>
     {
         private readonly List<Curve> curves = new List<Curve>();
 
@@ -231,7 +231,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class BoundingBoxXYZ
+    public partial class BoundingBoxXYZ
     {
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
@@ -239,12 +239,12 @@ namespace Autodesk.Revit.DB
 
     public enum SolidCurveIntersectionMode { CurveSegmentsInside = 0, CurveSegmentsOutside = 1 }
 
-    public class SolidCurveIntersectionOptions
+    public partial class SolidCurveIntersectionOptions
     {
         public SolidCurveIntersectionMode ResultType { get; set; } = SolidCurveIntersectionMode.CurveSegmentsInside;
     }
 
-    public class SolidCurveIntersection
+    public partial class SolidCurveIntersection
     {
         private readonly List<Curve> segments;
         internal SolidCurveIntersection(List<Curve> segments) { this.segments = segments; }
@@ -253,7 +253,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>A closed solid held as the triangles of its boundary.</summary>
-    public class Solid : GeometryObject
+    public partial class Solid : GeometryObject
     {
         internal Solid(List<XYZ[]> triangles) { Triangles = triangles; }
         internal List<XYZ[]> Triangles { get; }

@@ -21,14 +21,14 @@ namespace Autodesk.Revit.UI
         Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
     }
 
-    public class ExternalCommandData
+    public partial class ExternalCommandData
     {
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
     }
 
     /// <summary>What Revit hands the add-in at start-up. The host builds it around its session's UIApplication.</summary>
-    public class UIControlledApplication
+    public partial class UIControlledApplication
     {
         private static readonly Dictionary<string, List<RibbonPanel>> panels = new Dictionary<string, List<RibbonPanel>>();
 
@@ -66,7 +66,7 @@ namespace Autodesk.Revit.UI
         }
     }
 
-    public class RibbonPanel
+    public partial class RibbonPanel
     {
         private readonly Autodesk.Windows.RibbonPanel ribbonPanel;
         private readonly List<RibbonItem> items = new List<RibbonItem>();
@@ -100,7 +100,7 @@ namespace Autodesk.Revit.UI
         public IList<RibbonItem> GetItems() => items.ToList();
     }
 
-    public abstract class RibbonItemData
+    public abstract partial class RibbonItemData
     {
         protected RibbonItemData(string name) { Name = name; }
         public string Name { get; }
@@ -109,7 +109,7 @@ namespace Autodesk.Revit.UI
         public System.Windows.Media.ImageSource? ToolTipImage { get; set; }
     }
 
-    public abstract class ButtonData : RibbonItemData
+    public abstract partial class ButtonData : RibbonItemData
     {
         protected ButtonData(string name, string text, string assemblyName, string className) : base(name)
         {
@@ -123,20 +123,20 @@ namespace Autodesk.Revit.UI
         public System.Windows.Media.ImageSource? LargeImage { get; set; }
     }
 
-    public class PushButtonData : ButtonData
+    public partial class PushButtonData : ButtonData
     {
         public PushButtonData(string name, string text, string assemblyName, string className)
             : base(name, text, assemblyName, className) { }
     }
 
-    public abstract class RibbonItem
+    public abstract partial class RibbonItem
     {
         public string Name { get; protected set; } = "";
         public string ItemText { get; set; } = "";
         public string ToolTip { get; set; } = "";
     }
 
-    public class PushButton : RibbonItem
+    public partial class PushButton : RibbonItem
     {
         internal PushButton(PushButtonData data)
         {
@@ -156,7 +156,7 @@ namespace Autodesk.Revit.UI
         public System.Windows.Media.ImageSource? ToolTipImage { get; set; }
     }
 
-    public class UIApplication
+    public partial class UIApplication
     {
         public UIApplication(Application application) { Application = application; }
         public Application Application { get; }
@@ -164,7 +164,7 @@ namespace Autodesk.Revit.UI
         public UIDocument? ActiveUIDocument { get; set; }
     }
 
-    public class UIDocument
+    public partial class UIDocument
     {
         public UIDocument(Document document) { Document = document; }
         public Document Document { get; }
@@ -181,7 +181,7 @@ namespace Autodesk.Revit.UI
     /// A raised event is queued; the host runs the queue with its session's UIApplication, one handler after
     /// the other, as Revit does when it is idle. An event raised while a handler runs waits for it to return.
     /// </summary>
-    public class ExternalEvent
+    public partial class ExternalEvent
     {
         internal static UIApplication? Session { get; set; }
         private static readonly Queue<IExternalEventHandler> pending = new Queue<IExternalEventHandler>();
@@ -242,7 +242,7 @@ namespace Autodesk.Revit.UI.Selection
     /// The user's part: the caller queues what the user picks, elements or points, in order. When the queue
     /// runs out, or an exception is queued, the pick ends as Esc does.
     /// </summary>
-    public class Selection
+    public partial class Selection
     {
         private ICollection<ElementId> selected = new List<ElementId>();
 
@@ -288,5 +288,5 @@ namespace Autodesk.Revit.UI.Selection
 
 namespace Autodesk.Revit.UI.Events
 {
-    public class IdlingEventArgs : EventArgs { }
+    public partial class IdlingEventArgs : EventArgs { }
 }
