@@ -100,6 +100,8 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; }
         public StorageType StorageType { get; private set; } = StorageType.None;
         public bool IsReadOnly { get; set; }
+        public Guid GUID { get; internal set; }
+        public bool IsShared => GUID != Guid.Empty;
 
         public string? AsString() => value as string;
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
@@ -147,6 +149,19 @@ namespace Autodesk.Revit.DB
                 builtInParameters[parameterId] = parameter = new Parameter(this, parameterId.ToString());
             return parameter;
         }
+
+        private readonly List<Parameter> namedParameters = new List<Parameter>();
+
+        /// <summary>Gives the element a project or shared parameter, as its family or a parameter binding does; a stand-in call.</summary>
+        public Parameter AddParameter(string name, Guid guid = default)
+        {
+            var parameter = new Parameter(this, name) { GUID = guid };
+            namedParameters.Add(parameter);
+            return parameter;
+        }
+
+        public Parameter? LookupParameter(string name) => namedParameters.FirstOrDefault(p => p.Definition.Name == name);
+        public Parameter? get_Parameter(Guid guid) => namedParameters.FirstOrDefault(p => p.GUID == guid && guid != Guid.Empty);
     }
 
     public partial class ElementType : Element
@@ -209,7 +224,7 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>Adds an element the add-in creates: that needs an open transaction.</summary>
-        internal T Create<T>(T element) where T : Element
+        internal T AddCreated<T>(T element) where T : Element
         {
             CheckModifiable();
             return Add(element);
@@ -222,6 +237,7 @@ namespace Autodesk.Revit.DB
             CheckModifiable();
             var element = GetElement(elementId);
             if (element == null) throw new ArgumentException("The element does not exist in the document.");
+            element.DisconnectAll();
             elements.Remove(element);
             return new List<ElementId> { elementId };
         }

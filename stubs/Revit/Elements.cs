@@ -82,7 +82,7 @@ namespace Autodesk.Revit.DB
         {
             if (GlobalParametersManager.FindByName(document, name) != ElementId.InvalidElementId)
                 throw new System.ArgumentException("A global parameter with this name exists: " + name);
-            return document.Create(new GlobalParameter(name, specTypeId));
+            return document.AddCreated(new GlobalParameter(name, specTypeId));
         }
 
         public ParameterValue GetValue() => value;

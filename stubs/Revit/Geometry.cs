@@ -295,3 +295,88 @@ namespace Autodesk.Revit.DB
         }
     }
 }
+
+namespace Autodesk.Revit.DB
+{
+    public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
+
+    public partial class IntersectionResult
+    {
+        internal IntersectionResult(XYZ point) { XYZPoint = point; }
+        public XYZ XYZPoint { get; }
+    }
+
+    public partial class IntersectionResultArray : IEnumerable<IntersectionResult>
+    {
+        private readonly List<IntersectionResult> results;
+        internal IntersectionResultArray(IEnumerable<XYZ> points) { results = points.Select(p => new IntersectionResult(p)).ToList(); }
+        public int Size => results.Count;
+        public bool IsEmpty => results.Count == 0;
+        public IntersectionResult get_Item(int index) => results[index];
+        public IEnumerator<IntersectionResult> GetEnumerator() => results.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public abstract partial class Curve
+    {
+        private const double Tolerance = 1e-6;
+
+        /// <summary>The points where the curves cross: Overlap with the points, or Disjoint. Collinear overlapping lines give Overlap without points.</summary>
+        public SetComparisonResult Intersect(Curve curve, out IntersectionResultArray? resultArray)
+        {
+            resultArray = null;
+            List<XYZ> points;
+            if (this is Line a && curve is Line b)
+            {
+                var cross = a.Direction.CrossProduct(b.Direction);
+                var w = b.Origin - a.Origin;
+                if (cross.GetLength() < Tolerance)
+                {
+                    if (w.CrossProduct(a.Direction).GetLength() > Tolerance) return SetComparisonResult.Disjoint;
+                    var ends = b.IsBound ? new[] { w.DotProduct(a.Direction), (b.GetEndPoint(1) - a.Origin).DotProduct(a.Direction) } : new[] { double.NegativeInfinity, double.PositiveInfinity };
+                    return ends.Max() < -Tolerance || ends.Min() > a.Length + Tolerance ? SetComparisonResult.Disjoint : SetComparisonResult.Overlap;
+                }
+                double ta = w.CrossProduct(b.Direction).DotProduct(cross) / cross.DotProduct(cross);
+                double tb = w.CrossProduct(a.Direction).DotProduct(cross) / cross.DotProduct(cross);
+                var point = a.Evaluate(ta, false);
+                points = point.DistanceTo(b.Evaluate(tb, false)) < Tolerance && a.Holds(ta) && b.Holds(tb) ? new List<XYZ> { point } : new List<XYZ>();
+            }
+            else if (this is Line line && curve is Arc arc) points = arc.Crossings(line);
+            else if (this is Arc arc2 && curve is Line line2) points = arc2.Crossings(line2);
+            else throw new NotSupportedException("The stand-in intersects lines with lines and arcs.");
+            if (points.Count == 0) return SetComparisonResult.Disjoint;
+            resultArray = new IntersectionResultArray(points);
+            return SetComparisonResult.Overlap;
+        }
+    }
+
+    public partial class Line
+    {
+        internal bool Holds(double t) => !IsBound || (t > -1e-6 && t < Length + 1e-6);
+    }
+
+    public partial class Arc
+    {
+        /// <summary>The points where the line meets the arc.</summary>
+        internal List<XYZ> Crossings(Line line)
+        {
+            var candidates = new List<double>();
+            double across = line.Direction.DotProduct(Normal);
+            var fromCenter = line.Origin - Center;
+            if (Math.Abs(across) > 1e-9) candidates.Add(-fromCenter.DotProduct(Normal) / across);
+            else if (Math.Abs(fromCenter.DotProduct(Normal)) < 1e-6)
+            {
+                double b = fromCenter.DotProduct(line.Direction), c = fromCenter.DotProduct(fromCenter) - Radius * Radius, disc = b * b - c;
+                if (disc >= 0) candidates.AddRange(disc < 1e-12 ? new[] { -b } : new[] { -b - Math.Sqrt(disc), -b + Math.Sqrt(disc) });
+            }
+            return candidates.Where(line.Holds).Select(t => line.Evaluate(t, false)).Where(p =>
+            {
+                var v = p - Center;
+                if (Math.Abs(v.GetLength() - Radius) > 1e-6) return false;
+                double angle = Math.Atan2(v.DotProduct(yDirection), v.DotProduct(xDirection));
+                if (angle < -1e-9) angle += 2 * Math.PI;
+                return angle <= sweep + 1e-6 / Radius || angle >= 2 * Math.PI - 1e-6 / Radius;
+            }).ToList();
+        }
+    }
+}
