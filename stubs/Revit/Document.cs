@@ -227,7 +227,8 @@ namespace Autodesk.Revit.DB
         internal T AddCreated<T>(T element) where T : Element
         {
             CheckModifiable();
-            return Add(element);
+            OpenTransaction!.Added.Add(Add(element).Id);
+            return element;
         }
 
         public Element? GetElement(ElementId id) => elements.FirstOrDefault(e => e.Id == id);
@@ -308,7 +309,15 @@ namespace Autodesk.Revit.DB
             return status = end;
         }
 
-        public TransactionStatus Commit() => End(TransactionStatus.Committed);
+        /// <summary>The ids of the elements created in the transaction, for DocumentChanged.</summary>
+        internal List<ElementId> Added { get; } = new List<ElementId>();
+
+        public TransactionStatus Commit()
+        {
+            End(TransactionStatus.Committed);
+            document.Application?.RaiseDocumentChanged(document, Added);
+            return status;
+        }
         public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
         public bool HasStarted() => status != TransactionStatus.Uninitialized;
         public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;

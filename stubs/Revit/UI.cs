@@ -160,8 +160,20 @@ namespace Autodesk.Revit.UI
     {
         public UIApplication(Application application) { Application = application; }
         public Application Application { get; }
+        private UIDocument? activeUIDocument;
+
         /// <summary>The document open in the session; the host sets it.</summary>
-        public UIDocument? ActiveUIDocument { get; set; }
+        public UIDocument? ActiveUIDocument
+        {
+            get => activeUIDocument;
+            set
+            {
+                activeUIDocument = value;
+                if (value == null) return;
+                value.Application = this;
+                value.Document.Application = Application;
+            }
+        }
     }
 
     public partial class UIDocument

@@ -164,7 +164,7 @@ namespace LightningProtection
             
 
             PushButtonData B_1_Proc_1 = new PushButtonData(ass_name + "_LP_1_MMPS_1_BtnData", "Создать \nпо контуру",
-                Assembly.GetExecutingAssembly().Location, "LightningProtection.ExCom_02_ПроводникиПоКонтуру");
+                Assembly.GetExecutingAssembly().Location, "LightningProtection.ExCom_LP_1_Create_New_Ducts_Area");
             B_1_Proc_1.ToolTipImage = IconFactory.big_logo;
             B_1_Proc_1.LargeImage = IconFactory.icon32_area_conductors;
             B_1_Proc_1.Image = IconFactory.icon16_logo;

@@ -30,7 +30,7 @@ namespace LightningProtection
         private double conductor_step_horiz { get; set; }
         /// <summary>
         /// This is set by the DocumentChanged handler when the posted FilledRegion command adds a
-        /// region. It stays null if the user cancels, and in that case the command-ended handler
+        /// region. It stays null if the user cancels, and in that case the Idling handler
         /// does nothing.
         /// </summary>
         private FilledRegion FRegion { get; set; }
@@ -120,11 +120,10 @@ namespace LightningProtection
 
             try
             {
-                // The order matters. The monitor and the DocumentChanged handler must be attached
+                // The order matters. The Idling and DocumentChanged handlers must be attached
                 // before the posted FilledRegion command runs, because that command only starts
                 // after Execute returns.
-                RevitCommandEndedMonitor monitor = new RevitCommandEndedMonitor(uiapp);
-                monitor.CommandEnded += OnCommandEnded;
+                uiapp.Idling += Uiapp_Idling;
                 RevitCommandId commandId = RevitCommandId.LookupPostableCommandId(PostableCommand.FilledRegion);
                 uidoc.Application.PostCommand(commandId);
                 // This handler removes itself on the first change it sees, so it only records

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace SolvoRio
+namespace LightningProtection
 {
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
@@ -154,7 +154,7 @@ namespace SolvoRio
                     // The handler is attached before the command is posted, and only when a seed
                     // exists.
                     uIApp.Idling += Uiapp_Idling;
-                    RevitCommandId commandTempDelete = RevitCommandId.LookupPostableCommandId(PostableCommand.Delete);
+                    RevitCommandId commandTempDelete = RevitCommandId.LookupPostableCommandId(PostableCommand.Duct);
                     uiDoc.Application.PostCommand(commandTempDelete);
                 }
             }

@@ -9,7 +9,7 @@ using System.Linq;
 using View = Autodesk.Revit.DB.View;
 
 
-namespace SolvoRio
+namespace LightningProtection
 {
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
@@ -163,7 +163,7 @@ namespace SolvoRio
                 {
                     uiDoc.Selection.SetElementIds(new List<ElementId>() { TempDuct.Id });
                     uiApp.Idling += Uiapp_Idling;
-                    RevitCommandId commandId = RevitCommandId.LookupPostableCommandId(PostableCommand.DuctSystem);
+                    RevitCommandId commandId = RevitCommandId.LookupPostableCommandId(PostableCommand.Duct);
                     // Posting the Duct command only queues it, so it runs after Execute returns,
                     // with the temporary duct selected as its starting point. The Idling handler
                     // must be attached before posting so it can remove that duct once placement is

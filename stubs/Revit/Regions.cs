@@ -1,0 +1,205 @@
+// Stand-in for filled regions and the views they are drawn in (Autodesk.Revit.DB): plan and section views with their crop
+// shape, a region's boundaries, box and face, and ElementTransformUtils moving and turning elements.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public partial class ViewPlan : View { }
+
+    public partial class ViewSection : View { }
+
+    public partial class View
+    {
+        /// <summary>The view's crop boundary; the host sets it.</summary>
+        public IList<CurveLoop> CropShape { get; set; } = new List<CurveLoop>();
+
+        public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
+    }
+
+    public partial class Document
+    {
+        public View? ActiveView { get; internal set; }
+    }
+
+    public partial class ViewCropRegionShapeManager
+    {
+        private readonly View view;
+        internal ViewCropRegionShapeManager(View view) { this.view = view; }
+
+        public IList<CurveLoop> GetCropShape() => view.CropShape.ToList();
+
+        /// <summary>The crop of the view's annotations: the stand-in keeps it on the model crop.</summary>
+        public CurveLoop? GetAnnotationCropShape() => view.CropShape.FirstOrDefault();
+    }
+
+    /// <summary>A region drawn in a view: closed boundary loops, the first the outer one.</summary>
+    public partial class FilledRegion : Element
+    {
+        private List<CurveLoop> boundaries;
+        internal FilledRegion(List<CurveLoop> boundaries) { this.boundaries = boundaries; }
+
+        public IList<CurveLoop> GetBoundaries() => boundaries.ToList();
+
+        public BoundingBoxXYZ get_BoundingBox(View? view)
+        {
+            var points = boundaries.SelectMany(loop => loop.Polygon()).ToList();
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
+                Max = new XYZ(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z))
+            };
+        }
+
+        /// <summary>The region's geometry: a sheet whose one face is the region.</summary>
+        public GeometryElement get_Geometry(Options options) =>
+            new GeometryElement(new Solid(new List<XYZ[]>()) { Faces = { new PlanarFace(boundaries) } });
+
+        internal void Move(Transform motion) { boundaries = boundaries.Select(loop => loop.Transformed(motion)).ToList(); }
+    }
+
+    public partial class Options { }
+
+    public partial class GeometryElement : IEnumerable<GeometryObject>
+    {
+        private readonly List<GeometryObject> objects;
+        internal GeometryElement(params GeometryObject[] objects) { this.objects = objects.ToList(); }
+        public IEnumerator<GeometryObject> GetEnumerator() => objects.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public partial class Solid
+    {
+        public FaceArray Faces { get; } = new FaceArray();
+    }
+
+    public partial class FaceArray : IEnumerable<Face>
+    {
+        private readonly List<Face> faces = new List<Face>();
+        internal void Add(Face face) => faces.Add(face);
+        public IEnumerator<Face> GetEnumerator() => faces.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public abstract partial class Face : GeometryObject
+    {
+        public abstract double Area { get; }
+        public abstract SetComparisonResult Intersect(Curve curve);
+    }
+
+    /// <summary>A flat face bounded by loops in its plane, the first the outer one.</summary>
+    public partial class PlanarFace : Face
+    {
+        private readonly List<CurveLoop> loops;
+        internal PlanarFace(List<CurveLoop> loops) { this.loops = loops; }
+
+        private XYZ Normal => loops[0].GetPlane().Normal;
+
+        public override double Area =>
+            loops[0].Area(Normal) - loops.Skip(1).Sum(loop => loop.Area(Normal));
+
+        /// <summary>Overlap where the line crosses the face within its boundary; otherwise Disjoint.</summary>
+        public override SetComparisonResult Intersect(Curve curve)
+        {
+            if (curve is not Line line) throw new NotSupportedException("The stand-in intersects faces with lines.");
+            XYZ n = Normal, origin = loops[0].GetPlane().Origin;
+            double across = line.Direction.DotProduct(n);
+            if (Math.Abs(across) < 1e-9) return SetComparisonResult.Disjoint;
+            double t = (origin - line.Origin).DotProduct(n) / across;
+            if (!line.Holds(t)) return SetComparisonResult.Disjoint;
+            XYZ point = line.Evaluate(t, false);
+            // Even-odd rule on a ray in the plane: the boundary edges it crosses.
+            XYZ u = (Math.Abs(n.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX).CrossProduct(n).Normalize(), v = n.CrossProduct(u);
+            int crossings = 0;
+            foreach (var polygon in loops.Select(loop => loop.Polygon()))
+                for (int i = 0; i < polygon.Count; i++)
+                {
+                    XYZ a = polygon[i] - point, b = polygon[(i + 1) % polygon.Count] - point;
+                    double av = a.DotProduct(v), bv = b.DotProduct(v);
+                    if ((av > 0) == (bv > 0)) continue;
+                    if (a.DotProduct(u) + (b.DotProduct(u) - a.DotProduct(u)) * av / (av - bv) > 0) crossings++;
+                }
+            return crossings % 2 == 1 ? SetComparisonResult.Overlap : SetComparisonResult.Disjoint;
+        }
+    }
+
+    public partial class CurveLoop
+    {
+        internal double Area(XYZ normal) => Math.Abs(AreaVector().DotProduct(normal)) / 2;
+
+        /// <summary>The loop as a polygon: each line's start, each arc in 16 steps.</summary>
+        internal List<XYZ> Polygon() =>
+            curves.SelectMany(c => c is Line ? new[] { c.GetEndPoint(0) } : Enumerable.Range(0, 16).Select(i => c.Evaluate(i / 16.0, true))).ToList();
+
+        internal CurveLoop Transformed(Transform motion)
+        {
+            var loop = new CurveLoop();
+            foreach (var curve in curves) loop.Append(curve.Transformed(motion));
+            return loop;
+        }
+    }
+
+    public abstract partial class Curve
+    {
+        internal Curve Transformed(Transform motion) => this switch
+        {
+            Line line => Line.CreateBound(motion.OfPoint(line.GetEndPoint(0)), motion.OfPoint(line.GetEndPoint(1))),
+            _ => Arc.Create(motion.OfPoint(GetEndPoint(0)), motion.OfPoint(GetEndPoint(1)), motion.OfPoint(Evaluate(0.5, true)))
+        };
+    }
+
+    public static partial class ElementTransformUtils
+    {
+        public static void MoveElement(Document document, ElementId elementId, XYZ translation) =>
+            Apply(document, elementId, new Transform { Origin = translation });
+
+        /// <summary>Turns the element by the angle (radians, counter-clockwise seen against the axis) about the axis line.</summary>
+        public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
+            Apply(document, elementId, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
+
+        private static void Apply(Document document, ElementId elementId, Transform motion)
+        {
+            document.CheckModifiable();
+            switch (document.GetElement(elementId))
+            {
+                case Instance instance:
+                    var place = instance.Transform;
+                    instance.Transform = new Transform
+                    {
+                        Origin = motion.OfPoint(place.Origin),
+                        BasisX = motion.OfVector(place.BasisX),
+                        BasisY = motion.OfVector(place.BasisY),
+                        BasisZ = motion.OfVector(place.BasisZ)
+                    };
+                    break;
+                case FilledRegion region:
+                    region.Move(motion);
+                    break;
+                case Element { Location: LocationCurve location }:
+                    location.Curve = location.Curve.Transformed(motion);
+                    break;
+                default:
+                    throw new ArgumentException("The element cannot be moved.");
+            }
+        }
+    }
+}
+
+namespace Autodesk.Revit.UI
+{
+    public partial class UIDocument
+    {
+        /// <summary>The view shown; Revit refuses to switch it while a transaction is open.</summary>
+        public Autodesk.Revit.DB.View? ActiveView
+        {
+            get => Document.ActiveView;
+            set
+            {
+                if (Document.IsModifiable) throw new InvalidOperationException("The active view cannot change while a transaction is open.");
+                Document.ActiveView = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.UI;
+using Xunit;
+
+namespace LightningProtection.Tests
+{
+    /// <summary>The conductor commands as Revit runs them: Execute, then the posted command with what the user draws, then Idling.</summary>
+    public class ConductorTests
+    {
+        private const string Grounding = "Полоса 40x4", Lightning = "Круглый проводник 8 мм";
+        private const double Level = 3, Height = Level + 500 / 304.8;
+
+        /// <summary>A plan of a level with the two conductor types, their fittings in the routing preferences, and the saved settings.</summary>
+        private static (Document, UIApplication) Project(bool saved = true)
+        {
+            var doc = new Document();
+            var level = doc.Add(new Level { Elevation = Level });
+            doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_DuctSystem) });
+            var types = new[] { Grounding, Lightning }.Select(name => doc.Add(new DuctType { Name = name })).ToList();
+            var fittings = new[] { (RoutingPreferenceRuleGroupType.Elbows, 2), (RoutingPreferenceRuleGroupType.Junctions, 3), (RoutingPreferenceRuleGroupType.Crosses, 4) }
+                .Select(fitting =>
+                {
+                    var family = doc.Add(new Family { Name = fitting.Item1.ToString() });
+                    family.ConnectorFrames.AddRange(Enumerable.Repeat(Transform.Identity, fitting.Item2));
+                    return (fitting.Item1, symbol: doc.Add(new FamilySymbol(family)));
+                }).ToList();
+            Host.Change(doc, () =>
+            {
+                foreach (var (group, symbol) in fittings)
+                {
+                    symbol.Activate();
+                    types.ForEach(type => type.RoutingPreferenceManager.AddRule(group, new RoutingPreferenceRule(symbol.Id, ""), 0));
+                }
+            });
+            var uiapp = Host.Open(doc);
+            uiapp.ActiveUIDocument!.ActiveView = doc.Add(new ViewPlan { GenLevel = level });
+            if (saved)
+            {
+                GlobalParameters.SaveCurrentDuctType_Заземление_Name(doc, Grounding);
+                GlobalParameters.SaveCurrentDuctType_Молниезащита_Name(doc, Lightning);
+            }
+            GlobalParameters.SaveDuctHeightAboveLevel(doc, 500);
+            GlobalParameters.SaveVerticalStep(doc, 3000);
+            GlobalParameters.SaveHorizontalStep(doc, 5000);
+            return (doc, uiapp);
+        }
+
+        /// <summary>The user presses the button, then clicks the points in the command it posts.</summary>
+        private static void Run(IExternalCommand command, UIApplication uiapp, params XYZ[] clicks)
+        {
+            string message = "";
+            Assert.Equal(Result.Succeeded, command.Execute(new ExternalCommandData(uiapp), ref message, new ElementSet()));
+            foreach (var point in clicks) uiapp.ActiveUIDocument!.Selection.Picks.Enqueue(point);
+            uiapp.Idle();
+        }
+
+        private static List<T> All<T>(Document doc) => new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToList();
+
+        private static Line Path(Duct duct) => (Line)((LocationCurve)duct.Location!).Curve;
+
+        public static TheoryData<IExternalCommand, string> Contours => new()
+        {
+            { new ExCom_02_ПроводникиПоКонтуруЗаземления(), Grounding },
+            { new ExCom_LP_1_Create_New_Ducts_Area(), Lightning },
+        };
+
+        [Theory, MemberData(nameof(Contours))]
+        public void A_region_drawn_after_the_contour_command_becomes_conductors_along_its_sides_and_across_it_at_the_steps(IExternalCommand command, string type)
+        {
+            var (doc, uiapp) = Project();
+            Run(command, uiapp, new XYZ(0, 0, Level), new XYZ(20, 0, Level), new XYZ(20, 12, Level), new XYZ(0, 12, Level));
+
+            var ducts = All<Duct>(doc);
+            Assert.All(ducts, duct => Assert.Equal(type, duct.DuctType!.Name));
+            Assert.All(ducts.Select(Path), line => Assert.True(Math.Abs(line.GetEndPoint(0).Z - Height) + Math.Abs(line.GetEndPoint(1).Z - Height) < 1e-6));
+            bool OnSide(Line line) => new[] { line.GetEndPoint(0), line.GetEndPoint(1) }.All(p => p.X < 1e-6 || p.X > 20 - 1e-6) && line.Direction.X == 0
+                || new[] { line.GetEndPoint(0), line.GetEndPoint(1) }.All(p => p.Y < 1e-6 || p.Y > 12 - 1e-6) && line.Direction.Y == 0;
+            Assert.Equal(64, ducts.Select(Path).Where(OnSide).Sum(line => line.Length), 6);
+            // Across: one line along Y 5000 mm from a side, one along X 3000 mm from a side, each from side to side.
+            var across = ducts.Select(Path).Where(line => !OnSide(line)).ToList();
+            bool AtStep(double at, double width, double step) => Math.Abs(at - step / 304.8) < 1e-6 || Math.Abs(width - at - step / 304.8) < 1e-6;
+            Assert.Equal(12, across.Where(line => line.Direction.X == 0 && AtStep(line.Origin.X, 20, 5000)).Sum(line => line.Length), 6);
+            Assert.Equal(20, across.Where(line => line.Direction.Y == 0 && AtStep(line.Origin.Y, 12, 3000)).Sum(line => line.Length), 6);
+            // Elbows at the four corners, junctions where the grid meets the sides, a cross where it crosses.
+            Assert.Equal(new[] { ("Crosses", 1), ("Elbows", 4), ("Junctions", 4) },
+                All<FamilyInstance>(doc).GroupBy(fitting => fitting.Symbol.Family.Name).Select(g => (g.Key, g.Count())).OrderBy(g => g.Key));
+            Assert.Empty(All<FilledRegion>(doc));
+        }
+
+        [Theory]
+        [InlineData(typeof(ExCom_01_ОдиночныйПроводник), Lightning)]
+        [InlineData(typeof(ExCom_01_ОдиночныйПроводникЗаземления), Grounding)]
+        public void The_single_conductor_command_leaves_the_users_conductor_of_the_saved_type_at_the_saved_height_and_no_seed(Type command, string type)
+        {
+            var (doc, uiapp) = Project();
+            Run((IExternalCommand)Activator.CreateInstance(command)!, uiapp, new XYZ(1, 2, 0), new XYZ(9, 2, 0));
+
+            var duct = Assert.Single(All<Duct>(doc));
+            Assert.Equal(type, duct.DuctType!.Name);
+            Assert.True(Path(duct).GetEndPoint(0).IsAlmostEqualTo(new XYZ(1, 2, Height)) && Path(duct).GetEndPoint(1).IsAlmostEqualTo(new XYZ(9, 2, Height)));
+        }
+
+        [Theory]
+        [InlineData(typeof(ExCom_01_ОдиночныйПроводник))]
+        [InlineData(typeof(ExCom_01_ОдиночныйПроводникЗаземления))]
+        [InlineData(typeof(ExCom_02_ПроводникиПоКонтуруЗаземления))]
+        public void With_no_saved_conductor_type_nothing_is_posted(Type command)
+        {
+            var (doc, uiapp) = Project(saved: false);
+            Run((IExternalCommand)Activator.CreateInstance(command)!, uiapp, new XYZ(0, 0, Level), new XYZ(20, 0, Level), new XYZ(20, 12, Level));
+
+            Assert.Empty(All<Duct>(doc));
+            Assert.Empty(All<FilledRegion>(doc));
+            Assert.Equal(3, uiapp.ActiveUIDocument!.Selection.Picks.Count);
+        }
+    }
+}
