@@ -8,12 +8,12 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.ApplicationServices;
-using SolvoRio;
-using SolvoRio.Models;
+using LightningProtection;
+using LightningProtection.Models;
 using System.Windows.Forms;
 using Autodesk.Revit.DB.Visual;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     /// <summary>
     /// View model for the grounding calculation. Every input and result is a private double exposed
