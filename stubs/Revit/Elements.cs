@@ -27,6 +27,7 @@ namespace Autodesk.Revit.DB
         {
             Symbol = symbol;
             TypeId = symbol.Id;
+            foreach (var name in symbol.Family.ParameterNames) AddParameter(name);
         }
         public FamilySymbol Symbol { get; }
         public override Category? Category { get => Symbol.Category; set { } }
