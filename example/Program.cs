@@ -7,14 +7,18 @@ namespace Example
 {
     /// <summary>
     /// Revit's part and no more: reads LightningProtection.addin, loads the assembly it names, calls
-    /// OnStartup of its application class with the host stand-in, prints the tab, panels and buttons with
-    /// the command class of each, and runs the command of the button whose text is given.
+    /// OnStartup of its application class with the host stand-in, raises ApplicationInitialized as Revit does once
+    /// started, prints the tab, panels and buttons with the command class of each, and runs the command of the
+    /// button whose text is given.
     /// </summary>
     public static class Program
     {
         [STAThread]
         public static int Main(string[] args)
         {
+            // The add-in's update check goes to the local update server (stubs/UpdateServer) unless the environment names one.
+            if (Environment.GetEnvironmentVariable("LIGHTNINGPROTECTION_UPDATE_SERVER") == null)
+                Environment.SetEnvironmentVariable("LIGHTNINGPROTECTION_UPDATE_SERVER", "http://127.0.0.1:5080/api");
             string folder = AppContext.BaseDirectory;
             XElement addIn = XDocument.Load(System.IO.Path.Combine(folder, "LightningProtection.addin")).Root!.Element("AddIn")!;
             Assembly assembly = Assembly.LoadFrom(System.IO.Path.Combine(folder, addIn.Element("Assembly")!.Value));
@@ -26,6 +30,7 @@ namespace Example
             };
             var controlled = new UIControlledApplication(session);
             Console.WriteLine("OnStartup: " + application.OnStartup(controlled));
+            controlled.ControlledApplication.RaiseApplicationInitialized();
 
             PushButton? chosen = null;
             foreach (Autodesk.Windows.RibbonTab tab in Autodesk.Windows.ComponentManager.Ribbon.Tabs)

@@ -15,6 +15,9 @@ namespace Autodesk.Revit.ApplicationServices
         internal Application Application { get; }
 
         public event EventHandler<Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs>? ApplicationInitialized;
+
+        /// <summary>The host raises it once Revit has started, after the add-ins' OnStartup; the sender is the session's Application.</summary>
+        public void RaiseApplicationInitialized() => ApplicationInitialized?.Invoke(Application, new Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs());
     }
 }
 

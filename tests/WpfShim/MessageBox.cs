@@ -6,6 +6,13 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText) => MessageBoxResult.OK;
+        /// <summary>The text shown last, for a test to read.</summary>
+        public static string LastText { get; private set; }
+
+        public static MessageBoxResult Show(string messageBoxText)
+        {
+            LastText = messageBoxText;
+            return MessageBoxResult.OK;
+        }
     }
 }

@@ -660,6 +660,12 @@ namespace LightningProtection
         public static bool IsUpdate { get; set; } = false;
         public static string NewVersion { get; set; } = "";
         public static string DownloadPathNewVersionFile { get; set; } = "";
+        /// <summary>
+        /// The update server Check posts to: the address below, unless the environment variable
+        /// LIGHTNINGPROTECTION_UPDATE_SERVER names another (runs point it at the local one in stubs/UpdateServer).
+        /// </summary>
+        public static string UpdateServerAddress { get; set; } =
+            Environment.GetEnvironmentVariable("LIGHTNINGPROTECTION_UPDATE_SERVER") ?? "https://plugin-server.example/api";
 
         // Наименования вкладок на листах в спецификации:
         public static string TA_Табличка => "НаЛист_РасчетнаяТаблица";
@@ -723,7 +729,7 @@ namespace LightningProtection
                         HttpContent data = new StringContent(json, Encoding.UTF8, "application/json");
 
                         // Отправка POST-запроса
-                        HttpResponseMessage response = await httpClient.PostAsync("https://plugin-server.example/api", data);
+                        HttpResponseMessage response = await httpClient.PostAsync(UpdateServerAddress, data);
 
                         // Обработка ответа
                         string responseBody = await response.Content.ReadAsStringAsync();
