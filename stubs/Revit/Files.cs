@@ -49,8 +49,9 @@ namespace Autodesk.Revit.DB
             family = null;
             if (Elements.OfType<Family>().Any(f => f.Name == source.Name)) return false;
             family = Add(source.CopyParametersTo(new Family { Name = source.Name, FamilyCategory = source.FamilyCategory == null ? null : Category.GetCategory(this, (BuiltInCategory)source.FamilyCategoryId.Value) }));
+            family.ParameterNames.AddRange(source.ParameterNames);
             foreach (FamilySymbol symbol in file.Elements.OfType<FamilySymbol>().Where(s => s.Family == source))
-                Add(symbol.CopyParametersTo(new FamilySymbol(family) { Name = symbol.Name }));
+                Add(symbol.CopyParametersTo(symbol is AnnotationSymbolType ? new AnnotationSymbolType(family) { Name = symbol.Name } : new FamilySymbol(family) { Name = symbol.Name }));
             return true;
         }
     }
