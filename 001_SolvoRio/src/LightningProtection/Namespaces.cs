@@ -4,5 +4,6 @@ namespace Autodesk.Revit.DB.Electrical { }
 namespace Autodesk.Revit.DB.ExtensibleStorage { }
 namespace Autodesk.Revit.DB.Structure { }
 namespace LightningProtection.Classes { }
+namespace LightningProtection.ViewModels { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }

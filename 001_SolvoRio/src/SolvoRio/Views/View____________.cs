@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Selection;
 using Newtonsoft.Json;
-using SolvoRio.Handlers;
+using LightningProtection.Handlers;
 using RevitAsync;
 using RevitAsync.Interfaces;
 using System;
@@ -12,7 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     /// <summary>
     /// View model that places grounding-bus fittings at an entered height above the level and shows
@@ -151,7 +151,7 @@ namespace SolvoRio.Views
             ScopedRevitTask = new RevitTask();
             ScopedRevitTask.Register<string, ObservableCollection<Family>>(new handler_10_get_families_in_doc());
             ScopedRevitTask.Register<Family, ObservableCollection<FamilySymbol>>(new handler_11_get_family_types_symbols_in_family());
-            ScopedRevitTask.Register<handler_12_1_parameter, FamilyInstance>(new handler_12_1_place_new_instance());
+            ScopedRevitTask.Register<handler_12_1_parameter, handler_12_1_result>(new handler_12_1_place_new_instance());
 
             // Both are async void and start without waiting. The symbol list reads SelectedFamily,
             // which the family list sets.
@@ -190,17 +190,18 @@ namespace SolvoRio.Views
                         for (int i = 0; AppMain.Proceed && i < AppMain.RepeatCount; i++)
                         {
 
-                            await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, FamilyInstance>(new handler_12_1_parameter()
+                            var result = await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, handler_12_1_result>(new handler_12_1_parameter()
                             {
                                 FamilySymbol = SelectedFamilySymbol,
                                 INSTANCE_FREE_HOST_OFFSET_PARAM = offset,
                                 ONLEVEL = ONLEVEL.ZERO
                             });
+                            if (result.handlerResult.Contains("esc")) AppMain.Proceed = false;
                         }
                     }
                     else
                     {
-                        await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, FamilyInstance>(new handler_12_1_parameter()
+                        await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, handler_12_1_result>(new handler_12_1_parameter()
                         {
                             FamilySymbol = SelectedFamilySymbol,
                             INSTANCE_FREE_HOST_OFFSET_PARAM = offset,

@@ -1,11 +1,11 @@
 using Autodesk.Revit.UI;
-using SolvoRio.ViewModels;
+using LightningProtection.ViewModels;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     /// <summary>
     /// Логика взаимодействия для View_ВставкаШины.xaml

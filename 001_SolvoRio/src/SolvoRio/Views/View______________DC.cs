@@ -7,12 +7,12 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Newtonsoft.Json;
-using SolvoRio.Handlers;
+using LightningProtection.Handlers;
 using RevitAsync;
 using RevitAsync.Interfaces;
 using RvtDynamyc = Autodesk.Revit.DB;
 
-namespace SolvoRio.Views;
+namespace LightningProtection.Views;
 /// <summary>
 /// Data context for the mast placement window. It holds the mast families and their types, the
 /// preview image path, the type's name and description texts, and the offset text above the level.
@@ -158,19 +158,20 @@ public class View_ВставкаМачты_DC : INotifyPropertyChanged
                     {
                         // Each placement is awaited before the next starts, and every repeat uses
                         // the same symbol and offset.
-                        await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, FamilyInstance>(new handler_12_1_parameter
+                        var result = await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, handler_12_1_result>(new handler_12_1_parameter
                         {
                             FamilySymbol = SelectedFamilySymbol,
                             INSTANCE_FREE_HOST_OFFSET_PARAM = offset,
                             ONLEVEL = ONLEVEL.MAX
                         });
+                        if (result.handlerResult.Contains("esc")) AppMain.Proceed = false;
 
                         i++;
                     }
                 }
                 else
                 {
-                    await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, FamilyInstance>(new handler_12_1_parameter
+                    await ScopedRevitTask.RaiseNew<handler_12_1_place_new_instance, handler_12_1_parameter, handler_12_1_result>(new handler_12_1_parameter
                     {
                         FamilySymbol = SelectedFamilySymbol,
                         INSTANCE_FREE_HOST_OFFSET_PARAM = offset,

@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json;
-using SolvoRio.Handlers;
+using LightningProtection.Handlers;
 using RevitAsync;
 using RevitAsync.Interfaces;
 using System;
@@ -15,7 +15,7 @@ using Binding = System.Windows.Data.Binding;
 using DataGrid = System.Windows.Controls.DataGrid;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     /// <summary>
     /// Data context for the grounding rod panel. Every model read or change goes through
@@ -160,8 +160,8 @@ namespace SolvoRio.Views
             _ScopedRevitTask = new RevitTask();
             _ScopedRevitTask.Register<string, ObservableCollection<Family>>(new handler_10_get_families_in_doc());
             _ScopedRevitTask.Register<Family, ObservableCollection<FamilySymbol>>(new handler_11_get_family_types_symbols_in_family());
-            _ScopedRevitTask.Register<handler_12_1_parameter, Autodesk.Revit.DB.FamilyInstance>(new handler_12_1_place_new_instance());
-            _ScopedRevitTask.Register<handler_13_1_parameter, string>(new handler_13_1_place_zazemliteli_on_ducts());
+            _ScopedRevitTask.Register<handler_12_1_parameter, handler_12_1_result>(new handler_12_1_place_new_instance());
+            _ScopedRevitTask.Register<handler_13_1_parameter, handler_13_1_result>(new handler_13_1_place_zazemliteli_on_ducts());
 
             SetItemsToFamilyComboBox();
             SetItemsToSymbolsCombobox();
@@ -345,16 +345,17 @@ namespace SolvoRio.Views
                                 }
                                 else
                                 {
-                                    // The result is not used. Each call is one placement pass with
-                                    // the same parameter object.
-                                    var StringResult = await _ScopedRevitTask.RaiseNew<handler_13_1_place_zazemliteli_on_ducts, handler_13_1_parameter, string>(parameter);
+                                    // Each call is one placement pass with the same parameter object;
+                                    // a cancel at the pick ends the loop.
+                                    var StringResult = await _ScopedRevitTask.RaiseNew<handler_13_1_place_zazemliteli_on_ducts, handler_13_1_parameter, handler_13_1_result>(parameter);
+                                    if (StringResult.handlerResult.Contains("esc")) AppMain.Proceed = false;
                                 }
                                 i++;
                             }
                         }
                         else
                         {
-                            var StringResult = await _ScopedRevitTask.RaiseNew<handler_13_1_place_zazemliteli_on_ducts, handler_13_1_parameter, string>(parameter);
+                            var StringResult = await _ScopedRevitTask.RaiseNew<handler_13_1_place_zazemliteli_on_ducts, handler_13_1_parameter, handler_13_1_result>(parameter);
                         }
                     }
                     catch (Exception ex)
@@ -402,7 +403,7 @@ namespace SolvoRio.Views
                                 else
                                 {
                                     var newElement = await _ScopedRevitTask.RaiseNew
-                                        <handler_12_1_place_new_instance, handler_12_1_parameter, Autodesk.Revit.DB.FamilyInstance>
+                                        <handler_12_1_place_new_instance, handler_12_1_parameter, handler_12_1_result>
                                         (
                                             new handler_12_1_parameter()
                                             {
@@ -410,6 +411,7 @@ namespace SolvoRio.Views
                                                 INSTANCE_FREE_HOST_OFFSET_PARAM = offset,
                                             }
                                         );
+                                    if (newElement.handlerResult.Contains("esc")) AppMain.Proceed = false;
                                 }
                                 i++;
                             }
@@ -417,7 +419,7 @@ namespace SolvoRio.Views
                         else
                         {
                             var newElement = await _ScopedRevitTask.RaiseNew
-                                        <handler_12_1_place_new_instance, handler_12_1_parameter, Autodesk.Revit.DB.FamilyInstance>
+                                        <handler_12_1_place_new_instance, handler_12_1_parameter, handler_12_1_result>
                                         (
                                             new handler_12_1_parameter()
                                             {

@@ -1,0 +1,66 @@
+// Stand-in for what Revit gives the add-in to place and move instances: the active view, Revit's main window,
+// shared parameters read by GUID and ElementTransformUtils.
+using System;
+using System.Collections.Generic;
+
+namespace Autodesk.Revit.DB
+{
+    public partial class Document
+    {
+        /// <summary>The view the user works in; the host sets it.</summary>
+        public View? ActiveView { get; set; }
+    }
+
+    public partial class Element
+    {
+        private readonly Dictionary<Guid, Parameter> sharedParameters = new Dictionary<Guid, Parameter>();
+
+        /// <summary>The project's shared parameters: here every element carries each of them, unset until it is set.</summary>
+        public Parameter get_Parameter(Guid guid)
+        {
+            if (!sharedParameters.TryGetValue(guid, out var parameter))
+                sharedParameters[guid] = parameter = new Parameter(this, guid.ToString());
+            return parameter;
+        }
+    }
+
+    public static partial class ElementTransformUtils
+    {
+        public static void MoveElement(Document document, ElementId elementId, XYZ translation) =>
+            Apply(document, elementId, new Transform { Origin = translation });
+
+        /// <summary>Turns the element by the angle (radians, counter-clockwise seen against the axis) about the axis line.</summary>
+        public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
+            Apply(document, elementId, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
+
+        private static void Apply(Document document, ElementId elementId, Transform motion)
+        {
+            document.CheckModifiable();
+            if (document.GetElement(elementId) is not Instance instance)
+                throw new ArgumentException("The element is not an instance in this document.");
+            var place = instance.Transform;
+            instance.Transform = new Transform
+            {
+                Origin = motion.OfPoint(place.Origin),
+                BasisX = motion.OfVector(place.BasisX),
+                BasisY = motion.OfVector(place.BasisY),
+                BasisZ = motion.OfVector(place.BasisZ)
+            };
+        }
+    }
+}
+
+namespace Autodesk.Revit.UI
+{
+    public partial class UIApplication
+    {
+        /// <summary>Revit's main window; the host sets it.</summary>
+        public IntPtr MainWindowHandle { get; set; }
+    }
+
+    public partial class UIDocument
+    {
+        /// <summary>Redraws the active view: the stand-in has nothing on screen to redraw.</summary>
+        public void RefreshActiveView() { }
+    }
+}
