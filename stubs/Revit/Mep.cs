@@ -222,6 +222,8 @@ namespace Autodesk.Revit.Creation
             if (!symbol.IsActive) throw new System.ArgumentException("The symbol is not active.");
             var instance = new FamilyInstance(symbol) { Transform = transform, Host = host };
             if (levelId != null) instance.LevelId = levelId;
+            // The instance carries the parameters its family gives its instances (added to the Family).
+            foreach (var parameter in symbol.Family.NamedParameters) instance.AddParameter(parameter.Definition.Name, parameter.GUID);
             return document.AddCreated(instance);
         }
     }

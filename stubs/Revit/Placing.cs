@@ -1,5 +1,5 @@
-// Stand-in for what Revit gives the add-in to place and move instances: the active view, Revit's main window,
-// shared parameters read by GUID and ElementTransformUtils.
+// Stand-in for what Revit gives the add-in to place and move instances: the active view, Revit's main window
+// and ElementTransformUtils.
 using System;
 using System.Collections.Generic;
 
@@ -13,15 +13,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Element
     {
-        private readonly Dictionary<Guid, Parameter> sharedParameters = new Dictionary<Guid, Parameter>();
-
-        /// <summary>The project's shared parameters: here every element carries each of them, unset until it is set.</summary>
-        public Parameter get_Parameter(Guid guid)
-        {
-            if (!sharedParameters.TryGetValue(guid, out var parameter))
-                sharedParameters[guid] = parameter = new Parameter(this, guid.ToString());
-            return parameter;
-        }
+        internal IReadOnlyList<Parameter> NamedParameters => namedParameters;
     }
 
     public static partial class ElementTransformUtils

@@ -1,0 +1,14 @@
+namespace LightningProtection
+{
+    /// <summary>
+    /// The shared parameters of the add-in's parameter file (FOP/ФОП.txt) that the code reads by GUID,
+    /// each named as in the file with '_' for the space.
+    /// </summary>
+    public static class FOP_
+    {
+        public static class Id_проводника
+        {
+            public static Guid Guid { get; } = new Guid("6fe58d68-4afc-4e3d-866e-6a69aaaa13cc");
+        }
+    }
+}
