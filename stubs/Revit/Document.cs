@@ -117,6 +117,14 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
+        /// <summary>A value the host works out from the element, as a curve's length; the user cannot set it.</summary>
+        internal void Derive(double derived)
+        {
+            value = derived;
+            StorageType = StorageType.Double;
+            IsReadOnly = true;
+        }
+
         public bool Set(string value) => Store(value, StorageType.String);
         public bool Set(double value) => Store(value, StorageType.Double);
         public bool Set(int value) => Store(value, StorageType.Integer);
@@ -147,6 +155,8 @@ namespace Autodesk.Revit.DB
         {
             if (!builtInParameters.TryGetValue(parameterId, out var parameter))
                 builtInParameters[parameterId] = parameter = new Parameter(this, parameterId.ToString());
+            if (parameterId == BuiltInParameter.CURVE_ELEM_LENGTH && Location is LocationCurve locationCurve)
+                parameter.Derive(locationCurve.Curve.Length);
             return parameter;
         }
 

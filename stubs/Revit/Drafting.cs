@@ -1,7 +1,6 @@
 // Stand-in for Revit's views and annotations (Autodesk.Revit.DB, .Creation, .UI): view family types, drafting views, the active view,
-// annotation symbols placed in a view, the parameters a family gives its instances, and the main window's handle.
+// and annotation symbols placed in a view.
 using System;
-using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
@@ -33,21 +32,10 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class Document
-    {
-        public View? ActiveView { get; internal set; }
-    }
-
     public partial class Element
     {
         /// <summary>The view a view-specific element (an annotation) stands in; the invalid id for a model element.</summary>
         public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
-    }
-
-    public partial class Family
-    {
-        /// <summary>The instance parameters the family defines: each instance of it carries them, unset.</summary>
-        public List<string> ParameterNames { get; } = new List<string>();
     }
 
     public partial class AnnotationSymbolType : FamilySymbol
@@ -74,6 +62,7 @@ namespace Autodesk.Revit.Creation
             var instance = symbol is AnnotationSymbolType annotation ? new AnnotationSymbol(annotation) : new FamilyInstance(symbol);
             instance.Transform = new Transform { Origin = origin };
             instance.OwnerViewId = specView.Id;
+            foreach (var parameter in symbol.Family.NamedParameters) instance.AddParameter(parameter.Definition.Name, parameter.GUID);
             return document.AddCreated(instance);
         }
     }
@@ -81,11 +70,6 @@ namespace Autodesk.Revit.Creation
 
 namespace Autodesk.Revit.UI
 {
-    public partial class UIApplication
-    {
-        public IntPtr MainWindowHandle { get; set; }
-    }
-
     public partial class UIDocument
     {
         /// <summary>The view shown; Revit refuses to switch it while a transaction is open.</summary>

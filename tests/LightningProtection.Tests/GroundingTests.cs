@@ -62,7 +62,7 @@ namespace LightningProtection.Tests
                                              AppMain.TA_КоэффициентыГоризонтальные, AppMain.TA_СопротивленияГрунтов, AppMain.TA_Табличка })
                 {
                     var family = doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_GenericAnnotation) });
-                    family.ParameterNames.AddRange(new[] { "p1", "Rз", "n", "t", "d", "lг", "rэкв" });
+                    foreach (var parameter in new[] { "p1", "Rз", "n", "t", "d", "lг", "rэкв" }) family.AddParameter(parameter);
                     table = doc.Add(new AnnotationSymbolType(family));
                 }
                 dc.Apply(true);

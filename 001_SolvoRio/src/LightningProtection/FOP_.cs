@@ -6,6 +6,11 @@ namespace LightningProtection
     /// </summary>
     public static class FOP_
     {
+        public static class Id_проводника
+        {
+            public static Guid Guid { get; } = new Guid("6fe58d68-4afc-4e3d-866e-6a69aaaa13cc");
+        }
+
         public static class Расчет_заземления
         {
             public static Guid Guid { get; } = new Guid("559c2898-eb6a-4279-ae24-355e8f12f5f1");

@@ -7,5 +7,6 @@ namespace Autodesk.Revit.DB.Structure { }
 namespace Autodesk.Revit.DB.Visual { }
 namespace LightningProtection.Classes { }
 namespace LightningProtection.Models { }
+namespace LightningProtection.ViewModels { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }
