@@ -171,6 +171,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Family : Element
     {
+        public bool IsEditable { get; set; } = true;
+
         public Category? FamilyCategory { get; set; }
         public ElementId FamilyCategoryId => FamilyCategory?.Id ?? ElementId.InvalidElementId;
 
@@ -251,6 +253,27 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetDefaultElementTypeId(ElementTypeGroup defaultTypeId) =>
             defaultTypes.TryGetValue(defaultTypeId, out var id) ? id : ElementId.InvalidElementId;
+    }
+
+    public abstract partial class ElementFilter
+    {
+        public abstract bool PassesFilter(Element element);
+    }
+
+    public partial class ElementClassFilter : ElementFilter
+    {
+        private readonly Type type;
+        public ElementClassFilter(Type type) { this.type = type; }
+        public override bool PassesFilter(Element element) => type.IsInstanceOfType(element);
+    }
+
+    public partial class Element
+    {
+        /// <summary>The elements that depend on this one and pass the filter: a family's types, a type's instances.</summary>
+        public IList<ElementId> GetDependentElements(ElementFilter filter) =>
+            (Document?.Elements ?? Enumerable.Empty<Element>())
+                .Where(e => e.TypeId == Id || (e as FamilySymbol)?.Family == this)
+                .Where(filter.PassesFilter).Select(e => e.Id).ToList();
     }
 
     public partial class FilteredElementCollector : IEnumerable<Element>

@@ -280,6 +280,15 @@ namespace Autodesk.Revit.UI.Selection
             return result;
         }
 
+        /// <summary>The elements the user encloses in a rectangle: the elements queued next.</summary>
+        public IList<Element> PickElementsByRectangle(string statusPrompt = "")
+        {
+            var result = new List<Element>();
+            while (Picks.Count > 0 && Picks.Peek() is Element element) result.Add((Element)Picks.Dequeue());
+            if (result.Count == 0) Next();
+            return result;
+        }
+
         public XYZ PickPoint(string statusPrompt = "") => Next() as XYZ ?? throw new Autodesk.Revit.Exceptions.OperationCanceledException();
 
         public void SetElementIds(ICollection<ElementId> elementIds) { selected = elementIds.ToList(); }

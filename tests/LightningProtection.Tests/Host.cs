@@ -31,6 +31,14 @@ namespace LightningProtection.Tests
             return session;
         }
 
+        /// <summary>Answers the questions the add-in asks through WPF's MessageBox (the shim's answer: "Yes", "No"...).</summary>
+        public static void Answer(string result)
+        {
+            var messageBox = Type.GetType("System.Windows.MessageBox, PresentationFramework", true)!;
+            var answer = Enum.Parse(Type.GetType("System.Windows.MessageBoxResult, PresentationFramework", true)!, result);
+            messageBox.GetProperty("Answer")!.SetValue(null, answer);
+        }
+
         /// <summary>Runs a change to the model inside a transaction, as the user's earlier work left it.</summary>
         public static void Change(Document document, Action change)
         {

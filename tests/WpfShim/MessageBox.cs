@@ -2,10 +2,16 @@
 // without it even where it shows none. The tests load it in place of PresentationFramework.
 namespace System.Windows
 {
-    public enum MessageBoxResult { None = 0, OK = 1 }
+    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
+    public enum MessageBoxImage { None = 0, Question = 32 }
 
     public static class MessageBox
     {
+        /// <summary>The user's answer to the questions asked, as a test sets it.</summary>
+        public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
+
         public static MessageBoxResult Show(string messageBoxText) => MessageBoxResult.OK;
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon) => Answer;
     }
 }
