@@ -11,7 +11,15 @@ namespace System.Windows
         /// <summary>The user's answer to the questions asked, as a test sets it.</summary>
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
-        public static MessageBoxResult Show(string messageBoxText) => MessageBoxResult.OK;
+        /// <summary>The text shown last, for a test to read.</summary>
+        public static string LastText { get; private set; }
+
+        public static MessageBoxResult Show(string messageBoxText)
+        {
+            LastText = messageBoxText;
+            return MessageBoxResult.OK;
+        }
+
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon) => Answer;
     }
 }
