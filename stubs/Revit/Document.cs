@@ -117,6 +117,14 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
+        /// <summary>A value the host works out from the element, as a curve's length; the user cannot set it.</summary>
+        internal void Derive(double derived)
+        {
+            value = derived;
+            StorageType = StorageType.Double;
+            IsReadOnly = true;
+        }
+
         public bool Set(string value) => Store(value, StorageType.String);
         public bool Set(double value) => Store(value, StorageType.Double);
         public bool Set(int value) => Store(value, StorageType.Integer);
@@ -147,6 +155,8 @@ namespace Autodesk.Revit.DB
         {
             if (!builtInParameters.TryGetValue(parameterId, out var parameter))
                 builtInParameters[parameterId] = parameter = new Parameter(this, parameterId.ToString());
+            if (parameterId == BuiltInParameter.CURVE_ELEM_LENGTH && Location is LocationCurve locationCurve)
+                parameter.Derive(locationCurve.Curve.Length);
             return parameter;
         }
 
@@ -171,6 +181,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Family : Element
     {
+        public bool IsEditable { get; set; } = true;
+
         public Category? FamilyCategory { get; set; }
         public ElementId FamilyCategoryId => FamilyCategory?.Id ?? ElementId.InvalidElementId;
 
@@ -252,6 +264,27 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetDefaultElementTypeId(ElementTypeGroup defaultTypeId) =>
             defaultTypes.TryGetValue(defaultTypeId, out var id) ? id : ElementId.InvalidElementId;
+    }
+
+    public abstract partial class ElementFilter
+    {
+        public abstract bool PassesFilter(Element element);
+    }
+
+    public partial class ElementClassFilter : ElementFilter
+    {
+        private readonly Type type;
+        public ElementClassFilter(Type type) { this.type = type; }
+        public override bool PassesFilter(Element element) => type.IsInstanceOfType(element);
+    }
+
+    public partial class Element
+    {
+        /// <summary>The elements that depend on this one and pass the filter: a family's types, a type's instances.</summary>
+        public IList<ElementId> GetDependentElements(ElementFilter filter) =>
+            (Document?.Elements ?? Enumerable.Empty<Element>())
+                .Where(e => e.TypeId == Id || (e as FamilySymbol)?.Family == this)
+                .Where(filter.PassesFilter).Select(e => e.Id).ToList();
     }
 
     public partial class FilteredElementCollector : IEnumerable<Element>

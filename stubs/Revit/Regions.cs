@@ -1,5 +1,5 @@
 // Stand-in for filled regions and the views they are drawn in (Autodesk.Revit.DB): plan and section views with their crop
-// shape, a region's boundaries, box and face, and ElementTransformUtils moving and turning elements.
+// shape, a region's boundaries, box and face.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,11 +17,6 @@ namespace Autodesk.Revit.DB
         public IList<CurveLoop> CropShape { get; set; } = new List<CurveLoop>();
 
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
-    }
-
-    public partial class Document
-    {
-        public View? ActiveView { get; internal set; }
     }
 
     public partial class ViewCropRegionShapeManager
@@ -148,58 +143,5 @@ namespace Autodesk.Revit.DB
             Line line => Line.CreateBound(motion.OfPoint(line.GetEndPoint(0)), motion.OfPoint(line.GetEndPoint(1))),
             _ => Arc.Create(motion.OfPoint(GetEndPoint(0)), motion.OfPoint(GetEndPoint(1)), motion.OfPoint(Evaluate(0.5, true)))
         };
-    }
-
-    public static partial class ElementTransformUtils
-    {
-        public static void MoveElement(Document document, ElementId elementId, XYZ translation) =>
-            Apply(document, elementId, new Transform { Origin = translation });
-
-        /// <summary>Turns the element by the angle (radians, counter-clockwise seen against the axis) about the axis line.</summary>
-        public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
-            Apply(document, elementId, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
-
-        private static void Apply(Document document, ElementId elementId, Transform motion)
-        {
-            document.CheckModifiable();
-            switch (document.GetElement(elementId))
-            {
-                case Instance instance:
-                    var place = instance.Transform;
-                    instance.Transform = new Transform
-                    {
-                        Origin = motion.OfPoint(place.Origin),
-                        BasisX = motion.OfVector(place.BasisX),
-                        BasisY = motion.OfVector(place.BasisY),
-                        BasisZ = motion.OfVector(place.BasisZ)
-                    };
-                    break;
-                case FilledRegion region:
-                    region.Move(motion);
-                    break;
-                case Element { Location: LocationCurve location }:
-                    location.Curve = location.Curve.Transformed(motion);
-                    break;
-                default:
-                    throw new ArgumentException("The element cannot be moved.");
-            }
-        }
-    }
-}
-
-namespace Autodesk.Revit.UI
-{
-    public partial class UIDocument
-    {
-        /// <summary>The view shown; Revit refuses to switch it while a transaction is open.</summary>
-        public Autodesk.Revit.DB.View? ActiveView
-        {
-            get => Document.ActiveView;
-            set
-            {
-                if (Document.IsModifiable) throw new InvalidOperationException("The active view cannot change while a transaction is open.");
-                Document.ActiveView = value;
-            }
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace LightningProtection
         /// <summary>"PlaneFrame": the conductor's drawing plane as JSON (Models.PlaneFrame).</summary>
         public static Descriptor PlaneFrame { get; } = new Descriptor(new Guid("8e1f5c7a-2b9d-4c63-a0f4-71d5e6b3c942"));
 
-        /// <summary>"Расчет заземления": the grounding calculation kept on its sheet.</summary>
+        /// <summary>"Расчет заземления": 1 on a conductor counts it in the grounding calculation.</summary>
         public static Descriptor Расчет_заземления { get; } = new Descriptor(new Guid("559c2898-eb6a-4279-ae24-355e8f12f5f1"));
 
         /// <summary>A shared parameter of the file, known by its Guid.</summary>
