@@ -3,6 +3,19 @@ namespace Autodesk.Revit.DB.Architecture { }
 namespace Autodesk.Revit.DB.Electrical { }
 namespace Autodesk.Revit.DB.ExtensibleStorage { }
 namespace Autodesk.Revit.DB.Structure { }
+namespace Autodesk.Revit.UI.Selection.Event { }
+namespace LightningProtection.Class { }
 namespace LightningProtection.Classes { }
+namespace LightningProtection.Model { }
+namespace LightningProtection.RevitCommands { }
+namespace LightningProtection.ViewModels { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }
+namespace RevitAsync.Extensions { }
+namespace RevitAsync.Revit.Selection.Enums { }
+
+namespace LightningProtection
+{
+    /// <summary>Named by a `using static` line; nothing of it is used.</summary>
+    public static class InstanceExtensions { }
+}

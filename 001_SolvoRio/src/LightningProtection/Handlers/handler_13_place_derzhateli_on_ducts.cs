@@ -541,7 +541,7 @@ selected.Add(selectedElementReference);
 
                                         // The conductor's id is written into each holder so it
                                         // stays linked to its conductor.
-                                        var result = familyInstance?.get_Parameter(FOP_.Id_проводника.Guid)?.Set(conductor.Id.GetValue());
+                                        var result = familyInstance?.get_Parameter(FOP_.Id_проводника.Guid)?.Set((int)conductor.Id.GetValue());
                                         if(familyInstance != null) output.FamilyInstances.Add(familyInstance);
                                     }
                                 }
@@ -576,7 +576,7 @@ selected.Add(selectedElementReference);
                                                 -conductor.ReferenceLevel?.Elevation ?? 0));
 
 
-                                        var result = familyInstance?.get_Parameter(FOP_.Id_проводника.Guid)?.Set(conductor.Id.GetValue());
+                                        var result = familyInstance?.get_Parameter(FOP_.Id_проводника.Guid)?.Set((int)conductor.Id.GetValue());
                                         if (familyInstance != null) output.FamilyInstances.Add(familyInstance);
                                     }
                                 }

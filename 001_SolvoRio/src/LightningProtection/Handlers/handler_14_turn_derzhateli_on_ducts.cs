@@ -47,7 +47,7 @@ namespace LightningProtection.Handlers
 
             Selection sel = uidoc.Selection;
             ElementOfBICFilter Conductor = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_DuctCurves });
-            ElementOfBICFilter Holder = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_MechanicalEquipment });
+            ElementOfBICFilter Holder = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_SecurityDevices });
             try
             {
                 // ByOne picks a holder directly; otherwise a conductor is picked and its holders
@@ -181,14 +181,14 @@ namespace LightningProtection.Handlers
                         return ex;
                     }
 
-                    // Every mechanical equipment instance in the model is treated as a candidate
+                    // Every security-device instance in the model is treated as a candidate
                     // holder.
                     var dos = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance));
                     // An element with no category would make this filter throw, and the outer
                     // catch would then log it and end the run.
-                    var docElements = dos?.Cast<FamilyInstance>().Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.SOLVITIX_MechanicalEquipment).ToList();
+                    var docElements = dos?.Cast<FamilyInstance>().Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.SOLVITIX_SecurityDevices).ToList();
 
-                    // With no mechanical equipment in the model there is nothing to rotate, and
+                    // With no security devices in the model there is nothing to rotate, and
                     // the method returns before any transaction.
                     if (docElements == null) return ex;
                     if (docElements.Count == 0) return ex;

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using static LightningProtection.Services.CommonLibrary;
+using static LightningProtection.CommonLibrary;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI.Selection;
@@ -51,7 +51,7 @@ namespace LightningProtection.Handlers
             IList<Reference> lstRefs = null;
             try
             {
-                IList<BuiltInCategory> parameter_element_categories = new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_DuctCurves };
+                List<BuiltInCategory> parameter_element_categories = new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_DuctCurves };
                 ISelectionFilter parameter_element_class_filter = new ElementOfBICFilter(parameter_element_categories);
                 // Only duct elements can be picked. Esc adds "esc" to the log and leaves lstRefs
                 // null, so the method returns further down without changing the model.
@@ -385,7 +385,7 @@ namespace LightningProtection.Handlers
                                                 if (Math.Abs(angleCurve) > 0.0001) ElementTransformUtils.RotateElement(doc, instance.Id, Line.CreateUnbound(point2, axis_curve_element), angleCurve);
                                                 // The compensator stores the id of the run it was
                                                 // placed on.
-                                                bool? c = instance.get_Parameter(FOP_.Id_проводника.Guid)?.Set(su.Id.GetValue());
+                                                bool? c = instance.get_Parameter(FOP_.Id_проводника.Guid)?.Set((int)su.Id.GetValue());
                                                 created_fittings.Add(instance);
                                             }
                                             t.Commit();

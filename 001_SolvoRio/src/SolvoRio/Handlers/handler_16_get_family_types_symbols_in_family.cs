@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using RevitAsync.ExternalEvents;
 
-namespace SolvoRio.Handlers
+namespace LightningProtection.Handlers
 {
     /// <summary>
     /// Returns the duct-fitting types of one family, sorted by name, plus the spacing and axis

@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using Newtonsoft.Json;
-using SolvoRio.Model;
-using SolvoRio.RevitCommands;
+using LightningProtection.Model;
+using LightningProtection.RevitCommands;
 using RevitAsync;
 using RevitAsync.Interfaces;
 using RevitAsync.Revit.Selection.Enums;
@@ -21,7 +21,7 @@ using Application = Autodesk.Revit.ApplicationServices.Application;
 using Binding = System.Windows.Data.Binding;
 using DataGrid = System.Windows.Controls.DataGrid;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     /// <summary>
     /// Логика взаимодействия для View_ВставкаКомпенсатора.xaml
