@@ -59,6 +59,7 @@ namespace Autodesk.Revit.DB
     {
         public ElementId(long id) { Value = id; }
         public long Value { get; }
+        public int IntegerValue => (int)Value;
         public static ElementId InvalidElementId { get; } = new ElementId(-1);
 
         public bool Equals(ElementId? other) => other is not null && other.Value == Value;

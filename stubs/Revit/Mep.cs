@@ -217,7 +217,7 @@ namespace Autodesk.Revit.Creation
             return Place(symbol, new Transform { Origin = location, BasisX = x, BasisY = y, BasisZ = x.CrossProduct(y) }, host?.LevelId, host);
         }
 
-        private FamilyInstance Place(FamilySymbol symbol, Transform transform, ElementId? levelId, Element? host)
+        private protected FamilyInstance Place(FamilySymbol symbol, Transform transform, ElementId? levelId, Element? host)
         {
             if (!symbol.IsActive) throw new System.ArgumentException("The symbol is not active.");
             var instance = new FamilyInstance(symbol) { Transform = transform, Host = host };

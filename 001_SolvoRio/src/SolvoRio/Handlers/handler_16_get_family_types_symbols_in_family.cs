@@ -90,7 +90,7 @@ namespace LightningProtection.Handlers
             {
                 // EditFamily opens the family document so its connector elements can be read. This
                 // must run outside an open transaction.
-                var connectors = new FilteredElementCollector(doc.EditFamily(family)).OfCategory(BuiltInCategory.SOLVITIX_ConnectorElem).Cast<ConnectorElement>().ToList();
+                var connectors = new FilteredElementCollector(doc.EditFamily(family)).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToList();
 
                 // The 400 mm default stays in place unless the family has exactly two connectors.
                 double distanceBtwConnecors = 400.MMIntoFeet(); ;

@@ -1,0 +1,111 @@
+// Stand-in for the family documents Revit opens for editing (with the connector elements the family defines),
+// reference planes and the instances hosted on them, elbow fittings between two duct ends, and deleting elements.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.Mechanical;
+
+namespace Autodesk.Revit.DB
+{
+    /// <summary>A connector as the family document defines it: its frame in the family's coordinates.</summary>
+    public partial class ConnectorElement : Element
+    {
+        internal ConnectorElement(Transform frame) { CoordinateSystem = frame; }
+        public Transform CoordinateSystem { get; }
+        public XYZ Origin => CoordinateSystem.Origin;
+        public XYZ Direction => CoordinateSystem.BasisZ;
+    }
+
+    public partial class ReferencePlane : Element
+    {
+        public XYZ BubbleEnd { get; internal set; } = XYZ.Zero;
+        public XYZ FreeEnd { get; internal set; } = XYZ.BasisX;
+        public XYZ Normal { get; internal set; } = XYZ.BasisZ;
+        public Plane GetPlane() => Plane.CreateByNormalAndOrigin(Normal, BubbleEnd);
+        public Reference GetReference() => new Reference(this);
+    }
+
+    public partial class MEPCurveType
+    {
+        /// <summary>The elbow the type's routing preferences join two of its curves with; the caller sets it up.</summary>
+        public FamilySymbol? Elbow { get; set; }
+    }
+
+    public partial class Document
+    {
+        /// <summary>Opens the family for editing: a family document holding a connector element for each connector the family defines.</summary>
+        public Document EditFamily(Family family)
+        {
+            if (IsModifiable) throw new InvalidOperationException("A family cannot be edited while a transaction is open.");
+            var familyDocument = new Document(family.Name);
+            foreach (var frame in family.ConnectorFrames)
+                familyDocument.Add(new ConnectorElement(frame) { Category = Category.GetCategory(familyDocument, BuiltInCategory.SOLVITIX_Connector) });
+            return familyDocument;
+        }
+
+        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
+        {
+            if (elementIds.Any(id => GetElement(id) == null)) throw new ArgumentException("An element does not exist in the document.");
+            return elementIds.SelectMany(id => Delete(id)).ToList();
+        }
+    }
+}
+
+namespace Autodesk.Revit.Creation
+{
+    using Autodesk.Revit.DB;
+
+    public partial class ItemFactoryBase
+    {
+        /// <summary>A reference plane through the bubble end and the free end that holds the third point too.</summary>
+        public ReferencePlane NewReferencePlane2(XYZ bubbleEnd, XYZ freeEnd, XYZ thirdPnt, View pView) =>
+            document.AddCreated(new ReferencePlane { BubbleEnd = bubbleEnd, FreeEnd = freeEnd, Normal = Plane.CreateByThreePoints(bubbleEnd, freeEnd, thirdPnt).Normal });
+
+        /// <summary>Places an instance on the reference plane the reference names, at the point, its X axis along the direction in that plane.</summary>
+        public FamilyInstance NewFamilyInstance(Reference reference, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
+        {
+            var host = document.GetElement(reference.ElementId) as ReferencePlane ?? throw new ArgumentException("The reference is not to a reference plane.");
+            var z = host.Normal;
+            var x = (referenceDirection - z * referenceDirection.DotProduct(z)).Normalize();
+            return Place(symbol, new Transform { Origin = location, BasisX = x, BasisY = z.CrossProduct(x), BasisZ = z }, null, host);
+        }
+    }
+
+    public partial class Document
+    {
+        /// <summary>
+        /// Joins two duct ends with the elbow of the first duct's type: set where the ends' axes meet, turned so
+        /// that its two connectors face the ends, and connected to them.
+        /// </summary>
+        public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2)
+        {
+            var elbow = (connector1.Owner as Duct)?.DuctType?.Elbow ?? throw new InvalidOperationException("The duct type has no elbow.");
+            if (elbow.Family.ConnectorFrames.Count != 2) throw new InvalidOperationException("The elbow has not two connectors.");
+            if (!elbow.IsActive) elbow.Activate();
+            Transform Frame(XYZ u, XYZ v)
+            {
+                var w = u.CrossProduct(v).Normalize();
+                return new Transform { BasisX = u.Normalize(), BasisY = w.CrossProduct(u.Normalize()), BasisZ = w };
+            }
+            var from = Frame(elbow.Family.ConnectorFrames[0].BasisZ, elbow.Family.ConnectorFrames[1].BasisZ);
+            var to = Frame(-connector1.CoordinateSystem.BasisZ, -connector2.CoordinateSystem.BasisZ);
+            XYZ Turn(XYZ e) => to.OfVector(new XYZ(from.BasisX.DotProduct(e), from.BasisY.DotProduct(e), from.BasisZ.DotProduct(e)));
+            var instance = Place(elbow, new Transform { Origin = Corner(connector1, connector2), BasisX = Turn(XYZ.BasisX), BasisY = Turn(XYZ.BasisY), BasisZ = Turn(XYZ.BasisZ) },
+                connector1.Owner.LevelId, null);
+            var ends = instance.MEPModel.ConnectorManager!.Connectors.Cast<Connector>().ToList();
+            ends[0].ConnectTo(connector1);
+            ends[1].ConnectTo(connector2);
+            return instance;
+        }
+
+        /// <summary>The point midway between the nearest points of the two connectors' axes.</summary>
+        private static XYZ Corner(Connector connector1, Connector connector2)
+        {
+            XYZ p = connector1.Origin, q = connector2.Origin, d = connector1.CoordinateSystem.BasisZ, e = connector2.CoordinateSystem.BasisZ, r = p - q;
+            double b = d.DotProduct(e), denominator = 1 - b * b;
+            if (denominator < 1e-9) return (p + q) / 2;
+            double s = (b * e.DotProduct(r) - d.DotProduct(r)) / denominator, t = (e.DotProduct(r) - b * d.DotProduct(r)) / denominator;
+            return (p + d * s + q + e * t) / 2;
+        }
+    }
+}
