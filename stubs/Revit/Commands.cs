@@ -32,11 +32,6 @@ namespace Autodesk.Revit.DB.Events
 
 namespace Autodesk.Revit.DB
 {
-    public partial class ElementId
-    {
-        public int IntegerValue => (int)Value;
-    }
-
     public partial class Document
     {
         /// <summary>The session's application; set when the document is opened in it.</summary>

@@ -1,11 +1,31 @@
-// Stand-in for duct fittings (Autodesk.Revit.DB, .Creation): a duct type's routing preferences and the elbows, tees and crosses
-// that join ducts' connectors with the parts those preferences name.
+// Stand-in for the family documents Revit opens for editing (with the connector elements the family defines),
+// reference planes and the instances hosted on them, a duct type's routing preferences and the elbows, tees and
+// crosses that join ducts' connectors with the parts those preferences name, and deleting elements.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Revit.DB.Mechanical;
 
 namespace Autodesk.Revit.DB
 {
+    /// <summary>A connector as the family document defines it: its frame in the family's coordinates.</summary>
+    public partial class ConnectorElement : Element
+    {
+        internal ConnectorElement(Transform frame) { CoordinateSystem = frame; }
+        public Transform CoordinateSystem { get; }
+        public XYZ Origin => CoordinateSystem.Origin;
+        public XYZ Direction => CoordinateSystem.BasisZ;
+    }
+
+    public partial class ReferencePlane : Element
+    {
+        public XYZ BubbleEnd { get; internal set; } = XYZ.Zero;
+        public XYZ FreeEnd { get; internal set; } = XYZ.BasisX;
+        public XYZ Normal { get; internal set; } = XYZ.BasisZ;
+        public Plane GetPlane() => Plane.CreateByNormalAndOrigin(Normal, BubbleEnd);
+        public Reference GetReference() => new Reference(this);
+    }
+
     public enum RoutingPreferenceRuleGroupType
     {
         Undefined = -1, Segments = 0, Elbows = 1, Junctions = 2, Crosses = 3, Transitions = 4, Unions = 5, MechanicalJoints = 6,
@@ -41,7 +61,21 @@ namespace Autodesk.Revit.DB
 
     public partial class Document
     {
-        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds) => elementIds.SelectMany(Delete).ToList();
+        /// <summary>Opens the family for editing: a family document holding a connector element for each connector the family defines.</summary>
+        public Document EditFamily(Family family)
+        {
+            if (IsModifiable) throw new InvalidOperationException("A family cannot be edited while a transaction is open.");
+            var familyDocument = new Document(family.Name);
+            foreach (var frame in family.ConnectorFrames)
+                familyDocument.Add(new ConnectorElement(frame) { Category = Category.GetCategory(familyDocument, BuiltInCategory.SOLVITIX_Connector) });
+            return familyDocument;
+        }
+
+        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
+        {
+            if (elementIds.Any(id => GetElement(id) == null)) throw new ArgumentException("An element does not exist in the document.");
+            return elementIds.SelectMany(id => Delete(id)).ToList();
+        }
     }
 }
 
@@ -57,12 +91,49 @@ namespace Autodesk.Revit.DB.Mechanical
 namespace Autodesk.Revit.Creation
 {
     using Autodesk.Revit.DB;
-    using Autodesk.Revit.DB.Mechanical;
+
+    public partial class ItemFactoryBase
+    {
+        /// <summary>A reference plane through the bubble end and the free end that holds the third point too.</summary>
+        public ReferencePlane NewReferencePlane2(XYZ bubbleEnd, XYZ freeEnd, XYZ thirdPnt, View pView) =>
+            document.AddCreated(new ReferencePlane { BubbleEnd = bubbleEnd, FreeEnd = freeEnd, Normal = Plane.CreateByThreePoints(bubbleEnd, freeEnd, thirdPnt).Normal });
+
+        /// <summary>Places an instance on the reference plane the reference names, at the point, its X axis along the direction in that plane.</summary>
+        public FamilyInstance NewFamilyInstance(Reference reference, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
+        {
+            var host = document.GetElement(reference.ElementId) as ReferencePlane ?? throw new ArgumentException("The reference is not to a reference plane.");
+            var z = host.Normal;
+            var x = (referenceDirection - z * referenceDirection.DotProduct(z)).Normalize();
+            return Place(symbol, new Transform { Origin = location, BasisX = x, BasisY = z.CrossProduct(x), BasisZ = z }, null, host);
+        }
+    }
 
     public partial class Document
     {
-        public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2) =>
-            NewFitting(RoutingPreferenceRuleGroupType.Elbows, connector1, connector2);
+        /// <summary>
+        /// Joins two duct ends with the elbow of the first duct's type: set where the ends' axes meet, turned so
+        /// that its two connectors face the ends, and connected to them.
+        /// </summary>
+        public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2)
+        {
+            var elbow = Preferred(RoutingPreferenceRuleGroupType.Elbows, connector1) ?? throw new InvalidOperationException("The duct type has no elbow.");
+            if (elbow.Family.ConnectorFrames.Count != 2) throw new InvalidOperationException("The elbow has not two connectors.");
+            if (!elbow.IsActive) elbow.Activate();
+            Transform Frame(XYZ u, XYZ v)
+            {
+                var w = u.CrossProduct(v).Normalize();
+                return new Transform { BasisX = u.Normalize(), BasisY = w.CrossProduct(u.Normalize()), BasisZ = w };
+            }
+            var from = Frame(elbow.Family.ConnectorFrames[0].BasisZ, elbow.Family.ConnectorFrames[1].BasisZ);
+            var to = Frame(-connector1.CoordinateSystem.BasisZ, -connector2.CoordinateSystem.BasisZ);
+            XYZ Turn(XYZ e) => to.OfVector(new XYZ(from.BasisX.DotProduct(e), from.BasisY.DotProduct(e), from.BasisZ.DotProduct(e)));
+            var instance = Place(elbow, new Transform { Origin = Corner(connector1, connector2), BasisX = Turn(XYZ.BasisX), BasisY = Turn(XYZ.BasisY), BasisZ = Turn(XYZ.BasisZ) },
+                connector1.Owner.LevelId, null);
+            var ends = instance.MEPModel.ConnectorManager!.Connectors.Cast<Connector>().ToList();
+            ends[0].ConnectTo(connector1);
+            ends[1].ConnectTo(connector2);
+            return instance;
+        }
 
         public FamilyInstance NewTeeFitting(Connector connector1, Connector connector2, Connector connector3) =>
             NewFitting(RoutingPreferenceRuleGroupType.Junctions, connector1, connector2, connector3);
@@ -78,14 +149,30 @@ namespace Autodesk.Revit.Creation
         {
             document.CheckModifiable();
             if (connectors.Any(c => c.IsConnected)) throw new InvalidOperationException("A connector is already connected.");
-            var preferences = ((connectors[0].Owner as Duct)?.DuctType ?? throw new InvalidOperationException("The connector is not a duct's.")).RoutingPreferenceManager;
-            var symbol = preferences.GetNumberOfRules(group) == 0 ? null : document.GetElement(preferences.GetRule(group, 0).MEPPartId) as FamilySymbol;
+            var symbol = Preferred(group, connectors[0]);
             if (symbol == null || symbol.Family.ConnectorFrames.Count < connectors.Length)
                 throw new InvalidOperationException("No fitting in the routing preferences fits the connection.");
             var fitting = document.AddCreated(new FamilyInstance(symbol) { Transform = new Transform { Origin = connectors[0].Origin }, LevelId = connectors[0].Owner.LevelId });
             var own = fitting.MEPModel.ConnectorManager!.Connectors.Cast<Connector>().ToList();
             for (int i = 0; i < connectors.Length; i++) connectors[i].ConnectTo(own[i]);
             return fitting;
+        }
+
+        /// <summary>The first part the routing preferences of the connector's duct type name for the group.</summary>
+        private FamilySymbol? Preferred(RoutingPreferenceRuleGroupType group, Connector connector)
+        {
+            var preferences = (connector.Owner as Duct)?.DuctType?.RoutingPreferenceManager;
+            return preferences == null || preferences.GetNumberOfRules(group) == 0 ? null : document.GetElement(preferences.GetRule(group, 0).MEPPartId) as FamilySymbol;
+        }
+
+        /// <summary>The point midway between the nearest points of the two connectors' axes.</summary>
+        private static XYZ Corner(Connector connector1, Connector connector2)
+        {
+            XYZ p = connector1.Origin, q = connector2.Origin, d = connector1.CoordinateSystem.BasisZ, e = connector2.CoordinateSystem.BasisZ, r = p - q;
+            double b = d.DotProduct(e), denominator = 1 - b * b;
+            if (denominator < 1e-9) return (p + q) / 2;
+            double s = (b * e.DotProduct(r) - d.DotProduct(r)) / denominator, t = (e.DotProduct(r) - b * d.DotProduct(r)) / denominator;
+            return (p + d * s + q + e * t) / 2;
         }
     }
 }

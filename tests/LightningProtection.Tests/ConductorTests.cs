@@ -22,7 +22,7 @@ namespace LightningProtection.Tests
                 .Select(fitting =>
                 {
                     var family = doc.Add(new Family { Name = fitting.Item1.ToString() });
-                    family.ConnectorFrames.AddRange(Enumerable.Repeat(Transform.Identity, fitting.Item2));
+                    family.ConnectorFrames.AddRange(new[] { XYZ.BasisX, XYZ.BasisY, -XYZ.BasisX, -XYZ.BasisY }.Take(fitting.Item2).Select(end => new Transform { BasisZ = end }));
                     return (fitting.Item1, symbol: doc.Add(new FamilySymbol(family)));
                 }).ToList();
             Host.Change(doc, () =>
