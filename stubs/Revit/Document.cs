@@ -216,6 +216,7 @@ namespace Autodesk.Revit.DB
         public Document(string title = "Project1") { Title = title; }
 
         public string Title { get; set; }
+        public string PathName { get; set; } = "";
         public bool IsReadOnly { get; set; }
         public bool IsModifiable => OpenTransaction != null;
         internal Transaction? OpenTransaction { get; set; }

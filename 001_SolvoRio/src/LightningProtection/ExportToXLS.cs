@@ -10,18 +10,6 @@ public static class ExportToXLS
     public static void SaveExcel(string folder, string specTitle, List<string> columnTitles, List<List<string>> data,
         List<double> widths)
     {
-        try
-        {
-            // Older EPPlus versions need the license context set before any package is created;
-            // newer ones throw here, which is only logged.
-            ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
-        }
-        catch (Exception e)
-        {
-            AppMain.LoggerShow(e.ToString());
-        }
-
-
         // Newer EPPlus exposes a nested License class; it is called through reflection so the code
         // builds against either API.
         Type licenseContextType = typeof(ExcelPackage).GetNestedType("License", BindingFlags.Public | BindingFlags.Static);
@@ -41,7 +29,7 @@ public static class ExportToXLS
         PropertyInfo licenseProp = typeof(ExcelPackage).GetProperty("LicenseContext", BindingFlags.Public | BindingFlags.Static);
         if (licenseProp != null)
         {
-            licenseProp.SetValue(null, LicenseContext.NonCommercial);
+            licenseProp.SetValue(null, Enum.Parse(licenseProp.PropertyType, "NonCommercial"));
         }
 
 
@@ -246,13 +234,12 @@ public static class ExportToXLS
 
             // specTitle is used as the file name unchanged, so it must be valid in a path.
             string fileName = Path.Combine(folder, specTitle + ".xlsx");
-            package.SaveAs(fileName);
+            package.SaveAs(new FileInfo(fileName));
         }
     }
 
     public static void SaveExcel(string fileName, List<List<string>> data, List<double> widths)
     {
-        ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
         using (ExcelPackage package = new())
         {
             ExcelWorksheet firstWorksheet =
@@ -283,7 +270,7 @@ public static class ExportToXLS
                 col++;
             }
 
-            package.SaveAs(fileName);
+            package.SaveAs(new FileInfo(fileName));
         }
     }
 }

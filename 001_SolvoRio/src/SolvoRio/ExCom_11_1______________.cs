@@ -5,7 +5,7 @@ using Autodesk.Revit.DB.Mechanical;
 using System.Collections.Generic;
 using System;
 
-namespace SolvoRio
+namespace LightningProtection
 {
     [Transaction( TransactionMode. Manual )]
     [Regeneration( RegenerationOption. Manual )]

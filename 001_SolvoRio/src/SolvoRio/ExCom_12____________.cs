@@ -2,7 +2,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-namespace SolvoRio
+namespace LightningProtection
 {
     [Transaction( TransactionMode. Manual )]
     [Regeneration( RegenerationOption. Manual )]
