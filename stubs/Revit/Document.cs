@@ -242,6 +242,8 @@ namespace Autodesk.Revit.DB
             return new List<ElementId> { elementId };
         }
 
+        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds) => elementIds.SelectMany(Delete).ToList();
+
         public void SetDefaultElementTypeId(ElementTypeGroup defaultTypeId, ElementId typeId)
         {
             CheckModifiable();
@@ -326,8 +328,9 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document) : this(document, "") { }
         public TransactionGroup(Document document, string name) { Name = name; }
 
-        public string Name { get; }
+        public string Name { get; private set; }
         public TransactionStatus Start() => status = TransactionStatus.Started;
+        public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Assimilate() => status = TransactionStatus.Committed;
         public TransactionStatus Commit() => status = TransactionStatus.Committed;
         public TransactionStatus RollBack() => status = TransactionStatus.RolledBack;

@@ -266,15 +266,7 @@ namespace Autodesk.Revit.DB
             var crossings = new List<double>();
             foreach (XYZ[] t in Triangles)
             {
-                XYZ e1 = t[1] - t[0], e2 = t[2] - t[0], p = line.Direction.CrossProduct(e2);
-                double det = e1.DotProduct(p);
-                if (Math.Abs(det) < 1e-12) continue;
-                XYZ s = origin - t[0];
-                double u = s.DotProduct(p) / det;
-                XYZ q = s.CrossProduct(e1);
-                double v = line.Direction.DotProduct(q) / det;
-                if (u < -1e-9 || v < -1e-9 || u + v > 1 + 1e-9) continue;
-                double at = e2.DotProduct(q) / det;
+                if (Crossing(origin, line.Direction, t) is not double at) continue;
                 if (!crossings.Any(c => Math.Abs(c - at) < 1e-7)) crossings.Add(at);
             }
             crossings.Sort();
@@ -292,6 +284,20 @@ namespace Autodesk.Revit.DB
                     segments.Add(Line.CreateBound(origin + line.Direction * from, origin + line.Direction * to));
             }
             return new SolidCurveIntersection(segments);
+        }
+
+        /// <summary>Where the line through origin along the unit direction meets the triangle, as the distance from origin.</summary>
+        internal static double? Crossing(XYZ origin, XYZ direction, XYZ[] t)
+        {
+            XYZ e1 = t[1] - t[0], e2 = t[2] - t[0], p = direction.CrossProduct(e2);
+            double det = e1.DotProduct(p);
+            if (Math.Abs(det) < 1e-12) return null;
+            XYZ s = origin - t[0];
+            double u = s.DotProduct(p) / det;
+            XYZ q = s.CrossProduct(e1);
+            double v = direction.DotProduct(q) / det;
+            if (u < -1e-9 || v < -1e-9 || u + v > 1 + 1e-9) return null;
+            return e2.DotProduct(q) / det;
         }
     }
 }
@@ -321,7 +327,10 @@ namespace Autodesk.Revit.DB
     {
         private const double Tolerance = 1e-6;
 
-        /// <summary>The points where the curves cross: Overlap with the points, or Disjoint. Collinear overlapping lines give Overlap without points.</summary>
+        /// <summary>
+        /// The points where the curves cross: Overlap with the points, or Disjoint. Of collinear lines, one lying within
+        /// the other is Subset (this within the other), Superset or Equal; lines that share a part give Overlap with its ends.
+        /// </summary>
         public SetComparisonResult Intersect(Curve curve, out IntersectionResultArray? resultArray)
         {
             resultArray = null;
@@ -334,7 +343,12 @@ namespace Autodesk.Revit.DB
                 {
                     if (w.CrossProduct(a.Direction).GetLength() > Tolerance) return SetComparisonResult.Disjoint;
                     var ends = b.IsBound ? new[] { w.DotProduct(a.Direction), (b.GetEndPoint(1) - a.Origin).DotProduct(a.Direction) } : new[] { double.NegativeInfinity, double.PositiveInfinity };
-                    return ends.Max() < -Tolerance || ends.Min() > a.Length + Tolerance ? SetComparisonResult.Disjoint : SetComparisonResult.Overlap;
+                    double from = ends.Min(), to = ends.Max();
+                    if (to < -Tolerance || from > a.Length + Tolerance) return SetComparisonResult.Disjoint;
+                    bool bHoldsA = from < Tolerance && to > a.Length - Tolerance, aHoldsB = from > -Tolerance && to < a.Length + Tolerance;
+                    if (bHoldsA || aHoldsB) return bHoldsA && aHoldsB ? SetComparisonResult.Equal : bHoldsA ? SetComparisonResult.Subset : SetComparisonResult.Superset;
+                    resultArray = new IntersectionResultArray(new[] { Math.Max(from, 0), Math.Min(to, a.Length) }.Distinct().Select(t => a.Evaluate(t, false)));
+                    return SetComparisonResult.Overlap;
                 }
                 double ta = w.CrossProduct(b.Direction).DotProduct(cross) / cross.DotProduct(cross);
                 double tb = w.CrossProduct(a.Direction).DotProduct(cross) / cross.DotProduct(cross);
@@ -377,6 +391,70 @@ namespace Autodesk.Revit.DB
                 if (angle < -1e-9) angle += 2 * Math.PI;
                 return angle <= sweep + 1e-6 / Radius || angle >= 2 * Math.PI - 1e-6 / Radius;
             }).ToList();
+        }
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public partial class Line
+    {
+        /// <summary>The point of the line nearest to the point given.</summary>
+        public IntersectionResult Project(XYZ point)
+        {
+            double t = (point - Origin).DotProduct(Direction);
+            return new IntersectionResult(Evaluate(IsBound ? Math.Max(0, Math.Min(Length, t)) : t, false));
+        }
+    }
+
+    public partial class SolidOptions
+    {
+        public SolidOptions(ElementId materialId, ElementId graphicsStyleId) { MaterialId = materialId; GraphicsStyleId = graphicsStyleId; }
+        public ElementId MaterialId { get; }
+        public ElementId GraphicsStyleId { get; }
+    }
+
+    public static partial class GeometryCreationUtilities
+    {
+        /// <summary>
+        /// The solid through the loops in order: a side face between each curve and the matching curve of the
+        /// next loop, and the first and last loops closing it. Each curve counts by its end points.
+        /// </summary>
+        public static Solid CreateLoftGeometry(IList<CurveLoop> profileLoops, SolidOptions solidOptions)
+        {
+            var rings = profileLoops.Select(l => l.Select(c => c.GetEndPoint(0)).ToList()).ToList();
+            if (rings.Count < 2 || rings.Any(r => r.Count < 3 || r.Count != rings[0].Count))
+                throw new ArgumentException("The loops must be two or more, with the same number of curves.");
+            var triangles = Cap(rings[0]).Concat(Cap(rings[^1])).ToList();
+            for (int k = 0; k + 1 < rings.Count; k++)
+                for (int i = 0; i < rings[k].Count; i++)
+                {
+                    int j = (i + 1) % rings[k].Count;
+                    triangles.Add(new[] { rings[k][i], rings[k][j], rings[k + 1][j] });
+                    triangles.Add(new[] { rings[k][i], rings[k + 1][j], rings[k + 1][i] });
+                }
+            return new Solid(triangles);
+        }
+
+        /// <summary>The triangles of a flat polygon, convex or not (ear clipping).</summary>
+        private static IEnumerable<XYZ[]> Cap(List<XYZ> ring)
+        {
+            XYZ normal = XYZ.Zero;
+            for (int i = 0; i < ring.Count; i++) normal += ring[i].CrossProduct(ring[(i + 1) % ring.Count]);
+            var left = new List<XYZ>(ring);
+            double Turn(XYZ a, XYZ b, XYZ c) => (b - a).CrossProduct(c - b).DotProduct(normal);
+            bool Inside(XYZ p, XYZ a, XYZ b, XYZ c) => Turn(a, b, p) > 0 && Turn(b, c, p) > 0 && Turn(c, a, p) > 0;
+            while (left.Count > 3)
+            {
+                int n = left.Count, ear = Enumerable.Range(0, n).FirstOrDefault(i =>
+                {
+                    XYZ a = left[(i + n - 1) % n], b = left[i], c = left[(i + 1) % n];
+                    return Turn(a, b, c) > 0 && !left.Any(p => p != a && p != b && p != c && Inside(p, a, b, c));
+                }, 0);
+                yield return new[] { left[(ear + n - 1) % n], left[ear], left[(ear + 1) % n] };
+                left.RemoveAt(ear);
+            }
+            yield return left.ToArray();
         }
     }
 }

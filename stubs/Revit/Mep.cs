@@ -71,6 +71,9 @@ namespace Autodesk.Revit.DB
     {
         /// <summary>The connectors the family defines, each as its frame in the family's coordinates (BasisZ points out of the part).</summary>
         public List<Transform> ConnectorFrames { get; } = new List<Transform>();
+
+        /// <summary>The names of the parameters the family gives each of its instances.</summary>
+        public List<string> InstanceParameters { get; } = new List<string>();
     }
 
     public partial class MEPModel
@@ -222,6 +225,7 @@ namespace Autodesk.Revit.Creation
             if (!symbol.IsActive) throw new System.ArgumentException("The symbol is not active.");
             var instance = new FamilyInstance(symbol) { Transform = transform, Host = host };
             if (levelId != null) instance.LevelId = levelId;
+            foreach (var name in symbol.Family.InstanceParameters) instance.AddParameter(name);
             return document.AddCreated(instance);
         }
     }

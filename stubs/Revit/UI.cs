@@ -160,14 +160,22 @@ namespace Autodesk.Revit.UI
     {
         public UIApplication(Application application) { Application = application; }
         public Application Application { get; }
+        private UIDocument? activeUIDocument;
+
         /// <summary>The document open in the session; the host sets it.</summary>
-        public UIDocument? ActiveUIDocument { get; set; }
+        public UIDocument? ActiveUIDocument
+        {
+            get => activeUIDocument;
+            set { activeUIDocument = value; if (value != null) value.Application = this; }
+        }
     }
 
     public partial class UIDocument
     {
         public UIDocument(Document document) { Document = document; }
         public Document Document { get; }
+        public UIApplication? Application { get; internal set; }
+        public View? ActiveView => Document.ActiveView;
         public Selection.Selection Selection { get; } = new Selection.Selection();
     }
 
@@ -180,6 +188,7 @@ namespace Autodesk.Revit.UI
     /// <summary>
     /// A raised event is queued; the host runs the queue with its session's UIApplication, one handler after
     /// the other, as Revit does when it is idle. An event raised while a handler runs waits for it to return.
+    /// When the queue is done, Revit carries out the command posted meanwhile and goes idle.
     /// </summary>
     public partial class ExternalEvent
     {
@@ -209,11 +218,12 @@ namespace Autodesk.Revit.UI
                     IExternalEventHandler next;
                     lock (pending)
                     {
-                        if (pending.Count == 0) { running = false; return; }
+                        if (pending.Count == 0) { running = false; break; }
                         next = pending.Dequeue();
                     }
                     next.Execute(Session ?? throw new InvalidOperationException("Revit has not started."));
                 }
+                Session?.Idle();
             }
             catch
             {

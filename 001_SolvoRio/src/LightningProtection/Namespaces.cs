@@ -4,5 +4,7 @@ namespace Autodesk.Revit.DB.Electrical { }
 namespace Autodesk.Revit.DB.ExtensibleStorage { }
 namespace Autodesk.Revit.DB.Structure { }
 namespace LightningProtection.Classes { }
+namespace LightningProtection.Services { }
+namespace LightningProtection.Styles { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }

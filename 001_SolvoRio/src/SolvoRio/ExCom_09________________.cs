@@ -1,10 +1,10 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using SolvoRio.Views;
+using LightningProtection.Views;
 using System.Windows;
 
-namespace SolvoRio
+namespace LightningProtection
 {
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]

@@ -1,0 +1,77 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using LightningProtection.Handlers;
+using RevitAsync;
+using RevitAsync.Interfaces;
+using Xunit;
+
+namespace LightningProtection.Tests
+{
+    public class ZonesTests
+    {
+        private static double Mm(double mm) => mm / 304.8;
+
+        /// <summary>A roof level 3 m up seen in its plan, and lightning masts of the given heights standing on it.</summary>
+        private static (Document doc, Autodesk.Revit.UI.UIApplication uiapp) Roof(params (double x, double y, double height)[] masts)
+        {
+            var doc = new Document();
+            var roof = doc.Add(new Level { Elevation = Mm(3000) });
+            doc.ActiveView = doc.Add(new ViewPlan { GenLevel = roof });
+            var family = doc.Add(new Family { Name = "Мачта", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_SecurityDevices) });
+            foreach (var (x, y, height) in masts)
+            {
+                var symbol = doc.Add(new FamilySymbol(family) { Name = "h=" + height });
+                Host.Change(doc, () =>
+                {
+                    symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set("Мачта молниеприемная");
+                    symbol.AddParameter("ADSK_Размер_Высота").Set(Mm(height));
+                });
+                doc.Add(new FamilyInstance(symbol) { Transform = new Transform { Origin = new XYZ(Mm(x), Mm(y), Mm(3000)) } });
+            }
+            return (doc, Host.Open(doc));
+        }
+
+        /// <summary>The user draws a square region of the given side on the roof after the window posts the command.</summary>
+        private static async Task DrawRegionAndBuild(Document doc, Autodesk.Revit.UI.UIApplication uiapp, double side)
+        {
+            var corners = new[] { new XYZ(0, 0, Mm(3000)), new XYZ(Mm(side), 0, Mm(3000)), new XYZ(Mm(side), Mm(side), Mm(3000)), new XYZ(0, Mm(side), Mm(3000)) };
+            var sketch = new CurveLoop();
+            for (int i = 0; i < 4; i++) sketch.Append(Line.CreateBound(corners[i], corners[(i + 1) % 4]));
+            uiapp.ActiveUIDocument!.Selection.Picks.Enqueue(sketch);
+
+            IRevitTask scopedRevitTask = new RevitTask();
+            scopedRevitTask.Register(new handler_18_3_create_kontur_for_sfera());
+            scopedRevitTask.Register(new handler_18_3_create_kontur_for_sfera_2());
+            var parameter = new handler_18_3_parameter
+            {
+                FamilyNameVertex = "Сфера одиночная", SferaRadiusText = "", SferaVisotaText = "", TochnostText = "1000",
+                BorderOffsetText = "", LevelOffsetText = "", Method = RMethod.KS, CheckOnlyRoof = true, CheckOnlyOutside = false
+            };
+            await RevitTask.RunAsync(async app =>
+                await scopedRevitTask.RaiseNew<handler_18_3_create_kontur_for_sfera_2, handler_18_3_parameter, string>(parameter));
+        }
+
+        [Fact]
+        public async Task The_rolling_sphere_builds_a_surface_over_each_triangle_of_the_masts_and_the_region_corners_and_deletes_the_region()
+        {
+            var (doc, uiapp) = Roof((5000, 5000, 5000), (15000, 6000, 6000), (9000, 15000, 7000));
+
+            await DrawRegionAndBuild(doc, uiapp, 20000);
+
+            // 4 corners and 3 masts inside them triangulate into 2·7 − 4 − 2 = 8 triangles, each with a mast.
+            Assert.Equal(8, new FilteredElementCollector(doc).OfClass(typeof(TopographySurface)).Count());
+            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FilledRegion)));
+        }
+
+        [Fact]
+        public async Task Without_masts_in_the_region_nothing_is_triangulated_and_the_region_is_deleted()
+        {
+            var (doc, uiapp) = Roof((25000, 5000, 5000));
+
+            await DrawRegionAndBuild(doc, uiapp, 20000);
+
+            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(TopographySurface)));
+            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FilledRegion)));
+        }
+    }
+}
