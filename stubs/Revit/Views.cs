@@ -1,5 +1,5 @@
 // Stand-in for Revit's views and sketching: the active view, a posted command carried out with what the user
-// draws (a filled region), the DocumentChanged and Idling events that follow it, and Revit's main window.
+// draws (a filled region), and the DocumentChanged and Idling events that follow it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,12 +12,6 @@ namespace Autodesk.Revit.DB
     public partial class ViewPlan : View { }
 
     public partial class View3D : View { }
-
-    public partial class Document
-    {
-        /// <summary>The view open in the document; the host sets it.</summary>
-        public View? ActiveView { get; set; }
-    }
 
     /// <summary>A region drawn in a view: its boundary loops, the first one outside.</summary>
     public partial class FilledRegion : Element
@@ -80,9 +74,6 @@ namespace Autodesk.Revit.UI
     public partial class UIApplication
     {
         private RevitCommandId? posted;
-
-        /// <summary>Revit's main window: the stand-in host has none.</summary>
-        public IntPtr MainWindowHandle => IntPtr.Zero;
 
         public event EventHandler<IdlingEventArgs>? Idling;
 

@@ -52,6 +52,37 @@ namespace LightningProtection.Tests
         }
 
         [Fact]
+        public async Task Between_two_picked_masts_one_zone_body_stands_at_the_midpoint_along_them_with_their_distance_heights_and_class()
+        {
+            var (doc, uiapp) = Roof((1000, 2000, 5000), (4000, 6000, 6000));
+            var masts = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToArray();
+            Host.Change(doc, () => { masts[0].AddParameter("Класс защиты по СО 153").Set(2); masts[1].AddParameter("Класс защиты по СО 153").Set(3); });
+            var zoneFamily = doc.Add(new Family { Name = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_GenericModel) });
+            foreach (var name in new[] { "L", "h1", "h2", "Класс защиты" }) zoneFamily.AddParameter(name);
+            var zoneType = doc.Add(new FamilySymbol(zoneFamily) { Name = "Тело защиты" });
+            foreach (var mast in masts) uiapp.ActiveUIDocument!.Selection.Picks.Enqueue(mast);
+
+            // As the window does on its first tab (СО 153-34.21.122-2003).
+            IRevitTask scopedRevitTask = new RevitTask();
+            scopedRevitTask.Register(new handler_18_1_get_family_sumbol());
+            scopedRevitTask.Register(new handler_18_2_raschet_zon_zaschiti());
+            await RevitTask.RunAsync(async app =>
+            {
+                var parameter = new handler_18_parameter { BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel, FamilyName = zoneFamily.Name, Method = RMethod.CO };
+                var fsCollection = await scopedRevitTask.RaiseNew<handler_18_1_get_family_sumbol, handler_18_parameter, System.Collections.ObjectModel.ObservableCollection<FamilySymbol>>(parameter);
+                parameter.FamilySymbol = fsCollection?.FirstOrDefault();
+                await scopedRevitTask.RaiseNew<handler_18_2_raschet_zon_zaschiti, handler_18_parameter, FamilyInstance>(parameter);
+            });
+
+            var zone = Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>(), i => i.Symbol == zoneType);
+            Assert.True(zone.Transform.Origin.IsAlmostEqualTo(new XYZ(Mm(2500), Mm(4000), Mm(3000))));
+            Assert.True(zone.Transform.BasisX.IsAlmostEqualTo(new XYZ(0.6, 0.8, 0)));
+            // L is the distance in plan, h1 and h2 the masts' heights, all in feet.
+            Assert.Equal(new[] { 5000.0, 5000, 6000 }, new[] { "L", "h1", "h2" }.Select(p => Math.Round(zone.LookupParameter(p)!.AsDouble() * 304.8, 6)));
+            Assert.Equal(2, zone.LookupParameter("Класс защиты")!.AsInteger());
+        }
+
+        [Fact]
         public async Task The_rolling_sphere_builds_a_surface_over_each_triangle_of_the_masts_and_the_region_corners_and_deletes_the_region()
         {
             var (doc, uiapp) = Roof((5000, 5000, 5000), (15000, 6000, 6000), (9000, 15000, 7000));

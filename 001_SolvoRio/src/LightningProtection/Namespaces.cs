@@ -6,5 +6,6 @@ namespace Autodesk.Revit.DB.Structure { }
 namespace LightningProtection.Classes { }
 namespace LightningProtection.Services { }
 namespace LightningProtection.Styles { }
+namespace LightningProtection.ViewModels { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }
