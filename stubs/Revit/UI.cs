@@ -175,7 +175,6 @@ namespace Autodesk.Revit.UI
         public UIDocument(Document document) { Document = document; }
         public Document Document { get; }
         public UIApplication? Application { get; internal set; }
-        public View? ActiveView => Document.ActiveView;
         public Selection.Selection Selection { get; } = new Selection.Selection();
     }
 
