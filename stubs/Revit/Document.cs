@@ -59,6 +59,7 @@ namespace Autodesk.Revit.DB
     {
         public ElementId(long id) { Value = id; }
         public long Value { get; }
+        public int IntegerValue => (int)Value;
         public static ElementId InvalidElementId { get; } = new ElementId(-1);
 
         public bool Equals(ElementId? other) => other is not null && other.Value == Value;
@@ -253,8 +254,6 @@ namespace Autodesk.Revit.DB
             elements.Remove(element);
             return new List<ElementId> { elementId };
         }
-
-        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds) => elementIds.SelectMany(Delete).ToList();
 
         public void SetDefaultElementTypeId(ElementTypeGroup defaultTypeId, ElementId typeId)
         {

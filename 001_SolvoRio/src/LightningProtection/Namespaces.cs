@@ -5,10 +5,22 @@ namespace Autodesk.Revit.DB.ExtensibleStorage { }
 namespace Autodesk.Revit.DB.Plumbing { }
 namespace Autodesk.Revit.DB.Structure { }
 namespace Autodesk.Revit.DB.Visual { }
+namespace Autodesk.Revit.UI.Selection.Event { }
+namespace LightningProtection.Class { }
 namespace LightningProtection.Classes { }
+namespace LightningProtection.Model { }
 namespace LightningProtection.Models { }
+namespace LightningProtection.RevitCommands { }
 namespace LightningProtection.Services { }
 namespace LightningProtection.Styles { }
 namespace LightningProtection.ViewModels { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }
+namespace RevitAsync.Extensions { }
+namespace RevitAsync.Revit.Selection.Enums { }
+
+namespace LightningProtection
+{
+    /// <summary>Named by a `using static` line; nothing of it is used.</summary>
+    public static class InstanceExtensions { }
+}
