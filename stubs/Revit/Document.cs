@@ -241,8 +241,7 @@ namespace Autodesk.Revit.DB
         internal T AddCreated<T>(T element) where T : Element
         {
             CheckModifiable();
-            OpenTransaction!.Added.Add(Add(element).Id);
-            return element;
+            return Add(element);
         }
 
         public Element? GetElement(ElementId id) => elements.FirstOrDefault(e => e.Id == id);
@@ -344,15 +343,7 @@ namespace Autodesk.Revit.DB
             return status = end;
         }
 
-        /// <summary>The ids of the elements created in the transaction, for DocumentChanged.</summary>
-        internal List<ElementId> Added { get; } = new List<ElementId>();
-
-        public TransactionStatus Commit()
-        {
-            End(TransactionStatus.Committed);
-            document.Application?.RaiseDocumentChanged(document, Added);
-            return status;
-        }
+        public TransactionStatus Commit() => End(TransactionStatus.Committed);
         public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
         public bool HasStarted() => status != TransactionStatus.Uninitialized;
         public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
@@ -370,8 +361,9 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document) : this(document, "") { }
         public TransactionGroup(Document document, string name) { Name = name; }
 
-        public string Name { get; }
+        public string Name { get; private set; }
         public TransactionStatus Start() => status = TransactionStatus.Started;
+        public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Assimilate() => status = TransactionStatus.Committed;
         public TransactionStatus Commit() => status = TransactionStatus.Committed;
         public TransactionStatus RollBack() => status = TransactionStatus.RolledBack;

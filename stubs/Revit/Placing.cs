@@ -25,6 +25,16 @@ namespace Autodesk.Revit.DB
         public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
             Apply(document, elementId, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
 
+        /// <summary>Mirrors the elements in the plane; the stand-in mirrors the elements themselves, it makes no copies.</summary>
+        public static void MirrorElements(Document document, ICollection<ElementId> elementsToMirror, Plane plane, bool mirrorCopies)
+        {
+            if (mirrorCopies) throw new NotSupportedException("The stand-in mirrors no copies.");
+            XYZ n = plane.Normal;
+            XYZ Reflect(XYZ v) => v - n * (2 * v.DotProduct(n));
+            var mirror = new Transform { BasisX = Reflect(XYZ.BasisX), BasisY = Reflect(XYZ.BasisY), BasisZ = Reflect(XYZ.BasisZ), Origin = n * (2 * plane.Origin.DotProduct(n)) };
+            foreach (var id in elementsToMirror) Apply(document, id, mirror);
+        }
+
         private static void Apply(Document document, ElementId elementId, Transform motion)
         {
             document.CheckModifiable();

@@ -1,5 +1,5 @@
-// Stand-in for filled regions and the views they are drawn in (Autodesk.Revit.DB): plan and section views with their crop
-// shape, a region's boundaries, box and face.
+// Stand-in for what the contour commands read of a filled region and its view (Autodesk.Revit.DB): section views with
+// their crop shape, the region's face and its moves.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,8 +7,6 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public partial class ViewPlan : View { }
-
     public partial class ViewSection : View { }
 
     public partial class View
@@ -30,29 +28,18 @@ namespace Autodesk.Revit.DB
         public CurveLoop? GetAnnotationCropShape() => view.CropShape.FirstOrDefault();
     }
 
-    /// <summary>A region drawn in a view: closed boundary loops, the first the outer one.</summary>
-    public partial class FilledRegion : Element
+    public partial class FilledRegion
     {
-        private List<CurveLoop> boundaries;
-        internal FilledRegion(List<CurveLoop> boundaries) { this.boundaries = boundaries; }
-
-        public IList<CurveLoop> GetBoundaries() => boundaries.ToList();
-
-        public BoundingBoxXYZ get_BoundingBox(View? view)
-        {
-            var points = boundaries.SelectMany(loop => loop.Polygon()).ToList();
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
-                Max = new XYZ(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z))
-            };
-        }
-
         /// <summary>The region's geometry: a sheet whose one face is the region.</summary>
         public GeometryElement get_Geometry(Options options) =>
             new GeometryElement(new Solid(new List<XYZ[]>()) { Faces = { new PlanarFace(boundaries) } });
 
-        internal void Move(Transform motion) { boundaries = boundaries.Select(loop => loop.Transformed(motion)).ToList(); }
+        internal void Move(Transform motion)
+        {
+            var moved = boundaries.Select(loop => loop.Transformed(motion)).ToList();
+            boundaries.Clear();
+            boundaries.AddRange(moved);
+        }
     }
 
     public partial class Options { }

@@ -46,13 +46,21 @@ namespace LightningProtection.Tests
             return (doc, uiapp);
         }
 
-        /// <summary>The user presses the button, then clicks the points in the command it posts.</summary>
-        private static void Run(IExternalCommand command, UIApplication uiapp, params XYZ[] clicks)
+        /// <summary>The user presses the button, then draws in the command it posts: a duct's points or a region's boundary.</summary>
+        private static void Run(IExternalCommand command, UIApplication uiapp, params object[] clicks)
         {
             string message = "";
             Assert.Equal(Result.Succeeded, command.Execute(new ExternalCommandData(uiapp), ref message, new ElementSet()));
             foreach (var point in clicks) uiapp.ActiveUIDocument!.Selection.Picks.Enqueue(point);
             uiapp.Idle();
+        }
+
+        private static CurveLoop Rectangle()
+        {
+            var corners = new[] { new XYZ(0, 0, Level), new XYZ(20, 0, Level), new XYZ(20, 12, Level), new XYZ(0, 12, Level) };
+            var loop = new CurveLoop();
+            for (int i = 0; i < 4; i++) loop.Append(Line.CreateBound(corners[i], corners[(i + 1) % 4]));
+            return loop;
         }
 
         private static List<T> All<T>(Document doc) => new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToList();
@@ -69,7 +77,7 @@ namespace LightningProtection.Tests
         public void A_region_drawn_after_the_contour_command_becomes_conductors_along_its_sides_and_across_it_at_the_steps(IExternalCommand command, string type)
         {
             var (doc, uiapp) = Project();
-            Run(command, uiapp, new XYZ(0, 0, Level), new XYZ(20, 0, Level), new XYZ(20, 12, Level), new XYZ(0, 12, Level));
+            Run(command, uiapp, Rectangle());
 
             var ducts = All<Duct>(doc);
             Assert.All(ducts, duct => Assert.Equal(type, duct.DuctType!.Name));
@@ -101,18 +109,22 @@ namespace LightningProtection.Tests
             Assert.True(Path(duct).GetEndPoint(0).IsAlmostEqualTo(new XYZ(1, 2, Height)) && Path(duct).GetEndPoint(1).IsAlmostEqualTo(new XYZ(9, 2, Height)));
         }
 
-        [Theory]
-        [InlineData(typeof(ExCom_01_ОдиночныйПроводник))]
-        [InlineData(typeof(ExCom_01_ОдиночныйПроводникЗаземления))]
-        [InlineData(typeof(ExCom_02_ПроводникиПоКонтуруЗаземления))]
-        public void With_no_saved_conductor_type_nothing_is_posted(Type command)
+        public static TheoryData<IExternalCommand, object> Unsaved => new()
+        {
+            { new ExCom_01_ОдиночныйПроводник(), new XYZ(1, 2, 0) },
+            { new ExCom_01_ОдиночныйПроводникЗаземления(), new XYZ(1, 2, 0) },
+            { new ExCom_02_ПроводникиПоКонтуруЗаземления(), Rectangle() },
+        };
+
+        [Theory, MemberData(nameof(Unsaved))]
+        public void With_no_saved_conductor_type_nothing_is_posted(IExternalCommand command, object drawn)
         {
             var (doc, uiapp) = Project(saved: false);
-            Run((IExternalCommand)Activator.CreateInstance(command)!, uiapp, new XYZ(0, 0, Level), new XYZ(20, 0, Level), new XYZ(20, 12, Level));
+            Run(command, uiapp, drawn, new XYZ(9, 2, 0));
 
             Assert.Empty(All<Duct>(doc));
             Assert.Empty(All<FilledRegion>(doc));
-            Assert.Equal(3, uiapp.ActiveUIDocument!.Selection.Picks.Count);
+            Assert.Equal(2, uiapp.ActiveUIDocument!.Selection.Picks.Count);
         }
     }
 }

@@ -11,6 +11,8 @@ namespace LightningProtection.Classes { }
 namespace LightningProtection.Model { }
 namespace LightningProtection.Models { }
 namespace LightningProtection.RevitCommands { }
+namespace LightningProtection.Services { }
+namespace LightningProtection.Styles { }
 namespace LightningProtection.ViewModels { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }
