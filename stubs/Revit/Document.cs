@@ -160,8 +160,8 @@ namespace Autodesk.Revit.DB
             return parameter;
         }
 
-        public Parameter? LookupParameter(string name) => namedParameters.FirstOrDefault(p => p.Definition.Name == name);
-        public Parameter? get_Parameter(Guid guid) => namedParameters.FirstOrDefault(p => p.GUID == guid && guid != Guid.Empty);
+        public Parameter? LookupParameter(string name) => namedParameters.FirstOrDefault(p => p.Definition.Name == name) ?? Bound(d => d.Name == name);
+        public Parameter? get_Parameter(Guid guid) => namedParameters.FirstOrDefault(p => p.GUID == guid && guid != Guid.Empty) ?? Bound(d => d.GUID == guid);
     }
 
     public partial class ElementType : Element

@@ -6,3 +6,6 @@ namespace Autodesk.Revit.DB.Structure { }
 namespace LightningProtection.Classes { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }
+namespace Autodesk.Revit.DB.Plumbing { }
+namespace LightningProtection.Views.ViewModel { }
+namespace LightningProtection.Views.Windows { }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
-namespace SolvoRio
+namespace LightningProtection
 {
     /// <summary>
     /// Revit calls this during a copy between documents when copied types share names with types

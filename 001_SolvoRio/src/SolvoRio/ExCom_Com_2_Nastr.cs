@@ -15,12 +15,13 @@ using System.IO;
 namespace LightningProtection {
     [Autodesk.Revit.Attributes.Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
     [Autodesk.Revit.Attributes.Regeneration(RegenerationOption.Manual)]
-    public class ExCom_Com_2_Nastr : IExternalCommand {
+    public class ExCom_0_ЗагрузкаСемейств : IExternalCommand {
         /// <summary>
         /// Opens the family-loading window. While an instance exists it is reused instead of
         /// creating a second one.
         /// </summary>
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet eSet) {
+            if (AppMain.Expired()) return Result.Succeeded;
             //Получение объекта приложения Revit
             UIApplication uiapp = commandData.Application;
             UIDocument uiDoc = uiapp.ActiveUIDocument;

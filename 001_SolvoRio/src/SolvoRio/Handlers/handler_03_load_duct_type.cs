@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 
-namespace SolvoRio.Handlers
+namespace LightningProtection.Handlers
 {
     /// <summary>
     /// Copies the duct type named by the ConductorType from the reference conductors model into the

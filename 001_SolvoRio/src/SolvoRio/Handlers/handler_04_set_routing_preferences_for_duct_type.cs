@@ -7,7 +7,7 @@ using RevitAsync.ExternalEvents;
 using System;
 using System.Collections.Generic;
 
-namespace SolvoRio.Handlers
+namespace LightningProtection.Handlers
 {
     /// <summary>
     /// Applies a ConductorType's junction type and fitting rules to the duct type of the same name

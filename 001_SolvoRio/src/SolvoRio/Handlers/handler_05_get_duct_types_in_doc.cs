@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-namespace SolvoRio.Handlers
+namespace LightningProtection.Handlers
 {
     /// <summary>
     /// Lists duct types in the active document whose manufacturer parameter matches

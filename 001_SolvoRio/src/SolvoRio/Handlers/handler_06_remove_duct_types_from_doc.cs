@@ -4,7 +4,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 
-namespace SolvoRio.Handlers;
+namespace LightningProtection.Handlers;
 
 /// <summary>
 /// Deletes the given duct types in one transaction and reports how many elements were removed.

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 
-namespace SolvoRio.Handlers;
+namespace LightningProtection.Handlers;
 
 /// <summary>
 /// Collects the duct types whose manufacturer parameter reads exactly "Veltetec"; the list is never

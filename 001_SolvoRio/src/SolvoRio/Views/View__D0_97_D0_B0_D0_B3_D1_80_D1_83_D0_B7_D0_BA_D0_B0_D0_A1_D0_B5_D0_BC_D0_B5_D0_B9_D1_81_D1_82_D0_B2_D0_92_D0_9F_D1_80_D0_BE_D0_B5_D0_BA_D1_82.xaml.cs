@@ -1,9 +1,9 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using SolvoRio;
-using SolvoRio.Views;
-using SolvoRio.Views.ViewModel;
+using LightningProtection;
+using LightningProtection.Views;
+using LightningProtection.Views.ViewModel;
 using System;
 using System.Drawing;
 using System.Windows;
@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using Window = System.Windows.Window;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     public partial class View_ЗагрузкаСемействВПроект : Window
     {
@@ -62,7 +62,7 @@ namespace SolvoRio.Views
             // Sets both position and size, so any size given in XAML is overridden here.
             this.RestorePositionOnScreen();
 
-            this.Title = AppMain.VELTETEC + " | МЗиЗ - Загрузка типов проводников и семейств (" + AppMain.currentVersion + ")";
+            this.Title = AppMain.VELTETEC + " | МЗиЗ - Загрузка типов проводников и семейств (" + AppMain.CurrentVersionText + ")";
 
             this.TControl.SelectionChanged += TControl_SelectionChanged;
 

@@ -3,9 +3,9 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json;
-using SolvoRio.Handlers;
-using SolvoRio.Models;
-using SolvoRio.Views.Windows;
+using LightningProtection.Handlers;
+using LightningProtection.Models;
+using LightningProtection.Views.Windows;
 using RevitAsync;
 using RevitAsync.Interfaces;
 using System;
@@ -17,7 +17,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     /// <summary>
     /// Data context for the family and conductor-type loading view. It keeps three lists (catalogue
