@@ -12,12 +12,12 @@ namespace LightningProtection.Tests
     /// <summary>Does Revit's part for a test: a session with the document open, and RevitTask started as AppMain starts it.</summary>
     internal static class Host
     {
-        /// <summary>WPF does not run here: the add-in's request for PresentationFramework gets the test shim.</summary>
+        /// <summary>WPF does not run here: the add-in's request for PresentationFramework or PresentationCore gets the test shim.</summary>
         [ModuleInitializer]
         internal static void LoadWpfShim()
         {
-            AssemblyLoadContext.Default.Resolving += (context, name) => name.Name == "PresentationFramework"
-                ? context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "PresentationFramework.dll"))
+            AssemblyLoadContext.Default.Resolving += (context, name) => name.Name is "PresentationFramework" or "PresentationCore"
+                ? context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll"))
                 : null;
         }
 

@@ -140,6 +140,8 @@ namespace LightningProtection.Views
                             });
                         }
                     }
+                    // The families and the conductors drawn later carry the add-in's shared parameters.
+                    await ScopedRevitTask.RaiseNew<handler_00_add_parameters, string, string>("");
                     await ScopedRevitTask.RaiseNew<handler_01_load_family, List<FamilyPath>, string[]>(loadFamilyPath);
 
                     ///обновление списка чекнутых семейств из проекта
@@ -431,6 +433,7 @@ namespace LightningProtection.Views
                     }
                     // Families are loaded first, because the routing preferences set for each type
                     // refer to them by family name.
+                    await ScopedRevitTask.RaiseNew<handler_00_add_parameters, string, string>("");
                     await ScopedRevitTask.RaiseNew<handler_01_load_family, List<FamilyPath>, string[]>(familyPaths);
 
                     // Starts at 1 so that the last type reports 100. With 3 ticked types, integer

@@ -1,0 +1,56 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
+using LightningProtection.Views;
+using Xunit;
+using Files = Autodesk.Revit.ApplicationServices.Application;
+
+namespace LightningProtection.Tests
+{
+    public class LoadingTests
+    {
+        /// <summary>A family file beside the catalogue: the family with one type.</summary>
+        private static FamilySymbol FamilyFile(string name, BuiltInCategory category, string typeName)
+        {
+            var file = new Document(name);
+            var family = file.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(file, category) });
+            Files.Files[Path.Combine(AppMain.RevitFamiliesFolderPath, name + ".rfa")] = file;
+            return file.Add(new FamilySymbol(family) { Name = typeName });
+        }
+
+        [Fact]
+        public void A_checked_conductor_type_is_copied_from_the_conductors_model_with_its_fittings_and_removed_again()
+        {
+            var conductors = new Document("Conductors without fittings R25");
+            var elbow = FamilyFile("Отвод круглого проводника", BuiltInCategory.SOLVITIX_DuctFitting, "Стандартный");
+            var round = conductors.Add(new DuctType { Name = "Круглый проводник 8 мм", FamilyName = "Воздуховод круглого сечения" });
+            Host.Change(conductors, () =>
+            {
+                round.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).Set("Veltetec");
+                round.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Elbows, new RoutingPreferenceRule(elbow.Id, ""), 0);
+                Duct.Create(conductors, ElementId.InvalidElementId, round.Id, ElementId.InvalidElementId, XYZ.Zero, XYZ.BasisX);
+            });
+            Files.Files[AppMain.ConductorsRevitFilePath] = conductors;
+            var project = new Document();
+            project.Add(new DuctType { Name = "Воздуховод", FamilyName = "Воздуховод круглого сечения" });
+            Host.Open(project);
+
+            var loading = new View_ЗагрузкаСемействВПроект_DC();
+            Assert.Equal(new[] { "Круглый проводник 8 мм", "Полоса 40x4" }, loading.ConductorTypeListItemViewModels.Select(c => c.Name));
+            loading.ConductorTypeListItemViewModels[0].IsInProject = true;
+            loading.LoadDuctTypeIntoDoc();
+
+            DuctType loaded = Assert.Single(loading.DuctTypeListItemViewModelsInDoc).DuctType;
+            Assert.Same(project, loaded.Document);
+            var fitting = (FamilySymbol)project.GetElement(loaded.RoutingPreferenceManager.GetRule(RoutingPreferenceRuleGroupType.Elbows, 0).MEPPartId)!;
+            Assert.Equal(("Отвод круглого проводника", "Стандартный", 1), (fitting.FamilyName, fitting.Name, loaded.RoutingPreferenceManager.GetNumberOfRules(RoutingPreferenceRuleGroupType.Elbows)));
+            Assert.Equal(new[] { "Полоса 40x4" }, loading.ConductorTypeListItemViewModels.Select(c => c.Name));
+
+            loading.DuctTypeListItemViewModelsInDoc[0].IsInProject = true;
+            loading.DeleteDuctTypesFromDoc();
+
+            Assert.Empty(loading.DuctTypeListItemViewModelsInDoc);
+            Assert.Null(project.GetElement(loaded.Id));
+            Assert.Equal(2, loading.ConductorTypeListItemViewModels.Count);
+        }
+    }
+}
