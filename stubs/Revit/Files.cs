@@ -71,7 +71,7 @@ namespace Autodesk.Revit.DB
             if (source.FamilyCategory != null) family.FamilyCategory = Category.GetCategory(this, (BuiltInCategory)source.FamilyCategoryId.Value);
             family.ConnectorFrames.AddRange(source.ConnectorFrames);
             foreach (FamilySymbol symbol in source.Document!.Elements.OfType<FamilySymbol>().Where(s => s.Family == source))
-                Add(symbol.CopyParametersTo(new FamilySymbol(family) { Name = symbol.Name }));
+                Add(symbol.CopyParametersTo(symbol is AnnotationSymbolType ? new AnnotationSymbolType(family) { Name = symbol.Name } : new FamilySymbol(family) { Name = symbol.Name }));
             return family;
         }
 
