@@ -52,5 +52,28 @@ namespace LightningProtection.Tests
             Assert.Null(project.GetElement(loaded.Id));
             Assert.Equal(2, loading.ConductorTypeListItemViewModels.Count);
         }
+
+        [Fact]
+        public void A_checked_family_is_loaded_once_and_the_shared_parameters_of_the_file_are_bound_to_its_category()
+        {
+            var holder = FamilyFile("Держатель проводника плоская кровля", BuiltInCategory.SOLVITIX_SecurityDevices, "Стандартный");
+            var project = new Document();
+            Host.Open(project);
+
+            var loading = new View_ЗагрузкаСемействВПроект_DC();
+            for (int load = 0; load < 2; load++)
+            {
+                loading.RevitFamilyListItemViewModels.Single(f => f.Name == holder.FamilyName).IsChecked = true;
+                loading.LoadFamiliesIntoDoc();
+            }
+
+            Family family = Assert.Single(new FilteredElementCollector(project).OfClass(typeof(Family)).Cast<Family>());
+            var type = (FamilySymbol)project.GetElement(family.GetFamilySymbolIds().Single())!;
+            var instance = project.Add(new FamilyInstance(type));
+            Assert.Equal(("Держатель проводника плоская кровля", "Стандартный"), (family.Name, type.Name));
+            Assert.NotNull(instance.get_Parameter(FOP_.Id_проводника.Guid));
+            Assert.Null(instance.get_Parameter(FOP_.Id_вида.Guid));
+            Assert.NotNull(type.LookupParameter("ADSK_Позиция"));
+        }
     }
 }
