@@ -59,6 +59,7 @@ namespace Autodesk.Revit.DB
     {
         public ElementId(long id) { Value = id; }
         public long Value { get; }
+        public int IntegerValue => (int)Value;
         public static ElementId InvalidElementId { get; } = new ElementId(-1);
 
         public bool Equals(ElementId? other) => other is not null && other.Value == Value;
@@ -215,6 +216,7 @@ namespace Autodesk.Revit.DB
         public Document(string title = "Project1") { Title = title; }
 
         public string Title { get; set; }
+        public string PathName { get; set; } = "";
         public bool IsReadOnly { get; set; }
         public bool IsModifiable => OpenTransaction != null;
         internal Transaction? OpenTransaction { get; set; }

@@ -41,11 +41,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class ElementId
-    {
-        public int IntegerValue => (int)Value;
-    }
-
     public partial class ElementType
     {
         /// <summary>False for the last type of its family: a family keeps at least one.</summary>
@@ -103,8 +98,6 @@ namespace Autodesk.Revit.DB
                 }
             return copy;
         }
-
-        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds) => elementIds.SelectMany(Delete).ToList();
     }
 
     public static partial class ElementTransformUtils
