@@ -361,8 +361,9 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document) : this(document, "") { }
         public TransactionGroup(Document document, string name) { Name = name; }
 
-        public string Name { get; }
+        public string Name { get; private set; }
         public TransactionStatus Start() => status = TransactionStatus.Started;
+        public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Assimilate() => status = TransactionStatus.Committed;
         public TransactionStatus Commit() => status = TransactionStatus.Committed;
         public TransactionStatus RollBack() => status = TransactionStatus.RolledBack;
