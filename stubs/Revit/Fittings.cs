@@ -1,6 +1,6 @@
 // Stand-in for the family documents Revit opens for editing (with the connector elements the family defines),
-// reference planes and the instances hosted on them, a duct type's routing preferences and the elbows, tees and
-// crosses that join ducts' connectors with the parts those preferences name, and deleting elements.
+// reference planes and the instances hosted on them, the elbows, tees and crosses that join ducts' connectors with
+// the parts their type's routing preferences name, and deleting elements.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,39 +26,6 @@ namespace Autodesk.Revit.DB
         public Reference GetReference() => new Reference(this);
     }
 
-    public enum RoutingPreferenceRuleGroupType
-    {
-        Undefined = -1, Segments = 0, Elbows = 1, Junctions = 2, Crosses = 3, Transitions = 4, Unions = 5, MechanicalJoints = 6,
-        TransitionsRectangularToRound = 7, TransitionsRectangularToOval = 8, TransitionsOvalToRound = 9, Caps = 10
-    }
-
-    public partial class RoutingPreferenceRule
-    {
-        public RoutingPreferenceRule(ElementId mepPartId, string description) { MEPPartId = mepPartId; Description = description; }
-        public ElementId MEPPartId { get; }
-        public string Description { get; }
-    }
-
-    /// <summary>The fittings a duct type's routing uses: per rule group, its rules in order of priority.</summary>
-    public partial class RoutingPreferenceManager
-    {
-        private readonly Element owner;
-        internal RoutingPreferenceManager(Element owner) { this.owner = owner; }
-        internal Dictionary<RoutingPreferenceRuleGroupType, List<RoutingPreferenceRule>> Rules { get; } = new Dictionary<RoutingPreferenceRuleGroupType, List<RoutingPreferenceRule>>();
-
-        private List<RoutingPreferenceRule> Group(RoutingPreferenceRuleGroupType groupType) =>
-            Rules.TryGetValue(groupType, out var rules) ? rules : Rules[groupType] = new List<RoutingPreferenceRule>();
-
-        public int GetNumberOfRules(RoutingPreferenceRuleGroupType groupType) => Group(groupType).Count;
-        public RoutingPreferenceRule GetRule(RoutingPreferenceRuleGroupType groupType, int index) => Group(groupType)[index];
-
-        public void AddRule(RoutingPreferenceRuleGroupType groupType, RoutingPreferenceRule rule, int index)
-        {
-            owner.Document?.CheckModifiable();
-            Group(groupType).Insert(index, rule);
-        }
-    }
-
     public partial class Document
     {
         /// <summary>Opens the family for editing: a family document holding a connector element for each connector the family defines.</summary>
@@ -76,15 +43,6 @@ namespace Autodesk.Revit.DB
             if (elementIds.Any(id => GetElement(id) == null)) throw new ArgumentException("An element does not exist in the document.");
             return elementIds.SelectMany(id => Delete(id)).ToList();
         }
-    }
-}
-
-namespace Autodesk.Revit.DB.Mechanical
-{
-    public partial class DuctType
-    {
-        private RoutingPreferenceManager? routingPreferenceManager;
-        public RoutingPreferenceManager RoutingPreferenceManager => routingPreferenceManager ??= new RoutingPreferenceManager(this);
     }
 }
 

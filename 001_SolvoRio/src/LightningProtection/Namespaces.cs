@@ -14,6 +14,8 @@ namespace LightningProtection.RevitCommands { }
 namespace LightningProtection.Services { }
 namespace LightningProtection.Styles { }
 namespace LightningProtection.ViewModels { }
+namespace LightningProtection.Views.ViewModel { }
+namespace LightningProtection.Views.Windows { }
 namespace MeshingGraph.Classes.Extensions { }
 namespace Ookii.Dialogs.Wpf { }
 namespace RevitAsync.Extensions { }

@@ -3,9 +3,9 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json;
-using SolvoRio.Handlers;
-using SolvoRio.Models;
-using SolvoRio.Views.Windows;
+using LightningProtection.Handlers;
+using LightningProtection.Models;
+using LightningProtection.Views.Windows;
 using RevitAsync;
 using RevitAsync.Interfaces;
 using System;
@@ -17,7 +17,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 
-namespace SolvoRio.Views
+namespace LightningProtection.Views
 {
     /// <summary>
     /// Data context for the family and conductor-type loading view. It keeps three lists (catalogue
@@ -140,6 +140,8 @@ namespace SolvoRio.Views
                             });
                         }
                     }
+                    // The families and the conductors drawn later carry the add-in's shared parameters.
+                    await ScopedRevitTask.RaiseNew<handler_00_add_parameters, string, string>("");
                     await ScopedRevitTask.RaiseNew<handler_01_load_family, List<FamilyPath>, string[]>(loadFamilyPath);
 
                     ///обновление списка чекнутых семейств из проекта
@@ -431,6 +433,7 @@ namespace SolvoRio.Views
                     }
                     // Families are loaded first, because the routing preferences set for each type
                     // refer to them by family name.
+                    await ScopedRevitTask.RaiseNew<handler_00_add_parameters, string, string>("");
                     await ScopedRevitTask.RaiseNew<handler_01_load_family, List<FamilyPath>, string[]>(familyPaths);
 
                     // Starts at 1 so that the last type reports 100. With 3 ticked types, integer
