@@ -4,10 +4,10 @@ using System;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ViewFamily { Drafting = 111 }
+    public enum ViewFamily { ThreeDimensional = 102, Drafting = 111 }
     public enum ViewDetailLevel { Fine = 3 }
     public enum ViewDiscipline { Coordination = 4095 }
-    public enum DisplayStyle { HLR = 2 }
+    public enum DisplayStyle { HLR = 2, Realistic = 6 }
 
     public partial class ViewFamilyType : ElementType
     {
