@@ -1,6 +1,8 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
+using LightningProtection.Handlers;
 using LightningProtection.Views;
+using RevitAsync;
 using Xunit;
 using Files = Autodesk.Revit.ApplicationServices.Application;
 
@@ -54,11 +56,11 @@ namespace LightningProtection.Tests
         }
 
         [Fact]
-        public void A_checked_family_is_loaded_once_and_the_shared_parameters_of_the_file_are_bound_to_its_category()
+        public async Task A_checked_family_is_loaded_once_with_the_shared_parameters_of_the_file_and_the_foreign_ones_are_deleted()
         {
             var holder = FamilyFile("Держатель проводника плоская кровля", BuiltInCategory.SOLVITIX_SecurityDevices, "Стандартный");
             var project = new Document();
-            Host.Open(project);
+            var uiapp = Host.Open(project);
 
             var loading = new View_ЗагрузкаСемействВПроект_DC();
             for (int load = 0; load < 2; load++)
@@ -74,6 +76,19 @@ namespace LightningProtection.Tests
             Assert.NotNull(instance.get_Parameter(FOP_.Id_проводника.Guid));
             Assert.Null(instance.get_Parameter(FOP_.Id_вида.Guid));
             Assert.NotNull(type.LookupParameter("ADSK_Позиция"));
+
+            // Another tool's parameter, one of those handler_00_delete_parameters names, goes with its values.
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "GROUP\t1\t01 Общие параметры", "PARAM\t" + Guid.NewGuid() + "\tADSK_Размер_Объем\tTEXT\t\t1\t1\t\t1\t0" });
+            Models.ОбщийПараметр.Загрузить(new List<Models.ОбщийПараметр> { new("ADSK_Размер_Объем") }, file, [BuiltInCategory.SOLVITIX_SecurityDevices], uiapp, GroupTypeId.Text);
+            Assert.NotNull(instance.LookupParameter("ADSK_Размер_Объем"));
+            var scopedRevitTask = new RevitTask();
+            scopedRevitTask.Register(new handler_00_delete_parameters());
+            await RevitTask.RunAsync(async _ => await scopedRevitTask.RaiseNew<handler_00_delete_parameters, string, string>(""));
+
+            Assert.Null(instance.LookupParameter("ADSK_Размер_Объем"));
+            Assert.DoesNotContain("ADSK_Размер_Объем", new FilteredElementCollector(project).OfClass(typeof(SharedParameterElement)).Select(p => p.Name));
+            Assert.NotNull(instance.get_Parameter(FOP_.Id_проводника.Guid));
         }
     }
 }
