@@ -36,6 +36,7 @@ namespace LightningProtection
         /// </summary>
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet eSet)
         {
+            if (AppMain.Expired()) return Result.Succeeded;
             // Получаем ссылку на текущий документ
             UIApplication uiapp = commandData.Application;
             UIDocument uidoc = uiapp.ActiveUIDocument;
