@@ -71,12 +71,12 @@ namespace Autodesk.Revit.UI
             return ducts;
         }
     }
-    public enum TaskDialogIcon { TaskDialogIconNone = 0, TaskDialogIconWarning = 1 }
+    public enum TaskDialogIcon { TaskDialogIconWarning = 1 }
 
     [Flags]
-    public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
+    public enum TaskDialogCommonButtons { Close = 32 }
 
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
+    public enum TaskDialogResult { Close = 8 }
 
     /// <summary>Revit's message box. The user answers with its default button.</summary>
     public partial class TaskDialog

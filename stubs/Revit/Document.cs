@@ -8,12 +8,10 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory : long
     {
-        INVALID = -1,
         SOLVITIX_Walls = -2000011,
         SOLVITIX_GenericAnnotation = -2000150,
         SOLVITIX_GenericModel = -2000151,
         SOLVITIX_Levels = -2000240,
-        SOLVITIX_MechanicalEquipment = -2001140,
         SOLVITIX_ElectricalEquipment = -2001040,
         SOLVITIX_SecurityDevices = -2008079,
         SOLVITIX_DuctCurves = -2008000,
@@ -21,24 +19,18 @@ namespace Autodesk.Revit.DB
         SOLVITIX_DuctSystem = -2008015,
         SOLVITIX_CableTray = -2008130,
         SOLVITIX_Connector = -2001321,
-        SOLVITIX_ConnectorElem = -2001325,
         SOLVITIX_FabricationDuctwork = -2008193,
     }
 
     public enum BuiltInParameter : long
     {
-        INVALID = -1,
         ALL_MODEL_DESCRIPTION = -1002001,
-        ALL_MODEL_FAMILY_NAME = -1002002,
         ALL_MODEL_INSTANCE_COMMENTS = -1010106,
         ALL_MODEL_MANUFACTURER = -1002003,
-        ALL_MODEL_MODEL = -1002004,
         ALL_MODEL_TYPE_COMMENTS = -1010105,
         ALL_MODEL_TYPE_NAME = -1002005,
         CURVE_ELEM_LENGTH = -1004005,
-        ELEM_LOCK_STATUS = -1002500,
         ELEM_PARTITION_PARAM = -1012100,
-        FAMILY_BASE_LEVEL_OFFSET_PARAM = -1001706,
         INSTANCE_FREE_HOST_OFFSET_PARAM = -1001364,
         MODEL_GRAPHICS_STYLE = -1013112,
         RBS_CURVE_DIAMETER_PARAM = -1114132,
@@ -102,7 +94,6 @@ namespace Autodesk.Revit.DB
         public StorageType StorageType { get; private set; } = StorageType.None;
         public bool IsReadOnly { get; set; }
         public Guid GUID { get; internal set; }
-        public bool IsShared => GUID != Guid.Empty;
 
         public string? AsString() => value as string;
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
@@ -147,7 +138,7 @@ namespace Autodesk.Revit.DB
         public virtual Category? Category { get; set; }
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
         /// <summary>The id of the element's type; the invalid id for a type itself.</summary>
-        public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
+        internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
 
         public ElementId GetTypeId() => TypeId;
 
@@ -367,8 +358,6 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Assimilate() => status = TransactionStatus.Committed;
         public TransactionStatus Commit() => status = TransactionStatus.Committed;
         public TransactionStatus RollBack() => status = TransactionStatus.RolledBack;
-        public bool HasStarted() => status != TransactionStatus.Uninitialized;
-        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
 
         public void Dispose()
         {

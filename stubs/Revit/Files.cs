@@ -73,16 +73,14 @@ namespace Autodesk.Revit.DB
         /// <summary>
         /// The type of this document named as the other document's type is, or, when there is none, a copy of it: of a fitting
         /// type, with its family; of a duct type, with its routing preferences. A type named as one here is a duplicate: the
-        /// handler of the options decides whether the type here is taken or the copy is cancelled.
+        /// handler of the options is told of it and the type here is taken.
         /// </summary>
         internal ElementType CopyType(ElementType source, CopyPasteOptions options)
         {
             var same = Elements.OfType<ElementType>().FirstOrDefault(t => t.GetType() == source.GetType() && t.FamilyName == source.FamilyName && t.Name == source.Name);
             if (same != null)
             {
-                var action = options.Handler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs(new List<ElementId> { same.Id }))
-                    ?? DuplicateTypeAction.UseDestinationTypes;
-                if (action == DuplicateTypeAction.Abort) throw new InvalidOperationException("The copy was cancelled over duplicate type names.");
+                options.Handler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs(new List<ElementId> { same.Id }));
                 return same;
             }
             if (source is FamilySymbol symbol)
@@ -110,7 +108,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum DuplicateTypeAction { Abort = 0, UseDestinationTypes = 1 }
+    public enum DuplicateTypeAction { UseDestinationTypes = 1 }
 
     public interface IDuplicateTypeNamesHandler
     {
@@ -134,7 +132,7 @@ namespace Autodesk.Revit.DB
 
     public enum RoutingPreferenceRuleGroupType
     {
-        Undefined = -1, Segments = 0, Elbows = 1, Junctions = 2, Crosses = 3, Transitions = 4, Unions = 5, MechanicalJoints = 6,
+        Segments = 0, Elbows = 1, Junctions = 2, Crosses = 3, Transitions = 4, Unions = 5, MechanicalJoints = 6,
         TransitionsRectangularToRound = 7, TransitionsRectangularToOval = 8, TransitionsOvalToRound = 9, Caps = 10
     }
 

@@ -10,7 +10,6 @@ namespace Autodesk.Revit.DB
     {
         private const double Tolerance = 1e-9;
 
-        public XYZ() { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double X { get; }
@@ -237,7 +236,7 @@ namespace Autodesk.Revit.DB
         public XYZ Max { get; set; } = XYZ.Zero;
     }
 
-    public enum SolidCurveIntersectionMode { CurveSegmentsInside = 0, CurveSegmentsOutside = 1 }
+    public enum SolidCurveIntersectionMode { CurveSegmentsInside = 0 }
 
     public partial class SolidCurveIntersectionOptions
     {
@@ -258,7 +257,7 @@ namespace Autodesk.Revit.DB
         internal Solid(List<XYZ[]> triangles) { Triangles = triangles; }
         internal List<XYZ[]> Triangles { get; }
 
-        /// <summary>The parts of a line inside (or outside) the solid: the boundary crossings split the line.</summary>
+        /// <summary>The parts of a line inside the solid: the boundary crossings split the line.</summary>
         public SolidCurveIntersection IntersectWithCurve(Curve curve, SolidCurveIntersectionOptions options)
         {
             if (curve is not Line line) throw new ArgumentException("Only lines are supported.");
@@ -277,8 +276,7 @@ namespace Autodesk.Revit.DB
             var segments = new List<Curve>();
             for (int i = 0; i + 1 < bounds.Count; i++)
             {
-                bool inside = i % 2 == 1;
-                if (inside != (options.ResultType == SolidCurveIntersectionMode.CurveSegmentsInside)) continue;
+                if (i % 2 == 0) continue;
                 double from = Math.Max(bounds[i], start), to = Math.Min(bounds[i + 1], end);
                 if (to - from > 1e-9 && !double.IsInfinity(from) && !double.IsInfinity(to))
                     segments.Add(Line.CreateBound(origin + line.Direction * from, origin + line.Direction * to));
@@ -318,7 +316,6 @@ namespace Autodesk.Revit.DB
         internal IntersectionResultArray(IEnumerable<XYZ> points) { results = points.Select(p => new IntersectionResult(p)).ToList(); }
         public int Size => results.Count;
         public bool IsEmpty => results.Count == 0;
-        public IntersectionResult get_Item(int index) => results[index];
         public IEnumerator<IntersectionResult> GetEnumerator() => results.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -409,9 +406,7 @@ namespace Autodesk.Revit.DB
 
     public partial class SolidOptions
     {
-        public SolidOptions(ElementId materialId, ElementId graphicsStyleId) { MaterialId = materialId; GraphicsStyleId = graphicsStyleId; }
-        public ElementId MaterialId { get; }
-        public ElementId GraphicsStyleId { get; }
+        public SolidOptions(ElementId materialId, ElementId graphicsStyleId) { }
     }
 
     public static partial class GeometryCreationUtilities

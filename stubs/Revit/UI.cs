@@ -8,7 +8,7 @@ using Autodesk.Revit.UI.Selection;
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum Result { Succeeded = 0, Cancelled = 1 }
 
     public interface IExternalApplication
     {
@@ -114,10 +114,8 @@ namespace Autodesk.Revit.UI
         protected ButtonData(string name, string text, string assemblyName, string className) : base(name)
         {
             Text = text;
-            AssemblyName = assemblyName;
             ClassName = className;
         }
-        public string AssemblyName { get; set; }
         public string ClassName { get; set; }
         public System.Windows.Media.ImageSource? Image { get; set; }
         public System.Windows.Media.ImageSource? LargeImage { get; set; }
@@ -133,7 +131,6 @@ namespace Autodesk.Revit.UI
     {
         public string Name { get; protected set; } = "";
         public string ItemText { get; set; } = "";
-        public string ToolTip { get; set; } = "";
     }
 
     public partial class PushButton : RibbonItem
@@ -142,18 +139,9 @@ namespace Autodesk.Revit.UI
         {
             Name = data.Name;
             ItemText = data.Text;
-            ToolTip = data.ToolTip;
-            AssemblyName = data.AssemblyName;
             ClassName = data.ClassName;
-            Image = data.Image;
-            LargeImage = data.LargeImage;
-            ToolTipImage = data.ToolTipImage;
         }
-        public string AssemblyName { get; }
         public string ClassName { get; }
-        public System.Windows.Media.ImageSource? Image { get; set; }
-        public System.Windows.Media.ImageSource? LargeImage { get; set; }
-        public System.Windows.Media.ImageSource? ToolTipImage { get; set; }
     }
 
     public partial class UIApplication
@@ -239,7 +227,7 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Nothing = 0, Element = 1, PointOnElement = 2, Edge = 3, Face = 4 }
+    public enum ObjectType { Nothing = 0, Element = 1 }
 
     public interface ISelectionFilter
     {
