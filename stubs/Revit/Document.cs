@@ -258,22 +258,17 @@ namespace Autodesk.Revit.DB
             defaultTypes.TryGetValue(defaultTypeId, out var id) ? id : ElementId.InvalidElementId;
     }
 
-    public abstract partial class ElementFilter
-    {
-        public abstract bool PassesFilter(Element element);
-    }
-
-    public partial class ElementClassFilter : ElementFilter
+    public partial class ElementClassFilter
     {
         private readonly Type type;
         public ElementClassFilter(Type type) { this.type = type; }
-        public override bool PassesFilter(Element element) => type.IsInstanceOfType(element);
+        public bool PassesFilter(Element element) => type.IsInstanceOfType(element);
     }
 
     public partial class Element
     {
         /// <summary>The elements that depend on this one and pass the filter: a family's types, a type's instances.</summary>
-        public IList<ElementId> GetDependentElements(ElementFilter filter) =>
+        public IList<ElementId> GetDependentElements(ElementClassFilter filter) =>
             (Document?.Elements ?? Enumerable.Empty<Element>())
                 .Where(e => e.TypeId == Id || (e as FamilySymbol)?.Family == this)
                 .Where(filter.PassesFilter).Select(e => e.Id).ToList();

@@ -53,7 +53,7 @@ namespace Autodesk.Revit.Creation
 {
     using Autodesk.Revit.DB;
 
-    public partial class ItemFactoryBase
+    public partial class Document
     {
         /// <summary>Places a view-specific symbol at the point in the view; an annotation symbol's instance is an AnnotationSymbol.</summary>
         public FamilyInstance NewFamilyInstance(XYZ origin, FamilySymbol symbol, View specView)

@@ -32,8 +32,6 @@ namespace Autodesk.Revit.DB
         public override Category? Category { get => Symbol.Category; set { } }
     }
 
-    public partial class MEPCurveType : ElementType { }
-
     public partial class ForgeTypeId
     {
         public ForgeTypeId(string typeId) { TypeId = typeId; }
@@ -104,5 +102,5 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public partial class DuctType : MEPCurveType { }
+    public partial class DuctType : ElementType { }
 }

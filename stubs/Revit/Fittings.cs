@@ -50,7 +50,7 @@ namespace Autodesk.Revit.Creation
 {
     using Autodesk.Revit.DB;
 
-    public partial class ItemFactoryBase
+    public partial class Document
     {
         /// <summary>A reference plane through the bubble end and the free end that holds the third point too.</summary>
         public ReferencePlane NewReferencePlane2(XYZ bubbleEnd, XYZ freeEnd, XYZ thirdPnt, View pView) =>
@@ -64,10 +64,7 @@ namespace Autodesk.Revit.Creation
             var x = (referenceDirection - z * referenceDirection.DotProduct(z)).Normalize();
             return Place(symbol, new Transform { Origin = location, BasisX = x, BasisY = z.CrossProduct(x), BasisZ = z }, null, host);
         }
-    }
 
-    public partial class Document
-    {
         /// <summary>
         /// Joins two duct ends with the elbow of the first duct's type: set where the ends' axes meet, turned so
         /// that its two connectors face the ends, and connected to them.

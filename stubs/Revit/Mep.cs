@@ -102,30 +102,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public abstract partial class MEPCurve : Element
-    {
-        public ConnectorManager ConnectorManager
-        {
-            get
-            {
-                connectors ??= new List<Connector> { new Connector(this, () => End(0)), new Connector(this, () => End(1)) };
-                return new ConnectorManager(connectors);
-            }
-        }
-
-        public Level? ReferenceLevel => Document?.GetElement(LevelId) as Level;
-
-        /// <summary>The frame of a curve's end: at the end point, BasisZ pointing away from the curve.</summary>
-        private Transform End(int end)
-        {
-            var curve = ((LocationCurve)Location!).Curve;
-            var point = curve.GetEndPoint(end);
-            var outward = (end == 0 ? curve.GetEndPoint(0) - curve.GetEndPoint(1) : curve.GetEndPoint(1) - curve.GetEndPoint(0)).Normalize();
-            var side = outward.CrossProduct(XYZ.BasisZ).GetLength() < 1e-9 ? XYZ.BasisX : XYZ.BasisZ.CrossProduct(outward).Normalize();
-            return new Transform { Origin = point, BasisZ = outward, BasisX = side, BasisY = outward.CrossProduct(side) };
-        }
-    }
-
     public partial class ConnectorManager
     {
         internal ConnectorManager(IEnumerable<Connector> connectors) { Connectors = new ConnectorSet(connectors); }
@@ -174,9 +150,30 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public partial class Duct : MEPCurve
+    public partial class Duct : Element
     {
         public DuctType? DuctType => Document?.GetElement(TypeId) as DuctType;
+
+        public ConnectorManager ConnectorManager
+        {
+            get
+            {
+                connectors ??= new List<Connector> { new Connector(this, () => End(0)), new Connector(this, () => End(1)) };
+                return new ConnectorManager(connectors);
+            }
+        }
+
+        public Level? ReferenceLevel => Document?.GetElement(LevelId) as Level;
+
+        /// <summary>The frame of a curve's end: at the end point, BasisZ pointing away from the curve.</summary>
+        private Transform End(int end)
+        {
+            var curve = ((LocationCurve)Location!).Curve;
+            var point = curve.GetEndPoint(end);
+            var outward = (end == 0 ? curve.GetEndPoint(0) - curve.GetEndPoint(1) : curve.GetEndPoint(1) - curve.GetEndPoint(0)).Normalize();
+            var side = outward.CrossProduct(XYZ.BasisZ).GetLength() < 1e-9 ? XYZ.BasisX : XYZ.BasisZ.CrossProduct(outward).Normalize();
+            return new Transform { Origin = point, BasisZ = outward, BasisX = side, BasisY = outward.CrossProduct(side) };
+        }
 
         /// <summary>Draws a duct of the type on the level from start to end.</summary>
         public static Duct Create(Document document, ElementId systemTypeId, ElementId ductTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
@@ -200,10 +197,10 @@ namespace Autodesk.Revit.Creation
     using Autodesk.Revit.DB;
     using Autodesk.Revit.DB.Structure;
 
-    public partial class ItemFactoryBase
+    public partial class Document
     {
-        protected readonly DB.Document document;
-        internal ItemFactoryBase(DB.Document document) { this.document = document; }
+        private readonly DB.Document document;
+        internal Document(DB.Document document) { this.document = document; }
 
         /// <summary>Places an instance of the symbol at the point on the level.</summary>
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType) =>
@@ -217,7 +214,7 @@ namespace Autodesk.Revit.Creation
             return Place(symbol, new Transform { Origin = location, BasisX = x, BasisY = y, BasisZ = x.CrossProduct(y) }, host?.LevelId, host);
         }
 
-        private protected FamilyInstance Place(FamilySymbol symbol, Transform transform, ElementId? levelId, Element? host)
+        private FamilyInstance Place(FamilySymbol symbol, Transform transform, ElementId? levelId, Element? host)
         {
             if (!symbol.IsActive) throw new System.ArgumentException("The symbol is not active.");
             var instance = new FamilyInstance(symbol) { Transform = transform, Host = host };
@@ -226,10 +223,5 @@ namespace Autodesk.Revit.Creation
             foreach (var parameter in symbol.Family.NamedParameters) instance.AddParameter(parameter.Definition.Name, parameter.GUID);
             return document.AddCreated(instance);
         }
-    }
-
-    public partial class Document : ItemFactoryBase
-    {
-        internal Document(DB.Document document) : base(document) { }
     }
 }

@@ -9,10 +9,8 @@ namespace Autodesk.Revit.DB
 
     public enum ScheduleFilterType { Equal = 0 }
 
-    public partial class TableView : View { }
-
     /// <summary>Lists, one row per element, the values of its fields; the body's first row holds the column headings.</summary>
-    public partial class ViewSchedule : TableView
+    public partial class ViewSchedule : View
     {
         private ViewSchedule(ElementId categoryId) { Definition = new ScheduleDefinition(this, categoryId); }
 

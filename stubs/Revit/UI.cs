@@ -83,10 +83,8 @@ namespace Autodesk.Revit.UI
         internal Autodesk.Windows.RibbonPanel AdWindowsPanel => ribbonPanel;
         public string Name { get; set; }
 
-        public RibbonItem AddItem(RibbonItemData itemData)
+        public RibbonItem AddItem(PushButtonData data)
         {
-            if (itemData is not PushButtonData data)
-                throw new ArgumentException("Only push buttons are supported.");
             var button = new PushButton(data);
             items.Add(button);
             ribbonPanel.Source.Items.Add(new Autodesk.Windows.RibbonItem
@@ -100,36 +98,25 @@ namespace Autodesk.Revit.UI
         public IList<RibbonItem> GetItems() => items.ToList();
     }
 
-    public abstract partial class RibbonItemData
+    public partial class PushButtonData
     {
-        protected RibbonItemData(string name) { Name = name; }
-        public string Name { get; }
-        public string Text { get; set; } = "";
-        public string ToolTip { get; set; } = "";
-        public System.Windows.Media.ImageSource? ToolTipImage { get; set; }
-    }
-
-    public abstract partial class ButtonData : RibbonItemData
-    {
-        protected ButtonData(string name, string text, string assemblyName, string className) : base(name)
+        public PushButtonData(string name, string text, string assemblyName, string className)
         {
+            Name = name;
             Text = text;
             ClassName = className;
         }
+        public string Name { get; }
+        public string Text { get; set; }
+        public string ToolTip { get; set; } = "";
         public string ClassName { get; set; }
         public System.Windows.Media.ImageSource? Image { get; set; }
         public System.Windows.Media.ImageSource? LargeImage { get; set; }
-    }
-
-    public partial class PushButtonData : ButtonData
-    {
-        public PushButtonData(string name, string text, string assemblyName, string className)
-            : base(name, text, assemblyName, className) { }
+        public System.Windows.Media.ImageSource? ToolTipImage { get; set; }
     }
 
     public abstract partial class RibbonItem
     {
-        public string Name { get; protected set; } = "";
         public string ItemText { get; set; } = "";
     }
 
@@ -137,7 +124,6 @@ namespace Autodesk.Revit.UI
     {
         internal PushButton(PushButtonData data)
         {
-            Name = data.Name;
             ItemText = data.Text;
             ClassName = data.ClassName;
         }
