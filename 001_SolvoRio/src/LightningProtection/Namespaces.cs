@@ -1,15 +1,12 @@
 // Namespaces that using directives of the add-in name and that hold nothing the add-in uses.
-namespace Autodesk.Revit.DB.Architecture { }
 namespace Autodesk.Revit.DB.Electrical { }
 namespace Autodesk.Revit.DB.ExtensibleStorage { }
 namespace Autodesk.Revit.DB.Plumbing { }
-namespace Autodesk.Revit.DB.Structure { }
 namespace Autodesk.Revit.DB.Visual { }
 namespace Autodesk.Revit.UI.Selection.Event { }
 namespace LightningProtection.Class { }
 namespace LightningProtection.Classes { }
 namespace LightningProtection.Model { }
-namespace LightningProtection.Models { }
 namespace LightningProtection.RevitCommands { }
 namespace LightningProtection.Services { }
 namespace LightningProtection.Styles { }
