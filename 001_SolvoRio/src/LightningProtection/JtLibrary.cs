@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using System.Linq;
 
 namespace LightningProtection
 {
@@ -15,8 +14,6 @@ namespace LightningProtection
         /// </summary>
         public static Family LoadFamily(Document doc, string familyName, string rfaPath)
         {
-            if (new FilteredElementCollector(doc).OfClass(typeof(Family)).Any(f => f.Name == familyName))
-                return null;
             using Transaction t = new Transaction(doc, "Загрузить семейство " + familyName);
             t.Start();
             doc.LoadFamily(rfaPath, out Family family);
