@@ -20,8 +20,7 @@ namespace LightningProtection.Tests
                 round.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Elbows, new RoutingPreferenceRule(elbow.Id, ""), 0);
                 Duct.Create(conductors, ElementId.InvalidElementId, round.Id, ElementId.InvalidElementId, XYZ.Zero, XYZ.BasisX);
             });
-            string message = "";
-            new ExCom_Com_Test_1_Create_Json_Conducts().Execute(new Autodesk.Revit.UI.ExternalCommandData(Host.Open(conductors)), ref message, new ElementSet());
+            Host.Execute(new ExCom_Com_Test_1_Create_Json_Conducts(), Host.Open(conductors));
 
             string shipped = File.ReadAllText(AppMain.ConductorsJSONFilePath);
             try

@@ -49,8 +49,7 @@ namespace LightningProtection.Tests
         /// <summary>The user presses the button, then draws in the command it posts: a duct's points or a region's boundary.</summary>
         private static void Run(IExternalCommand command, UIApplication uiapp, params object[] clicks)
         {
-            string message = "";
-            Assert.Equal(Result.Succeeded, command.Execute(new ExternalCommandData(uiapp), ref message, new ElementSet()));
+            Assert.Equal(Result.Succeeded, Host.Execute(command, uiapp));
             foreach (var point in clicks) uiapp.ActiveUIDocument!.Selection.Picks.Enqueue(point);
             uiapp.Idle();
         }
@@ -62,8 +61,6 @@ namespace LightningProtection.Tests
             for (int i = 0; i < 4; i++) loop.Append(Line.CreateBound(corners[i], corners[(i + 1) % 4]));
             return loop;
         }
-
-        private static List<T> All<T>(Document doc) => new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToList();
 
         private static Line Path(Duct duct) => (Line)((LocationCurve)duct.Location!).Curve;
 
@@ -79,7 +76,7 @@ namespace LightningProtection.Tests
             var (doc, uiapp) = Project();
             Run(command, uiapp, Rectangle());
 
-            var ducts = All<Duct>(doc);
+            var ducts = Host.All<Duct>(doc);
             Assert.All(ducts, duct => Assert.Equal(type, duct.DuctType!.Name));
             Assert.All(ducts.Select(Path), line => Assert.True(Math.Abs(line.GetEndPoint(0).Z - Height) + Math.Abs(line.GetEndPoint(1).Z - Height) < 1e-6));
             bool OnSide(Line line) => new[] { line.GetEndPoint(0), line.GetEndPoint(1) }.All(p => p.X < 1e-6 || p.X > 20 - 1e-6) && line.Direction.X == 0
@@ -92,8 +89,8 @@ namespace LightningProtection.Tests
             Assert.Equal(20, across.Where(line => line.Direction.Y == 0 && AtStep(line.Origin.Y, 12, 3000)).Sum(line => line.Length), 6);
             // Elbows at the four corners, junctions where the grid meets the sides, a cross where it crosses.
             Assert.Equal(new[] { ("Crosses", 1), ("Elbows", 4), ("Junctions", 4) },
-                All<FamilyInstance>(doc).GroupBy(fitting => fitting.Symbol.Family.Name).Select(g => (g.Key, g.Count())).OrderBy(g => g.Key));
-            Assert.Empty(All<FilledRegion>(doc));
+                Host.All<FamilyInstance>(doc).GroupBy(fitting => fitting.Symbol.Family.Name).Select(g => (g.Key, g.Count())).OrderBy(g => g.Key));
+            Assert.Empty(Host.All<FilledRegion>(doc));
         }
 
         [Theory]
@@ -104,7 +101,7 @@ namespace LightningProtection.Tests
             var (doc, uiapp) = Project();
             Run((IExternalCommand)Activator.CreateInstance(command)!, uiapp, new XYZ(1, 2, 0), new XYZ(9, 2, 0));
 
-            var duct = Assert.Single(All<Duct>(doc));
+            var duct = Assert.Single(Host.All<Duct>(doc));
             Assert.Equal(type, duct.DuctType!.Name);
             Assert.True(Path(duct).GetEndPoint(0).IsAlmostEqualTo(new XYZ(1, 2, Height)) && Path(duct).GetEndPoint(1).IsAlmostEqualTo(new XYZ(9, 2, Height)));
         }
@@ -122,8 +119,8 @@ namespace LightningProtection.Tests
             var (doc, uiapp) = Project(saved: false);
             Run(command, uiapp, drawn, new XYZ(9, 2, 0));
 
-            Assert.Empty(All<Duct>(doc));
-            Assert.Empty(All<FilledRegion>(doc));
+            Assert.Empty(Host.All<Duct>(doc));
+            Assert.Empty(Host.All<FilledRegion>(doc));
             Assert.Equal(2, uiapp.ActiveUIDocument!.Selection.Picks.Count);
         }
     }

@@ -68,7 +68,7 @@ namespace LightningProtection.Tests
                 dc.Apply(true);
 
                 var view = Assert.IsType<ViewDrafting>(uiapp.ActiveUIDocument.ActiveView);
-                var placed = new FilteredElementCollector(doc).OfClass(typeof(AnnotationSymbol)).Cast<AnnotationSymbol>().ToList();
+                var placed = Host.All<AnnotationSymbol>(doc);
                 Assert.Equal(6, placed.Count(a => a.OwnerViewId == view.Id));
                 var sheet = placed.Single(a => a.Symbol == table);
                 Assert.Equal(new[] { "100", model.R_text, "3", "4,0", "0,02", "16,0", Ro.ToString("0.0") },

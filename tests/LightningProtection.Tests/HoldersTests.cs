@@ -32,8 +32,7 @@ namespace LightningProtection.Tests
             return doc.Add(new FamilySymbol(family) { Name = "100" });
         }
 
-        private static FamilyInstance[] Instances(Document doc, FamilySymbol symbol) =>
-            new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(i => i.Symbol == symbol).ToArray();
+        private static FamilyInstance[] Instances(Document doc, FamilySymbol symbol) => Host.All<FamilyInstance>(doc).Where(i => i.Symbol == symbol).ToArray();
 
         /// <summary>A family of flat-roof holders that stand 50 mm below the conductor and carry the conductor's id.</summary>
         private static FamilySymbol AddHolder(Document doc)
@@ -139,7 +138,7 @@ namespace LightningProtection.Tests
             doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_DuctSystem) });
             var conductor = AddConductor(doc, 5500);
             var picks = Host.Open(doc).ActiveUIDocument!.Selection.Picks;
-            Duct[] Pieces() => new FilteredElementCollector(doc).OfClass(typeof(Duct)).Cast<Duct>().ToArray();
+            List<Duct> Pieces() => Host.All<Duct>(doc);
 
             var window = new View_ВставкаКомпенсатора_DC();
             Assert.Equal(compensatorType.Family, window.CompensatorFamily);

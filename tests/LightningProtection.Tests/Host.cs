@@ -39,6 +39,16 @@ namespace LightningProtection.Tests
             messageBox.GetProperty("Answer")!.SetValue(null, answer);
         }
 
+        /// <summary>Runs a command as Revit does when its button is pressed.</summary>
+        public static Result Execute(IExternalCommand command, UIApplication session)
+        {
+            string message = "";
+            return command.Execute(new ExternalCommandData(session), ref message, new ElementSet());
+        }
+
+        /// <summary>The document's elements of one class.</summary>
+        public static List<T> All<T>(Document document) => new FilteredElementCollector(document).OfClass(typeof(T)).Cast<T>().ToList();
+
         /// <summary>Runs a change to the model inside a transaction, as the user's earlier work left it.</summary>
         public static void Change(Document document, Action change)
         {

@@ -69,7 +69,7 @@ namespace LightningProtection.Tests
                 loading.LoadFamiliesIntoDoc();
             }
 
-            Family family = Assert.Single(new FilteredElementCollector(project).OfClass(typeof(Family)).Cast<Family>());
+            Family family = Assert.Single(Host.All<Family>(project));
             var type = (FamilySymbol)project.GetElement(family.GetFamilySymbolIds().Single())!;
             var instance = project.Add(new FamilyInstance(type));
             Assert.Equal(("Держатель проводника плоская кровля", "Стандартный"), (family.Name, type.Name));
@@ -87,7 +87,7 @@ namespace LightningProtection.Tests
             await RevitTask.RunAsync(async _ => await scopedRevitTask.RaiseNew<handler_00_delete_parameters, string, string>(""));
 
             Assert.Null(instance.LookupParameter("ADSK_Размер_Объем"));
-            Assert.DoesNotContain("ADSK_Размер_Объем", new FilteredElementCollector(project).OfClass(typeof(SharedParameterElement)).Select(p => p.Name));
+            Assert.DoesNotContain("ADSK_Размер_Объем", Host.All<SharedParameterElement>(project).Select(p => p.Name));
             Assert.NotNull(instance.get_Parameter(FOP_.Id_проводника.Guid));
         }
     }

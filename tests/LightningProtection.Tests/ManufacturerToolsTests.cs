@@ -24,16 +24,14 @@ namespace LightningProtection.Tests
                 type.AddParameter("Марка", MZ_.Марка.Guid);
             }
             var session = Host.Open(doc);
-            var data = new Autodesk.Revit.UI.ExternalCommandData(session);
-            string message = "";
 
             Host.Answer("No");
-            Assert.Equal(Autodesk.Revit.UI.Result.Cancelled, new ExCom_Com_Test_4_Изготовитель().Execute(data, ref message, new ElementSet()));
+            Assert.Equal(Autodesk.Revit.UI.Result.Cancelled, Host.Execute(new ExCom_Com_Test_4_Изготовитель(), session));
             Assert.Null(device.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString());
 
             Host.Answer("Yes");
-            new ExCom_Com_Test_4_Изготовитель().Execute(data, ref message, new ElementSet());
-            new ExCom_Com_Test_5_ИзготовительВоздуховоды().Execute(data, ref message, new ElementSet());
+            Host.Execute(new ExCom_Com_Test_4_Изготовитель(), session);
+            Host.Execute(new ExCom_Com_Test_5_ИзготовительВоздуховоды(), session);
 
             Assert.Equal("Veltetec", device.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString());
             Assert.Equal(("Veltetec", "МЗ-8"), (conductor.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString(), conductor.get_Parameter(MZ_.Марка.Guid)!.AsString()));

@@ -18,8 +18,7 @@ namespace LightningProtection.Tests
             return symbols;
         }
 
-        private static FamilyInstance[] Placed(Document doc, FamilySymbol symbol) =>
-            new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(i => i.Symbol == symbol).ToArray();
+        private static FamilyInstance[] Placed(Document doc, FamilySymbol symbol) => Host.All<FamilyInstance>(doc).Where(i => i.Symbol == symbol).ToArray();
 
         private static double Offset(Element element) => element.get_Parameter(BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM).AsDouble();
 

@@ -56,8 +56,7 @@ namespace LightningProtection.Tests
 
         private static void Run(IExternalCommand command, UIApplication uiapp)
         {
-            string message = "";
-            Assert.Equal(Result.Succeeded, command.Execute(new ExternalCommandData(uiapp), ref message, new ElementSet()));
+            Assert.Equal(Result.Succeeded, Host.Execute(command, uiapp));
         }
 
         [Fact]
@@ -82,7 +81,7 @@ namespace LightningProtection.Tests
             Run(new ExCom_11_ПодготовитьСпеку(), uiapp);
             Run(new ExCom_11_ПодготовитьСпеку(), uiapp);
 
-            var schedules = new FilteredElementCollector(doc).OfClass(typeof(ViewSchedule)).Cast<ViewSchedule>().ToList();
+            var schedules = Host.All<ViewSchedule>(doc);
             Assert.Equal(new[] { "Спецификация Veltetec", "Спецификация Veltetec 2" }, schedules.Select(s => s.Name));
             TableSectionData body = schedules[0].GetTableData().GetSectionData(SectionType.Body);
             Assert.Equal(Table, Enumerable.Range(0, body.NumberOfRows)

@@ -58,8 +58,7 @@ namespace LightningProtection.Tests
             Assert.Equal((newer, newer ? "1.2" : "", newer ? "http://files/LP_2025.zip" : ""),
                 (AppMain.IsUpdate, AppMain.NewVersion, AppMain.DownloadPathNewVersionFile));
 
-            string message = "";
-            Assert.Equal(Result.Succeeded, new ExCom_20_Обновить().Execute(new ExternalCommandData(uiapp), ref message, new ElementSet()));
+            Assert.Equal(Result.Succeeded, Host.Execute(new ExCom_20_Обновить(), uiapp));
             string shown = (string)Type.GetType("System.Windows.MessageBox, PresentationFramework", true)!.GetProperty("LastText")!.GetValue(null);
             Assert.Equal("Версия плагина: 1.0" + (newer ? "\nДоступна новая версия: 1.2\nСкачать: http://files/LP_2025.zip" : ""), shown);
         }

@@ -55,7 +55,7 @@ namespace LightningProtection.Tests
         public async Task Between_two_picked_masts_one_zone_body_stands_at_the_midpoint_along_them_with_their_distance_heights_and_class()
         {
             var (doc, uiapp) = Roof((1000, 2000, 5000), (4000, 6000, 6000));
-            var masts = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToArray();
+            var masts = Host.All<FamilyInstance>(doc);
             Host.Change(doc, () => { masts[0].AddParameter("Класс защиты по СО 153").Set(2); masts[1].AddParameter("Класс защиты по СО 153").Set(3); });
             var zoneFamily = doc.Add(new Family { Name = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_GenericModel) });
             foreach (var name in new[] { "L", "h1", "h2", "Класс защиты" }) zoneFamily.AddParameter(name);
@@ -74,7 +74,7 @@ namespace LightningProtection.Tests
                 await scopedRevitTask.RaiseNew<handler_18_2_raschet_zon_zaschiti, handler_18_parameter, FamilyInstance>(parameter);
             });
 
-            var zone = Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>(), i => i.Symbol == zoneType);
+            var zone = Assert.Single(Host.All<FamilyInstance>(doc), i => i.Symbol == zoneType);
             Assert.True(zone.Transform.Origin.IsAlmostEqualTo(new XYZ(Mm(2500), Mm(4000), Mm(3000))));
             Assert.True(zone.Transform.BasisX.IsAlmostEqualTo(new XYZ(0.6, 0.8, 0)));
             // L is the distance in plan, h1 and h2 the masts' heights, all in feet.
@@ -90,8 +90,8 @@ namespace LightningProtection.Tests
             await DrawRegionAndBuild(doc, uiapp, 20000);
 
             // 4 corners and 3 masts inside them triangulate into 2·7 − 4 − 2 = 8 triangles, each with a mast.
-            Assert.Equal(8, new FilteredElementCollector(doc).OfClass(typeof(TopographySurface)).Count());
-            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FilledRegion)));
+            Assert.Equal(8, Host.All<TopographySurface>(doc).Count);
+            Assert.Empty(Host.All<FilledRegion>(doc));
         }
 
         [Fact]
@@ -101,8 +101,8 @@ namespace LightningProtection.Tests
 
             await DrawRegionAndBuild(doc, uiapp, 20000);
 
-            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(TopographySurface)));
-            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FilledRegion)));
+            Assert.Empty(Host.All<TopographySurface>(doc));
+            Assert.Empty(Host.All<FilledRegion>(doc));
         }
     }
 }
