@@ -2,9 +2,9 @@
 // without it even where it shows none. The tests load it in place of PresentationFramework.
 namespace System.Windows
 {
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
-    public enum MessageBoxButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
-    public enum MessageBoxImage { None = 0, Question = 32 }
+    public enum MessageBoxResult { None = 0, OK = 1, Yes = 6, No = 7 }
+    public enum MessageBoxButton { YesNo = 4 }
+    public enum MessageBoxImage { Question = 32 }
 
     public static class MessageBox
     {
