@@ -58,12 +58,9 @@ namespace Autodesk.Revit.Creation
         /// <summary>Places a view-specific symbol at the point in the view; an annotation symbol's instance is an AnnotationSymbol.</summary>
         public FamilyInstance NewFamilyInstance(XYZ origin, FamilySymbol symbol, View specView)
         {
-            if (!symbol.IsActive) throw new ArgumentException("The symbol is not active.");
-            var instance = symbol is AnnotationSymbolType annotation ? new AnnotationSymbol(annotation) : new FamilyInstance(symbol);
-            instance.Transform = new Transform { Origin = origin };
+            var instance = Place(symbol, new Transform { Origin = origin }, null, null);
             instance.OwnerViewId = specView.Id;
-            foreach (var parameter in symbol.Family.NamedParameters) instance.AddParameter(parameter.Definition.Name, parameter.GUID);
-            return document.AddCreated(instance);
+            return instance;
         }
     }
 }

@@ -107,7 +107,8 @@ namespace Autodesk.Revit.Creation
             var symbol = Preferred(group, connectors[0]);
             if (symbol == null || symbol.Family.ConnectorFrames.Count < connectors.Length)
                 throw new InvalidOperationException("No fitting in the routing preferences fits the connection.");
-            var fitting = document.AddCreated(new FamilyInstance(symbol) { Transform = new Transform { Origin = connectors[0].Origin }, LevelId = connectors[0].Owner.LevelId });
+            if (!symbol.IsActive) symbol.Activate();
+            var fitting = Place(symbol, new Transform { Origin = connectors[0].Origin }, connectors[0].Owner.LevelId, null);
             var own = fitting.MEPModel.ConnectorManager!.Connectors.Cast<Connector>().ToList();
             for (int i = 0; i < connectors.Length; i++) connectors[i].ConnectTo(own[i]);
             return fitting;

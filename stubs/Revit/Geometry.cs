@@ -176,6 +176,15 @@ namespace Autodesk.Revit.DB
 
         public XYZ OfVector(XYZ vector) => BasisX * vector.X + BasisY * vector.Y + BasisZ * vector.Z;
         public XYZ OfPoint(XYZ point) => Origin + OfVector(point);
+
+        /// <summary>This transform applied after the other one.</summary>
+        internal Transform Multiply(Transform right) => new Transform
+        {
+            Origin = OfPoint(right.Origin),
+            BasisX = OfVector(right.BasisX),
+            BasisY = OfVector(right.BasisY),
+            BasisZ = OfVector(right.BasisZ)
+        };
     }
 
     public partial class Plane
@@ -207,18 +216,20 @@ namespace Autodesk.Revit.DB
         public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        private List<XYZ> Points() =>
-            curves.SelectMany(c => new[] { c.GetEndPoint(0), c.Evaluate(0.5, true) }).ToList();
+        /// <summary>The loop as a polygon: each line's start, each arc in 16 steps.</summary>
+        internal List<XYZ> Polygon() =>
+            curves.SelectMany(c => c is Line ? new[] { c.GetEndPoint(0) } : Enumerable.Range(0, 16).Select(i => c.Evaluate(i / 16.0, true))).ToList();
 
-        /// <summary>Newell's normal of the loop: its length is twice the area enclosed, its direction the turning sense.</summary>
-        private XYZ AreaVector()
+        /// <summary>Newell's normal of a polygon: its length is twice the area enclosed, its direction the turning sense.</summary>
+        internal static XYZ Newell(IList<XYZ> points)
         {
-            List<XYZ> points = Points();
             XYZ sum = XYZ.Zero;
             for (int i = 0; i < points.Count; i++)
                 sum += points[i].CrossProduct(points[(i + 1) % points.Count]);
             return sum;
         }
+
+        private XYZ AreaVector() => Newell(Polygon());
 
         public bool IsCounterclockwise(XYZ normal) => AreaVector().DotProduct(normal) > 0;
 
@@ -434,8 +445,7 @@ namespace Autodesk.Revit.DB
         /// <summary>The triangles of a flat polygon, convex or not (ear clipping).</summary>
         private static IEnumerable<XYZ[]> Cap(List<XYZ> ring)
         {
-            XYZ normal = XYZ.Zero;
-            for (int i = 0; i < ring.Count; i++) normal += ring[i].CrossProduct(ring[(i + 1) % ring.Count]);
+            XYZ normal = CurveLoop.Newell(ring);
             var left = new List<XYZ>(ring);
             double Turn(XYZ a, XYZ b, XYZ c) => (b - a).CrossProduct(c - b).DotProduct(normal);
             bool Inside(XYZ p, XYZ a, XYZ b, XYZ c) => Turn(a, b, p) > 0 && Turn(b, c, p) > 0 && Turn(c, a, p) > 0;

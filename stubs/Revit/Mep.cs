@@ -84,21 +84,9 @@ namespace Autodesk.Revit.DB
             {
                 var frames = owner.Symbol.Family.ConnectorFrames;
                 if (frames.Count == 0) return null;
-                owner.connectors ??= frames.Select(frame => new Connector(owner, () => Frame(frame))).ToList();
+                owner.connectors ??= frames.Select(frame => new Connector(owner, () => owner.GetTotalTransform().Multiply(frame))).ToList();
                 return new ConnectorManager(owner.connectors);
             }
-        }
-
-        private Transform Frame(Transform frame)
-        {
-            var placement = owner.GetTotalTransform();
-            return new Transform
-            {
-                Origin = placement.OfPoint(frame.Origin),
-                BasisX = placement.OfVector(frame.BasisX),
-                BasisY = placement.OfVector(frame.BasisY),
-                BasisZ = placement.OfVector(frame.BasisZ)
-            };
         }
     }
 
@@ -217,7 +205,9 @@ namespace Autodesk.Revit.Creation
         private FamilyInstance Place(FamilySymbol symbol, Transform transform, ElementId? levelId, Element? host)
         {
             if (!symbol.IsActive) throw new System.ArgumentException("The symbol is not active.");
-            var instance = new FamilyInstance(symbol) { Transform = transform, Host = host };
+            var instance = symbol is AnnotationSymbolType annotation ? new AnnotationSymbol(annotation) : new FamilyInstance(symbol);
+            instance.Transform = transform;
+            instance.Host = host;
             if (levelId != null) instance.LevelId = levelId;
             // The instance carries the parameters its family gives its instances (added to the Family).
             foreach (var parameter in symbol.Family.NamedParameters) instance.AddParameter(parameter.Definition.Name, parameter.GUID);

@@ -41,14 +41,7 @@ namespace Autodesk.Revit.DB
             switch (document.GetElement(elementId))
             {
                 case Instance instance:
-                    var place = instance.Transform;
-                    instance.Transform = new Transform
-                    {
-                        Origin = motion.OfPoint(place.Origin),
-                        BasisX = motion.OfVector(place.BasisX),
-                        BasisY = motion.OfVector(place.BasisY),
-                        BasisZ = motion.OfVector(place.BasisZ)
-                    };
+                    instance.Transform = motion.Multiply(instance.Transform);
                     break;
                 case FilledRegion region:
                     region.Move(motion);

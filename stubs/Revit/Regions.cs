@@ -111,10 +111,6 @@ namespace Autodesk.Revit.DB
     {
         internal double Area(XYZ normal) => Math.Abs(AreaVector().DotProduct(normal)) / 2;
 
-        /// <summary>The loop as a polygon: each line's start, each arc in 16 steps.</summary>
-        internal List<XYZ> Polygon() =>
-            curves.SelectMany(c => c is Line ? new[] { c.GetEndPoint(0) } : Enumerable.Range(0, 16).Select(i => c.Evaluate(i / 16.0, true))).ToList();
-
         internal CurveLoop Transformed(Transform motion)
         {
             var loop = new CurveLoop();

@@ -21,10 +21,10 @@ namespace Autodesk.Revit.DB
 
         public IList<CurveLoop> GetBoundaries() => boundaries.ToList();
 
-        /// <summary>The box around the boundary's curves (their ends and midpoints).</summary>
+        /// <summary>The box around the boundary's curves (as polygons).</summary>
         public BoundingBoxXYZ get_BoundingBox(View? view)
         {
-            var points = boundaries.SelectMany(l => l).SelectMany(c => new[] { c.GetEndPoint(0), c.Evaluate(0.5, true) }).ToList();
+            var points = boundaries.SelectMany(l => l.Polygon()).ToList();
             return new BoundingBoxXYZ
             {
                 Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
