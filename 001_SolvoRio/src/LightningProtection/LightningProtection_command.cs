@@ -546,7 +546,7 @@ namespace LightningProtection
                                         // PlaneFrame, so later commands can tie it back to this
                                         // view and box. A serialization failure leaves the frame
                                         // tag unset.
-                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set(view.Id.GetValue());
+                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set((int)view.Id.GetValue());
                                         try
                                         {
                                             string planeFrame_str = JsonConvert.SerializeObject(planeFrame);
@@ -694,7 +694,7 @@ namespace LightningProtection
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM)?.Set(width);
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM)?.Set(height);
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM)?.Set(diameter);
-                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set(view.Id.GetValue());
+                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set((int)view.Id.GetValue());
                                         try
                                         {
                                             string planeFrame_str = JsonConvert.SerializeObject(planeFrame);
@@ -1174,7 +1174,7 @@ namespace LightningProtection
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM)?.Set(width);
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM)?.Set(height);
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM)?.Set(diameter);
-                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set(view.Id.GetValue());
+                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set((int)view.Id.GetValue());
                                         try
                                         {
                                             string planeFrame_str = JsonConvert.SerializeObject(planeFrame);
@@ -1308,7 +1308,7 @@ namespace LightningProtection
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM)?.Set(width);
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM)?.Set(height);
                                         if (!NewDuctType) item.get_Parameter(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM)?.Set(diameter);
-                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set(view.Id.GetValue());
+                                        item.get_Parameter(FOP_.Id_вида.Guid)?.Set((int)view.Id.GetValue());
                                         try
                                         {
                                             string planeFrame_str = JsonConvert.SerializeObject(planeFrame);
