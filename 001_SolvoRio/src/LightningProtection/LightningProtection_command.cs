@@ -30,7 +30,7 @@ namespace LightningProtection
         private double conductor_step_horiz { get; set; }
         /// <summary>
         /// This is set by the DocumentChanged handler when the posted FilledRegion command adds a
-        /// region. It stays null if the user cancels, and in that case the Idling handler
+        /// region. It stays null if the user cancels, and in that case the command-ended handler
         /// does nothing.
         /// </summary>
         private FilledRegion FRegion { get; set; }
@@ -120,10 +120,11 @@ namespace LightningProtection
 
             try
             {
-                // The order matters. The Idling and DocumentChanged handlers must be attached
+                // The order matters. The monitor and the DocumentChanged handler must be attached
                 // before the posted FilledRegion command runs, because that command only starts
                 // after Execute returns.
-                uiapp.Idling += Uiapp_Idling;
+                RevitCommandEndedMonitor monitor = new RevitCommandEndedMonitor(uiapp);
+                monitor.CommandEnded += (sender, e) => Uiapp_Idling(monitor._revitUiApplication, null);
                 RevitCommandId commandId = RevitCommandId.LookupPostableCommandId(PostableCommand.FilledRegion);
                 uidoc.Application.PostCommand(commandId);
                 // This handler removes itself on the first change it sees, so it only records
@@ -841,7 +842,7 @@ namespace LightningProtection
 
         /// <summary>
         /// This does the same build as OnCommandEnded, but with the grounding type name, and it
-        /// runs on Idling. It unsubscribes on entry, so it runs at most once for each subscription.
+        /// runs when the monitor reports that the posted command has ended.
         /// </summary>
         private void Uiapp_Idling(object sender, IdlingEventArgs e)
         {

@@ -1,13 +1,28 @@
 using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
 
 namespace LightningProtection
 {
     /// <summary>
-    /// The sender OnCommandEnded reads the session from. The grounding contour command builds on
-    /// Idling instead, so nothing makes one or raises that handler.
+    /// Raises CommandEnded once the command posted through PostCommand has ended: Revit idles
+    /// only when no command runs, so the first Idling after the post marks its end.
     /// </summary>
     public class RevitCommandEndedMonitor
     {
         public readonly UIApplication _revitUiApplication;
+
+        public event EventHandler CommandEnded;
+
+        public RevitCommandEndedMonitor(UIApplication revitUiApplication)
+        {
+            _revitUiApplication = revitUiApplication;
+            _revitUiApplication.Idling += OnIdling;
+        }
+
+        private void OnIdling(object sender, IdlingEventArgs e)
+        {
+            _revitUiApplication.Idling -= OnIdling;
+            CommandEnded?.Invoke(this, EventArgs.Empty);
+        }
     }
 }
