@@ -71,6 +71,7 @@ namespace Autodesk.Revit.UI
             return ducts;
         }
     }
+
     public enum TaskDialogIcon { TaskDialogIconWarning = 1 }
 
     [Flags]
@@ -90,13 +91,5 @@ namespace Autodesk.Revit.UI
         public TaskDialogResult DefaultButton { get; set; }
 
         public TaskDialogResult Show() => DefaultButton;
-    }
-}
-
-namespace Autodesk.Revit.UI.Selection
-{
-    public partial class Selection
-    {
-        public ICollection<ElementId> GetElementIds() => selected.ToList();
     }
 }

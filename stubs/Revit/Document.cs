@@ -153,6 +153,7 @@ namespace Autodesk.Revit.DB
         }
 
         private readonly List<Parameter> namedParameters = new List<Parameter>();
+        internal IReadOnlyList<Parameter> NamedParameters => namedParameters;
 
         /// <summary>Gives the element a project or shared parameter, as its family or a parameter binding does; a stand-in call.</summary>
         public Parameter AddParameter(string name, Guid guid = default)

@@ -309,10 +309,7 @@ namespace Autodesk.Revit.DB
             return e2.DotProduct(q) / det;
         }
     }
-}
 
-namespace Autodesk.Revit.DB
-{
     public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
 
     public partial class IntersectionResult
@@ -401,10 +398,7 @@ namespace Autodesk.Revit.DB
             }).ToList();
         }
     }
-}
 
-namespace Autodesk.Revit.DB
-{
     public partial class Line
     {
         /// <summary>The point of the line nearest to the point given.</summary>

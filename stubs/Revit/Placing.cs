@@ -11,11 +11,6 @@ namespace Autodesk.Revit.DB
         public View? ActiveView { get; set; }
     }
 
-    public partial class Element
-    {
-        internal IReadOnlyList<Parameter> NamedParameters => namedParameters;
-    }
-
     public static partial class ElementTransformUtils
     {
         public static void MoveElement(Document document, ElementId elementId, XYZ translation) =>

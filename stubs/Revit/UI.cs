@@ -275,6 +275,7 @@ namespace Autodesk.Revit.UI.Selection
         public XYZ PickPoint(string statusPrompt = "") => Next() as XYZ ?? throw new Autodesk.Revit.Exceptions.OperationCanceledException();
 
         public void SetElementIds(ICollection<ElementId> elementIds) { selected = elementIds.ToList(); }
+        public ICollection<ElementId> GetElementIds() => selected.ToList();
     }
 }
 

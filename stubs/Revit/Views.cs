@@ -1,5 +1,5 @@
-// Stand-in for Revit's views and sketching: the active view, a posted command carried out with what the user
-// draws (a filled region, ducts), and the DocumentChanged and Idling events that follow it.
+// Stand-in for Revit's views and sketching (Autodesk.Revit.DB, .UI): plan and 3D views, filled regions, a posted command carried
+// out with what the user draws (a filled region, ducts), and the DocumentChanged and Idling events that follow it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
