@@ -32,7 +32,7 @@ namespace RevitAsync
             return done.Task;
         }
 
-        /// <summary>Keeps the handler under its own type; RaiseNew runs a copy of it.</summary>
+        /// <summary>Keeps the handler under its own type; RaiseNew runs a copy of it, and cannot run one never registered.</summary>
         public void Register<TParameter, TResult>(SyncGenericExternalEventHandler<TParameter, TResult> handler)
         {
             handlers[handler.GetType()] = handler;
@@ -42,7 +42,7 @@ namespace RevitAsync
             where THandler : SyncGenericExternalEventHandler<TParameter, TResult>
         {
             if (!handlers.TryGetValue(typeof(THandler), out var registered))
-                return Task.FromResult(default(TResult)!);
+                throw new InvalidOperationException(typeof(THandler).Name + " has not been registered.");
             var handler = (THandler)((THandler)registered).Clone();
             return handler.Raise(parameter);
         }
