@@ -136,7 +136,7 @@ namespace LightningProtection.Tests
             AddFitting(doc, "Отвод_Компенсатор_МС", straight: false);
             var compensatorType = AddFitting(doc, "Veltetec_Компенсатор_МС");
             doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_DuctSystem) });
-            var conductor = AddConductor(doc, 5500);
+            var conductor = AddConductor(doc, 9000);
             var picks = Host.Open(doc).ActiveUIDocument!.Selection.Picks;
             List<Duct> Pieces() => Host.All<Duct>(doc);
 
@@ -144,7 +144,7 @@ namespace LightningProtection.Tests
             Assert.Equal(compensatorType.Family, window.CompensatorFamily);
             Assert.Equal((compensatorType, "100"), (Assert.Single(window.FamilySymbols), window.DistanceBtwConnectorsMMText));
 
-            window.DistanceBtwFittingsMMText = "2000";
+            window.DistanceBtwFittingsMMText = "3000";
             window.Action();
             Assert.Equal(conductor, Assert.Single(Pieces()));
 
@@ -153,12 +153,13 @@ namespace LightningProtection.Tests
 
             Assert.Null(doc.GetElement(conductor.Id));
             var pieces = Pieces();
-            Assert.Equal(new[] { (0, 1950), (2050, 5500) }, pieces.Select(p => ((LocationCurve)p.Location!).Curve).Select(c => (c.GetEndPoint(0).X.FeetIntoMM(), c.GetEndPoint(1).X.FeetIntoMM())));
-            var compensator = Assert.Single(Instances(doc, compensatorType));
-            Assert.True(compensator.Transform.Origin.IsAlmostEqualTo(new XYZ(Mm(2000), 0, Mm(3000))));
-            Assert.Equal(conductor.Id.Value, compensator.get_Parameter(FOP_.Id_проводника.Guid)!.AsInteger());
+            Assert.Equal(new[] { (0, 2950), (3050, 5950), (6050, 9000) }, pieces.Select(p => ((LocationCurve)p.Location!).Curve).Select(c => (c.GetEndPoint(0).X.FeetIntoMM(), c.GetEndPoint(1).X.FeetIntoMM())));
+            var compensators = Instances(doc, compensatorType);
+            Assert.Equal(new[] { 3000, 6000 }, compensators.Select(c => c.Transform.Origin.X.FeetIntoMM()));
+            Assert.All(compensators, c => Assert.True(c.Transform.Origin.IsAlmostEqualTo(new XYZ(c.Transform.Origin.X, 0, Mm(3000)))));
+            Assert.All(compensators, c => Assert.Equal(conductor.Id.Value, c.get_Parameter(FOP_.Id_проводника.Guid)!.AsInteger()));
             var ends = pieces.SelectMany(p => p.ConnectorManager.Connectors.Cast<Connector>()).ToArray();
-            Assert.All(compensator.MEPModel.ConnectorManager!.Connectors.Cast<Connector>(), c => Assert.Single(ends, e => e.IsConnectedTo(c)));
+            Assert.All(compensators.SelectMany(c => c.MEPModel.ConnectorManager!.Connectors.Cast<Connector>()), c => Assert.Single(ends, e => e.IsConnectedTo(c)));
         }
     }
 }

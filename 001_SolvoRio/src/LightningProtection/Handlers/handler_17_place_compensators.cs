@@ -220,7 +220,7 @@ namespace LightningProtection.Handlers
                             // rest_part 1500 mm. If the run is shorter than the spacing,
                             // count_part is 0, no inner points are added and the whole run becomes
                             // one segment.
-                            int count_part = Convert.ToInt32(Math.Truncate(line_length / distance_btw_fittings));
+                            int count_part = Convert.ToInt32(Math.Truncate((line_length / distance_btw_fittings) + 0.00001));
                             double rest_part = line_length - count_part * distance_btw_fittings;
                             AppMain.LoggerShow($"rest_part: {rest_part.FeetIntoMM()}");
                             // The points are the run's start, the inner split points and the run's
