@@ -86,6 +86,7 @@ namespace Autodesk.Revit.DB
     public partial class Parameter
     {
         private object? value;
+        private System.Action<double>? apply;
 
         internal Parameter(Element element, string name) { Element = element; Definition = new Definition(name); }
 
@@ -106,15 +107,18 @@ namespace Autodesk.Revit.DB
             Element.Document?.CheckModifiable();
             value = newValue;
             StorageType = type;
+            if (newValue is double or int) apply?.Invoke(System.Convert.ToDouble(newValue));
             return true;
         }
 
-        /// <summary>A value the host works out from the element, as a curve's length; the user cannot set it.</summary>
-        internal void Derive(double derived)
+        /// <summary>A value the host works out from the element, as a curve's length; the user cannot set it,
+        /// unless the host applies what is set to the element, as an instance's offset moves it.</summary>
+        internal void Derive(double derived, System.Action<double>? apply = null)
         {
             value = derived;
             StorageType = StorageType.Double;
-            IsReadOnly = true;
+            IsReadOnly = apply == null;
+            this.apply = apply;
         }
 
         public bool Set(string value) => Store(value, StorageType.String);
@@ -149,6 +153,8 @@ namespace Autodesk.Revit.DB
                 builtInParameters[parameterId] = parameter = new Parameter(this, parameterId.ToString());
             if (parameterId == BuiltInParameter.CURVE_ELEM_LENGTH && Location is LocationCurve locationCurve)
                 parameter.Derive(locationCurve.Curve.Length);
+            if (parameterId == BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM && this is FamilyInstance instance)
+                parameter.Derive(instance.Offset, height => instance.Offset = height);
             return parameter;
         }
 
@@ -352,7 +358,6 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Start() => status = TransactionStatus.Started;
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Assimilate() => status = TransactionStatus.Committed;
-        public TransactionStatus Commit() => status = TransactionStatus.Committed;
         public TransactionStatus RollBack() => status = TransactionStatus.RolledBack;
 
         public void Dispose()

@@ -54,7 +54,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> parameters;
         internal ParameterSet(IEnumerable<Parameter> parameters) { this.parameters = parameters.ToList(); }
-        public int Size => parameters.Count;
         public IEnumerator GetEnumerator() => parameters.GetEnumerator();
     }
 

@@ -65,6 +65,15 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The instance's connectors, made from the ones its family defines, at the instance's position.</summary>
         public MEPModel MEPModel => new MEPModel(this);
+
+        /// <summary>The instance's height above its level (above 0 where it has none); setting it moves the instance.</summary>
+        internal double Offset
+        {
+            get => Transform.Origin.Z - LevelElevation();
+            set => ((LocationPoint)Location!).Point = new XYZ(Transform.Origin.X, Transform.Origin.Y, value + LevelElevation());
+        }
+
+        private double LevelElevation() => (Document?.GetElement(LevelId) as Level)?.Elevation ?? 0;
     }
 
     public partial class Family
@@ -100,7 +109,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Connector> connectors;
         internal ConnectorSet(IEnumerable<Connector> connectors) { this.connectors = connectors.ToList(); }
-        public int Size => connectors.Count;
         public IEnumerator GetEnumerator() => connectors.GetEnumerator();
     }
 
@@ -190,9 +198,9 @@ namespace Autodesk.Revit.Creation
         private readonly DB.Document document;
         internal Document(DB.Document document) { this.document = document; }
 
-        /// <summary>Places an instance of the symbol at the point on the level.</summary>
+        /// <summary>Places an instance of the symbol on the level, the point's height measured from the level.</summary>
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType) =>
-            Place(symbol, new Transform { Origin = location }, level?.Id, null);
+            Place(symbol, new Transform { Origin = level == null ? location : location + new XYZ(0, 0, level.Elevation) }, level?.Id, null);
 
         /// <summary>Places an instance at the point, its X axis along the reference direction, on the host.</summary>
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, XYZ referenceDirection, Element host, StructuralType structuralType)

@@ -239,8 +239,6 @@ namespace Autodesk.Revit.UI.Selection
             return pick;
         }
 
-        public Reference PickObject(ObjectType objectType, string statusPrompt = "") => PickObject(objectType, null, statusPrompt);
-
         public Reference PickObject(ObjectType objectType, ISelectionFilter? selectionFilter, string statusPrompt = "")
         {
             while (true)

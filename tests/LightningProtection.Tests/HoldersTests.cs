@@ -10,13 +10,13 @@ namespace LightningProtection.Tests
     {
         private static double Mm(double mm) => mm / 304.8;
 
-        /// <summary>A straight conductor 3 m above its level, from x = 0 to x = length (mm) along X.</summary>
-        private static Duct AddConductor(Document doc, double length, double y = 0)
+        /// <summary>A straight conductor 3 m above its level (at the given elevation, mm), from x = 0 to x = length (mm) along X.</summary>
+        private static Duct AddConductor(Document doc, double length, double y = 0, double elevation = 0)
         {
-            var level = doc.Add(new Level());
+            var level = doc.Add(new Level { Elevation = Mm(elevation) });
             var ductType = doc.Add(new DuctType { Name = "Круглый проводник 8 мм" });
             Duct duct = null!;
-            Host.Change(doc, () => duct = Duct.Create(doc, ElementId.InvalidElementId, ductType.Id, level.Id, new XYZ(0, Mm(y), Mm(3000)), new XYZ(Mm(length), Mm(y), Mm(3000))));
+            Host.Change(doc, () => duct = Duct.Create(doc, ElementId.InvalidElementId, ductType.Id, level.Id, new XYZ(0, Mm(y), Mm(elevation + 3000)), new XYZ(Mm(length), Mm(y), Mm(elevation + 3000))));
             return duct;
         }
 
@@ -53,7 +53,7 @@ namespace LightningProtection.Tests
         {
             var doc = new Document();
             var holder = AddHolder(doc);
-            var conductor = AddConductor(doc, 5000);
+            var conductor = AddConductor(doc, 5000, elevation: 9600);
             var picks = Host.Open(doc).ActiveUIDocument!.Selection.Picks;
 
             var window = new View_ВставкаДержателей_DC();
@@ -65,7 +65,7 @@ namespace LightningProtection.Tests
 
             var holders = Instances(doc, holder);
             Assert.Equal(new[] { 500, 2500, 4500 }, holders.Select(h => h.Transform.Origin.X.FeetIntoMM()));
-            Assert.All(holders, h => Assert.Equal((0, 2950), (h.Transform.Origin.Y.FeetIntoMM(), h.Transform.Origin.Z.FeetIntoMM())));
+            Assert.All(holders, h => Assert.Equal((0, 12550), (h.Transform.Origin.Y.FeetIntoMM(), h.Transform.Origin.Z.FeetIntoMM())));
             Assert.All(holders, h => Assert.Equal(conductor.Id.Value, h.get_Parameter(FOP_.Id_проводника.Guid)!.AsInteger()));
 
             AppMain.RepeatApply = true;

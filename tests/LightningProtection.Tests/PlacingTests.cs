@@ -42,7 +42,7 @@ namespace LightningProtection.Tests
             mastWindow.Action();
 
             var mast = Assert.Single(Placed(doc, masts[1]));
-            Assert.True(mast.Transform.Origin.IsAlmostEqualTo(new XYZ(5, 7, 0)));
+            Assert.True(mast.Transform.Origin.IsAlmostEqualTo(new XYZ(5, 7, 10 + 1500 / 304.8)));
             Assert.Equal(level.Id, mast.LevelId);
             Assert.Equal(1500 / 304.8, Offset(mast), 9);
 
@@ -89,7 +89,7 @@ namespace LightningProtection.Tests
             picks.Enqueue(new XYZ(1, 2, 0));
             rodsWindow.Action();
             var single = Placed(doc, rod)[2];
-            Assert.True(single.Transform.Origin.IsAlmostEqualTo(new XYZ(1, 2, 0)));
+            Assert.True(single.Transform.Origin.IsAlmostEqualTo(new XYZ(1, 2, -500 / 304.8)));
             Assert.Equal(-500 / 304.8, Offset(single), 9);
         }
 
@@ -107,7 +107,7 @@ namespace LightningProtection.Tests
             busWindow.Action();
 
             var placed = Assert.Single(Placed(doc, bus));
-            Assert.True(placed.Transform.Origin.IsAlmostEqualTo(new XYZ(3, 4, 0)));
+            Assert.True(placed.Transform.Origin.IsAlmostEqualTo(new XYZ(3, 4, 300 / 304.8)));
             Assert.Equal(300 / 304.8, Offset(placed), 9);
         }
     }
