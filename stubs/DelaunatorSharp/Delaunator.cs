@@ -30,8 +30,8 @@ namespace DelaunatorSharp
     }
 
     /// <summary>
-    /// The Delaunay triangulation of the points (Bowyer–Watson): no point lies inside the circle through
-    /// any triangle's corners. A point that repeats an earlier one is left out; collinear points give no triangle.
+    /// The Delaunay triangulation of the points' convex hull (Bowyer–Watson): no point lies inside the circle
+    /// through any triangle's corners. A point that repeats an earlier one is left out; collinear points give no triangle.
     /// </summary>
     public class Delaunator
     {
@@ -64,27 +64,43 @@ namespace DelaunatorSharp
 
         private void Triangulate()
         {
-            int n = Points.Length;
+            int n = Points.Length, ghost = n;
             if (n == 0) return;
-            double minX = Points.Min(p => p.X), maxX = Points.Max(p => p.X), minY = Points.Min(p => p.Y), maxY = Points.Max(p => p.Y);
-            double span = Math.Max(maxX - minX, maxY - minY), cx = (minX + maxX) / 2, cy = (minY + maxY) / 2;
+            var x = Points.Select(p => p.X).ToArray();
+            var y = Points.Select(p => p.Y).ToArray();
+            double span = Math.Max(x.Max() - x.Min(), y.Max() - y.Min());
             if (span == 0) return;
-            // The points, then the corners of a triangle, counter-clockwise, that holds them all far inside.
-            var x = Points.Select(p => p.X).Concat(new[] { cx - 100 * span, cx + 100 * span, cx }).ToArray();
-            var y = Points.Select(p => p.Y).Concat(new[] { cy - 100 * span, cy - 100 * span, cy + 100 * span }).ToArray();
-            var work = new List<int[]> { new[] { n, n + 1, n + 2 } };
-            for (int i = 0; i < n; i++)
+            bool Repeats(int i) => Enumerable.Range(0, i).Any(j => Math.Abs(x[j] - x[i]) < 1e-9 * span && Math.Abs(y[j] - y[i]) < 1e-9 * span);
+            double Orient(int a, int b, int c) => (x[b] - x[a]) * (y[c] - y[a]) - (y[b] - y[a]) * (x[c] - x[a]);
+            // The first point, the first one apart from it and the first one off their line make the first triangle.
+            int a = 0, b = Enumerable.Range(1, n - 1).FirstOrDefault(i => !Repeats(i));
+            if (b == 0) return;
+            int c = Enumerable.Range(b + 1, n - b - 1).FirstOrDefault(i => Math.Abs(Orient(a, b, i)) > 1e-12 * span * span, -1);
+            if (c < 0) return;
+            if (Orient(a, b, c) < 0) (b, c) = (c, b);
+            // Outside the hull stands one point at infinity, the ghost: each triangle (u, v, ghost) closes a hull
+            // edge u→v, and its circle is the half-plane left of u→v, outside the hull.
+            bool Conflicts(int[] t, int p)
             {
-                if (Enumerable.Range(0, i).Any(j => Math.Abs(x[j] - x[i]) < 1e-9 * span && Math.Abs(y[j] - y[i]) < 1e-9 * span)) continue;
+                int k = Array.IndexOf(t, ghost);
+                if (k < 0) return InCircle(x, y, t, p);
+                int u = t[(k + 1) % 3], v = t[(k + 2) % 3];
+                double o = Orient(u, v, p);
+                return o > 0 || o == 0 && (x[p] - x[u]) * (x[p] - x[v]) + (y[p] - y[u]) * (y[p] - y[v]) < 0;
+            }
+            var work = new List<int[]> { new[] { a, b, c }, new[] { b, a, ghost }, new[] { c, b, ghost }, new[] { a, c, ghost } };
+            for (int i = 1; i < n; i++)
+            {
+                if (i == b || i == c || Repeats(i)) continue;
                 // The triangles whose circle holds the point leave a hole; its rim joins the point.
-                var bad = work.Where(t => InCircle(x, y, t, i)).ToList();
+                var bad = work.Where(t => Conflicts(t, i)).ToList();
                 var edges = bad.SelectMany(t => new[] { (t[0], t[1]), (t[1], t[2]), (t[2], t[0]) }).ToList();
                 var inner = new HashSet<(int, int)>(edges);
                 work.RemoveAll(bad.Contains);
-                foreach (var (a, b) in edges)
-                    if (!inner.Contains((b, a))) work.Add(new[] { a, b, i });
+                foreach (var (p, q) in edges)
+                    if (!inner.Contains((q, p))) work.Add(new[] { p, q, i });
             }
-            triangles.AddRange(work.Where(t => t.All(i => i < n)));
+            triangles.AddRange(work.Where(t => !t.Contains(ghost)));
         }
 
         /// <summary>Whether point p lies inside the circle through the corners of the counter-clockwise triangle t.</summary>

@@ -85,12 +85,13 @@ namespace LightningProtection.Tests
         [Fact]
         public async Task The_rolling_sphere_builds_a_surface_over_each_triangle_of_the_masts_and_the_region_corners_and_deletes_the_region()
         {
-            var (doc, uiapp) = Roof((5000, 5000, 5000), (15000, 6000, 6000), (9000, 15000, 7000));
+            // The last mast stands 20 mm in from the roof's edge: a thin triangle along the edge joins it to both corners.
+            var (doc, uiapp) = Roof((5000, 5000, 5000), (15000, 6000, 6000), (9000, 15000, 7000), (10000, 20, 5000));
 
             await DrawRegionAndBuild(doc, uiapp, 20000);
 
-            // 4 corners and 3 masts inside them triangulate into 2·7 − 4 − 2 = 8 triangles, each with a mast.
-            Assert.Equal(8, Host.All<TopographySurface>(doc).Count);
+            // 4 corners and 4 masts inside them triangulate into 2·8 − 2 − 4 = 10 triangles, each with a mast.
+            Assert.Equal(10, Host.All<TopographySurface>(doc).Count);
             Assert.Empty(Host.All<FilledRegion>(doc));
         }
 
