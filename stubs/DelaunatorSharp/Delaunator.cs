@@ -86,7 +86,7 @@ namespace DelaunatorSharp
                 if (k < 0) return InCircle(x, y, t, p);
                 int u = t[(k + 1) % 3], v = t[(k + 2) % 3];
                 double o = Orient(u, v, p);
-                return o > 0 || o == 0 && (x[p] - x[u]) * (x[p] - x[v]) + (y[p] - y[u]) * (y[p] - y[v]) < 0;
+                return o > 1e-12 * span * span || Math.Abs(o) <= 1e-12 * span * span && (x[p] - x[u]) * (x[p] - x[v]) + (y[p] - y[u]) * (y[p] - y[v]) < 0;
             }
             var work = new List<int[]> { new[] { a, b, c }, new[] { b, a, ghost }, new[] { c, b, ghost }, new[] { a, c, ghost } };
             for (int i = 1; i < n; i++)

@@ -82,17 +82,25 @@ namespace LightningProtection.Tests
             Assert.Equal(2, zone.LookupParameter("Класс защиты")!.AsInteger());
         }
 
-        [Fact]
+        [Fact(Timeout = 60000)]
         public async Task The_rolling_sphere_builds_a_surface_over_each_triangle_of_the_masts_and_the_region_corners_and_deletes_the_region()
         {
             // The last mast stands 20 mm in from the roof's edge: a thin triangle along the edge joins it to both corners.
-            var (doc, uiapp) = Roof((5000, 5000, 5000), (15000, 6000, 6000), (9000, 15000, 7000), (10000, 20, 5000));
+            var masts = new[] { (5000.0, 5000.0, 5000.0), (15000, 6000, 6000), (9000, 15000, 7000), (10000, 20, 5000) };
+            var (doc, uiapp) = Roof(masts);
 
             await DrawRegionAndBuild(doc, uiapp, 20000);
 
             // 4 corners and 4 masts inside them triangulate into 2·8 − 2 − 4 = 10 triangles, each with a mast.
-            Assert.Equal(10, Host.All<TopographySurface>(doc).Count);
+            var surfaces = Host.All<TopographySurface>(doc);
+            Assert.Equal(10, surfaces.Count);
             Assert.Empty(Host.All<FilledRegion>(doc));
+            // A ray cast straight up at each mast through a 3D view meets the surfaces at the mast's top.
+            var view = doc.Add(new View3D());
+            var tops = await Task.Run(() => masts.Select(m => surfaces
+                .SelectMany(s => new ReferenceIntersector(s.Id, FindReferenceTarget.All, view).Find(new XYZ(Mm(m.Item1), Mm(m.Item2), 0), XYZ.BasisZ))
+                .Max(r => Math.Round(r.GetReference().GlobalPoint!.Z * 304.8, 3))).ToList());
+            Assert.Equal(masts.Select(m => 3000 + m.Item3), tops);
         }
 
         [Fact]
