@@ -72,10 +72,12 @@ namespace DelaunatorSharp
             if (span == 0) return;
             bool Repeats(int i) => Enumerable.Range(0, i).Any(j => Math.Abs(x[j] - x[i]) < 1e-9 * span && Math.Abs(y[j] - y[i]) < 1e-9 * span);
             double Orient(int a, int b, int c) => (x[b] - x[a]) * (y[c] - y[a]) - (y[b] - y[a]) * (x[c] - x[a]);
+            // Within this allowance of Orient a point counts as on the line of two others.
+            double onLine = 1e-12 * span * span;
             // The first point, the first one apart from it and the first one off their line make the first triangle.
             int a = 0, b = Enumerable.Range(1, n - 1).FirstOrDefault(i => !Repeats(i));
             if (b == 0) return;
-            int c = Enumerable.Range(b + 1, n - b - 1).FirstOrDefault(i => Math.Abs(Orient(a, b, i)) > 1e-12 * span * span, -1);
+            int c = Enumerable.Range(b + 1, n - b - 1).FirstOrDefault(i => Math.Abs(Orient(a, b, i)) > onLine, -1);
             if (c < 0) return;
             if (Orient(a, b, c) < 0) (b, c) = (c, b);
             // Outside the hull stands one point at infinity, the ghost: each triangle (u, v, ghost) closes a hull
@@ -86,7 +88,7 @@ namespace DelaunatorSharp
                 if (k < 0) return InCircle(x, y, t, p);
                 int u = t[(k + 1) % 3], v = t[(k + 2) % 3];
                 double o = Orient(u, v, p);
-                return o > 1e-12 * span * span || Math.Abs(o) <= 1e-12 * span * span && (x[p] - x[u]) * (x[p] - x[v]) + (y[p] - y[u]) * (y[p] - y[v]) < 0;
+                return o > onLine || Math.Abs(o) <= onLine && (x[p] - x[u]) * (x[p] - x[v]) + (y[p] - y[u]) * (y[p] - y[v]) < 0;
             }
             var work = new List<int[]> { new[] { a, b, c }, new[] { b, a, ghost }, new[] { c, b, ghost }, new[] { a, c, ghost } };
             for (int i = 1; i < n; i++)
