@@ -93,6 +93,22 @@ namespace LightningProtection.Tests
             Assert.Empty(Host.All<FilledRegion>(doc));
         }
 
+        [Fact]
+        public void A_grid_line_crossing_a_notched_region_four_times_gives_conductors_only_inside_it()
+        {
+            var (doc, uiapp) = Project();
+            // A region 35 × 24 ft with a notch 20–25 ft wide from the top down to 12 ft. Its first side is the notch's
+            // bottom, so the first crossing found on the grid line 3000 mm below the top is the notch's side.
+            var corners = new[] { (25, 12), (20, 12), (20, 24), (0, 24), (0, 0), (35, 0), (35, 24), (25, 24) }.Select(c => new XYZ(c.Item1, c.Item2, Level)).ToArray();
+            var notched = new CurveLoop();
+            for (int i = 0; i < corners.Length; i++) notched.Append(Line.CreateBound(corners[i], corners[(i + 1) % corners.Length]));
+            Run(new ExCom_02_ПроводникиПоКонтуруЗаземления(), uiapp, notched);
+
+            var across = Host.All<Duct>(doc).Select(Path).Where(line => line.Direction.Y == 0 && Math.Abs(line.Origin.Y - (24 - 3000 / 304.8)) < 1e-6).ToList();
+            Assert.Equal(30, across.Sum(line => line.Length), 6);
+            Assert.DoesNotContain(across, line => line.Evaluate(0.5, true).X is > 20 and < 25);
+        }
+
         [Theory]
         [InlineData(typeof(ExCom_01_ОдиночныйПроводник), Lightning)]
         [InlineData(typeof(ExCom_01_ОдиночныйПроводникЗаземления), Grounding)]

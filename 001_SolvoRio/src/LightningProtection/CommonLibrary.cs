@@ -352,10 +352,10 @@ namespace LightningProtection
                 try
                 {
                     var len = line.Length;
-                    // The count of inner points uses the length minus 4 mm at each end, divided by
-                    // the step and truncated. Example: with a 10 ft line and a 3 ft step, (10 −
-                    // 0.026) / 3 gives 3 inner points.
-                    var intAmount = (int)Math.Truncate((len - 2 * DoubleIntExtension.MMIntoFeet(4)) / step);       //Количество точек
+                    // The count of inner points uses the length minus the 20 mm start offset and 4 mm
+                    // at the end, divided by the step and truncated. Example: with a 10 ft line and
+                    // a 3 ft step, (10 − 0.079) / 3 gives 3 inner points.
+                    var intAmount = (int)Math.Truncate((len - DoubleIntExtension.MMIntoFeet(20) - DoubleIntExtension.MMIntoFeet(4)) / step);       //Количество точек
                     var rest = len - intAmount * step;
                     // When the line is shorter than one step plus the trimmed ends, only the two
                     // ends are returned.
@@ -665,9 +665,9 @@ namespace LightningProtection
                 {
                     var dynamoXYZ = new XYZ_DistanceFromFirst();
                     dynamoXYZ.Point = item;
-                    // The distance is measured from the first hit found and not from the line's
-                    // start. If that hit is not at one end of the run, the ordering can be wrong.
-                    dynamoXYZ.DistanceToFirst = item.DistanceTo(xyzs.First());
+                    // The distance is measured from the grid line's start, so the hits are
+                    // ordered along the line.
+                    dynamoXYZ.DistanceToFirst = item.DistanceTo(line.GetEndPoint(0));
                     dynamoStyleXYZList.Add(dynamoXYZ);
                 }
                 var dynamoStyleXYZList2 = dynamoStyleXYZList.OrderBy(p => p.DistanceToFirst).ToList();
@@ -765,7 +765,7 @@ namespace LightningProtection
                 {
                     var dynamoXYZ = new XYZ_DistanceFromFirst();
                     dynamoXYZ.Point = item;
-                    dynamoXYZ.DistanceToFirst = item.DistanceTo(xyzs.First());
+                    dynamoXYZ.DistanceToFirst = item.DistanceTo(line.GetEndPoint(0));
                     dynamoStyleXYZList.Add(dynamoXYZ);
                 }
                 var dynamoStyleXYZList2 = dynamoStyleXYZList.OrderBy(p => p.DistanceToFirst).ToList();
