@@ -38,6 +38,13 @@ namespace Autodesk.Revit.DB
             return familyDocument;
         }
 
+        /// <summary>Closes a document opened for editing; it cannot be closed while a transaction is open.</summary>
+        public bool Close(bool saveModified)
+        {
+            if (IsModifiable) throw new InvalidOperationException("A document cannot be closed while a transaction is open.");
+            return true;
+        }
+
         public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
         {
             if (elementIds.Any(id => GetElement(id) == null)) throw new ArgumentException("An element does not exist in the document.");

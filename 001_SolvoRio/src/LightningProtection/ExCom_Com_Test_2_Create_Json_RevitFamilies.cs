@@ -92,11 +92,12 @@ public class ExCom_Com_Test_2_Create_Json_RevitFamilies : IExternalCommand
 
         foreach (var item in fs)
         {
+            Document docFamily = null;
             try
             {
                 // EditFamily opens a separate family document; all later edits and the SaveAs act
                 // on that copy, not on the project.
-                var docFamily = doc.EditFamily(item);
+                docFamily = doc.EditFamily(item);
 
                 var savePath = Path.Combine(folder, item.Name + ".rfa");
 
@@ -235,6 +236,10 @@ public class ExCom_Com_Test_2_Create_Json_RevitFamilies : IExternalCommand
 
                 AppMain.LoggerShow(exception.ToString());
 
+            }
+            finally
+            {
+                docFamily?.Close(false);
             }
 
             ct4++;
