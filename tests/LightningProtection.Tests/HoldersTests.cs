@@ -78,6 +78,29 @@ namespace LightningProtection.Tests
             finally { AppMain.RepeatApply = false; }
             Assert.Equal(3, Instances(doc, holder).Length);
             Assert.Single(picks);
+
+            // A conductor drawn on a roof rising 30° along Y gets the sloped-roof holders, hosted on that roof's
+            // plane: they stand 50 mm off the plane, whatever the level's elevation, also once the view it was
+            // drawn in is deleted.
+            var sloped = doc.Add(new FamilySymbol(doc.Add(new Family { Name = "Держатель наклонный", FamilyCategory = holder.Category })) { Name = "Тип 1" });
+            sloped.Family.AddParameter("Id проводника", FOP_.Id_проводника.Guid);
+            var onRoof = AddConductor(doc, 5000, y: 2000, elevation: 9600);
+            var roof = new[] { new XYZ(0, Mm(2000), Mm(12600)), new XYZ(Mm(5000), Mm(2000), Mm(12600)), new XYZ(Mm(5000), Mm(2000 + 866), Mm(13100)) };
+            var view = doc.Add(new ViewPlan());
+            Host.Change(doc, () =>
+            {
+                sloped.AddParameter("Смещение основы от проводника").Set(Mm(50));
+                onRoof.AddParameter("Id вида", FOP_.Id_вида.Guid).Set((int)view.Id.Value);
+                onRoof.AddParameter("PlaneFrame", FOP_.PlaneFrame.Guid).Set(Newtonsoft.Json.JsonConvert.SerializeObject(new Models.PlaneFrame(roof[0], roof[1], roof[2], roof[2])));
+                doc.Delete(view.Id);
+            });
+            window.SelectedFamilySymbol_Naklon = sloped;
+            picks.Clear();
+            picks.Enqueue(onRoof);
+            window.Apply();
+
+            var roofNormal = (roof[1] - roof[0]).CrossProduct(roof[2] - roof[0]).Normalize();
+            Assert.Equal(new[] { 50, 50, 50 }, Instances(doc, sloped).Select(h => Math.Abs((h.Transform.Origin - roof[0]).DotProduct(roofNormal)).FeetIntoMM()));
         }
 
         [Fact]

@@ -252,7 +252,7 @@ selected.Add(selectedElementReference);
                         if (viewId > 0 && planeFrame != null)
                         {
                             var v = doc.GetElement(Make.ElementId(viewId)) as View;
-                            AppMain.LoggerShow($"viewId подтверждено: {v.Id.GetValue()}");
+                            AppMain.LoggerShow($"viewId подтверждено: {v?.Id.GetValue()}");
 
                             XYZ p1 = planeFrame.point1.GetXYZ();
                             XYZ p0 = planeFrame.point0.GetXYZ();
@@ -526,10 +526,11 @@ selected.Add(selectedElementReference);
                                             }
                                         }
 
-                                        // Every holder is moved down by its level's elevation.
-                                        // This is meant to cancel the level offset applied when it
-                                        // was placed with a level, and with no level it is moved
-                                        // 0.
+                                        // A holder placed with a level is moved down by its
+                                        // level's elevation. This is meant to cancel the level
+                                        // offset applied when it was placed with a level, and with
+                                        // no level it is moved 0.
+                                        if (!(viewId > 0 && planeFrame != null))
                                         ElementTransformUtils.MoveElement(
                                             doc,
                                             familyInstance.Id,
