@@ -55,7 +55,7 @@ namespace LightningProtection.Handlers
                     if (f.Name.EndsWith("_Компенсатор_МС"))
                     {
                         // Each matching family is opened for editing to read its connector
-                        // elements, and the opened document is not closed here.
+                        // elements, and the opened document is closed without saving.
                         Document fdoc = doc.EditFamily(f);
                         ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToArray();
                         if (connector_elements.Count() == 2)
@@ -63,9 +63,11 @@ namespace LightningProtection.Handlers
                             if (connector_elements[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connector_elements[1].CoordinateSystem.BasisZ))
                             {
                                 h = f;
+                                fdoc.Close(false);
                                 break;
                             }
                         }
+                        fdoc.Close(false);
                     }
                 }
             }
