@@ -47,18 +47,25 @@ namespace LightningProtection.Handlers
                 foreach (var h in holders)
                 {
                     // Every duct-fitting family is opened for editing to count its connectors, so
-                    // this cost grows with the number of fitting families; the opened documents
-                    // are not closed here.
+                    // this cost grows with the number of fitting families; each opened document
+                    // is closed once checked.
                     Document fdoc = doc.EditFamily(h);
-                    ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToArray();
-                    if (connector_elements.Count() == 2)
+                    try
                     {
-                        // Opposite connector Z axes mark a straight pass-through fitting; elbows
-                        // and tees fail this test or the count of two.
-                        if (connector_elements[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connector_elements[1].CoordinateSystem.BasisZ))
+                        ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToArray();
+                        if (connector_elements.Count() == 2)
                         {
-                            holdersList.Add(h);
+                            // Opposite connector Z axes mark a straight pass-through fitting; elbows
+                            // and tees fail this test or the count of two.
+                            if (connector_elements[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connector_elements[1].CoordinateSystem.BasisZ))
+                            {
+                                holdersList.Add(h);
+                            }
                         }
+                    }
+                    finally
+                    {
+                        fdoc.Close(false);
                     }
                 }
                 // Sorting by name gives a stable order for display.
