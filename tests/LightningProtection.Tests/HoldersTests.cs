@@ -152,14 +152,16 @@ namespace LightningProtection.Tests
             Assert.True(compensator.Transform.BasisY.IsAlmostEqualTo(XYZ.BasisZ) || compensator.Transform.BasisY.IsAlmostEqualTo(-XYZ.BasisZ));
         }
 
-        [Fact]
-        public void Compensators_are_found_by_name_and_set_into_the_picked_conductor_at_the_spacing_joined_to_its_pieces()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(-3000)]
+        public void Compensators_are_found_by_name_and_set_into_the_picked_conductor_at_the_spacing_joined_to_its_pieces(double elevation)
         {
             var doc = new Document();
             AddFitting(doc, "Отвод_Компенсатор_МС", straight: false);
             var compensatorType = AddFitting(doc, "Veltetec_Компенсатор_МС");
             doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_DuctSystem) });
-            var conductor = AddConductor(doc, 9000);
+            var conductor = AddConductor(doc, 9000, elevation: elevation);
             var picks = Host.Open(doc).ActiveUIDocument!.Selection.Picks;
             List<Duct> Pieces() => Host.All<Duct>(doc);
 
@@ -179,10 +181,16 @@ namespace LightningProtection.Tests
             Assert.Equal(new[] { (0, 2950), (3050, 5950), (6050, 9000) }, pieces.Select(p => ((LocationCurve)p.Location!).Curve).Select(c => (c.GetEndPoint(0).X.FeetIntoMM(), c.GetEndPoint(1).X.FeetIntoMM())));
             var compensators = Instances(doc, compensatorType);
             Assert.Equal(new[] { 3000, 6000 }, compensators.Select(c => c.Transform.Origin.X.FeetIntoMM()));
-            Assert.All(compensators, c => Assert.True(c.Transform.Origin.IsAlmostEqualTo(new XYZ(c.Transform.Origin.X, 0, Mm(3000)))));
+            Assert.All(compensators, c => Assert.True(c.Transform.Origin.IsAlmostEqualTo(new XYZ(c.Transform.Origin.X, 0, Mm(elevation + 3000)))));
             Assert.All(compensators, c => Assert.Equal(conductor.Id.Value, c.get_Parameter(FOP_.Id_проводника.Guid)!.AsInteger()));
             var ends = pieces.SelectMany(p => p.ConnectorManager.Connectors.Cast<Connector>()).ToArray();
             Assert.All(compensators.SelectMany(c => c.MEPModel.ConnectorManager!.Connectors.Cast<Connector>()), c => Assert.Single(ends, e => e.IsConnectedTo(c)));
+
+            // A conductor shorter than 1000 mm is not split, and it stays.
+            var shortConductor = AddConductor(doc, 800, y: 2000);
+            picks.Enqueue(shortConductor);
+            window.Action();
+            Assert.Equal(shortConductor, doc.GetElement(shortConductor.Id));
         }
     }
 }

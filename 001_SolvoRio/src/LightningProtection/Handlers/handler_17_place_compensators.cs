@@ -351,7 +351,7 @@ namespace LightningProtection.Handlers
                                         int sign1 = Math.Sign(direction22.Z);
                                         if (sign1 == 0) sign1 = 1;
                                         //плоскость, проходящая через 3 точки, координаты нормали
-                                        Plane p = Plane.CreateByThreePoints(line.GetEndPoint(0), line.GetEndPoint(1), new XYZ(line.GetEndPoint(1).X, line.GetEndPoint(1).Y, 0));
+                                        Plane p = Plane.CreateByThreePoints(line.GetEndPoint(0), line.GetEndPoint(1), new XYZ(line.GetEndPoint(1).X, line.GetEndPoint(1).Y, line.GetEndPoint(1).Z >= 0 ? line.GetEndPoint(1).Z - 1 : line.GetEndPoint(1).Z + 1));
                                         axis_curve_element = p.Normal;
 
                                         angleCurve = -direction22.AngleTo(new XYZ(direction22.X, direction22.Y, 0)) * sign1;
@@ -468,6 +468,7 @@ namespace LightningProtection.Handlers
                                     if (elem is FamilyInstance fitting)
                                         ducts_instances.Add(fitting);
                                 }
+                                if (created_ducts.Count > 0 && created_ducts.Count == list_points.Count - 1)
                                 foreach (Duct d in selected_ducts)
                                 {
                                     list_delete.Add(d.Id);
