@@ -11,11 +11,11 @@ namespace LightningProtection.Tests
     {
         private static double Mm(double mm) => mm / 304.8;
 
-        /// <summary>A roof level 3 m up seen in its plan, and lightning masts of the given heights standing on it.</summary>
-        private static (Document doc, Autodesk.Revit.UI.UIApplication uiapp) Roof(params (double x, double y, double height)[] masts)
+        /// <summary>A roof level the given height up (mm) seen in its plan, and lightning masts of the given heights standing on it.</summary>
+        private static (Document doc, Autodesk.Revit.UI.UIApplication uiapp) Roof(double roofHeight, params (double x, double y, double height)[] masts)
         {
             var doc = new Document();
-            var roof = doc.Add(new Level { Elevation = Mm(3000) });
+            var roof = doc.Add(new Level { Elevation = Mm(roofHeight) });
             doc.ActiveView = doc.Add(new ViewPlan { GenLevel = roof });
             var family = doc.Add(new Family { Name = "Мачта", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_SecurityDevices) });
             foreach (var (x, y, height) in masts)
@@ -26,7 +26,7 @@ namespace LightningProtection.Tests
                     symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set("Мачта молниеприемная");
                     symbol.AddParameter("ADSK_Размер_Высота").Set(Mm(height));
                 });
-                doc.Add(new FamilyInstance(symbol) { Transform = new Transform { Origin = new XYZ(Mm(x), Mm(y), Mm(3000)) } });
+                doc.Add(new FamilyInstance(symbol) { Transform = new Transform { Origin = new XYZ(Mm(x), Mm(y), Mm(roofHeight)) } });
             }
             return (doc, Host.Open(doc));
         }
@@ -34,7 +34,8 @@ namespace LightningProtection.Tests
         /// <summary>The user draws a square region of the given side on the roof after the window posts the command.</summary>
         private static async Task DrawRegionAndBuild(Document doc, Autodesk.Revit.UI.UIApplication uiapp, double side)
         {
-            var corners = new[] { new XYZ(0, 0, Mm(3000)), new XYZ(Mm(side), 0, Mm(3000)), new XYZ(Mm(side), Mm(side), Mm(3000)), new XYZ(0, Mm(side), Mm(3000)) };
+            double z = doc.ActiveView!.GenLevel!.Elevation;
+            var corners = new[] { new XYZ(0, 0, z), new XYZ(Mm(side), 0, z), new XYZ(Mm(side), Mm(side), z), new XYZ(0, Mm(side), z) };
             var sketch = new CurveLoop();
             for (int i = 0; i < 4; i++) sketch.Append(Line.CreateBound(corners[i], corners[(i + 1) % 4]));
             uiapp.ActiveUIDocument!.Selection.Picks.Enqueue(sketch);
@@ -54,7 +55,7 @@ namespace LightningProtection.Tests
         [Fact]
         public async Task Between_two_picked_masts_one_zone_body_stands_at_the_midpoint_along_them_with_their_distance_heights_and_class()
         {
-            var (doc, uiapp) = Roof((1000, 2000, 5000), (4000, 6000, 6000));
+            var (doc, uiapp) = Roof(3000, (1000, 2000, 5000), (4000, 6000, 6000));
             var masts = Host.All<FamilyInstance>(doc);
             Host.Change(doc, () => { masts[0].AddParameter("Класс защиты по СО 153").Set(2); masts[1].AddParameter("Класс защиты по СО 153").Set(3); });
             var zoneFamily = doc.Add(new Family { Name = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_GenericModel) });
@@ -82,12 +83,14 @@ namespace LightningProtection.Tests
             Assert.Equal(2, zone.LookupParameter("Класс защиты")!.AsInteger());
         }
 
-        [Fact(Timeout = 60000)]
-        public async Task The_rolling_sphere_builds_a_surface_over_each_triangle_of_the_masts_and_the_region_corners_and_deletes_the_region()
+        [Theory(Timeout = 60000)]
+        [InlineData(3000)]
+        [InlineData(40000)]
+        public async Task The_rolling_sphere_builds_a_surface_over_each_triangle_of_the_masts_and_the_region_corners_and_deletes_the_region(double roof)
         {
             // The last mast stands 20 mm in from the roof's edge: a thin triangle along the edge joins it to both corners.
             var masts = new[] { (5000.0, 5000.0, 5000.0), (15000, 6000, 6000), (9000, 15000, 7000), (10000, 20, 5000) };
-            var (doc, uiapp) = Roof(masts);
+            var (doc, uiapp) = Roof(roof, masts);
 
             await DrawRegionAndBuild(doc, uiapp, 20000);
 
@@ -100,13 +103,13 @@ namespace LightningProtection.Tests
             var tops = await Task.Run(() => masts.Select(m => surfaces
                 .SelectMany(s => new ReferenceIntersector(s.Id, FindReferenceTarget.All, view).Find(new XYZ(Mm(m.Item1), Mm(m.Item2), 0), XYZ.BasisZ))
                 .Max(r => Math.Round(r.GetReference().GlobalPoint!.Z * 304.8, 3))).ToList());
-            Assert.Equal(masts.Select(m => 3000 + m.Item3), tops);
+            Assert.Equal(masts.Select(m => roof + m.Item3), tops);
         }
 
         [Fact]
         public async Task Without_masts_in_the_region_nothing_is_triangulated_and_the_region_is_deleted()
         {
-            var (doc, uiapp) = Roof((25000, 5000, 5000));
+            var (doc, uiapp) = Roof(3000, (25000, 5000, 5000));
 
             await DrawRegionAndBuild(doc, uiapp, 20000);
 

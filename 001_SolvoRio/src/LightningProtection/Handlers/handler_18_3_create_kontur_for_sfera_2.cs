@@ -2087,17 +2087,21 @@ namespace LightningProtection.Handlers
             }
         }
         /// <summary>
-        /// A vertical segment from −1 to 100 ft through point's plan position. Inside means the
-        /// segment crosses the solid, so only plan position matters for the thin solids built here.
+        /// A vertical segment from −1 ft to above the solid's top (at least 100 ft) through point's
+        /// plan position. Inside means the segment crosses the solid, so only plan position matters
+        /// for the thin solids built here.
         /// z receives the highest crossing end point.
         /// </summary>
         private bool IsPointInsideSolid(Solid s, XYZ point, out double z)
         {
             z = 0;
 
+            var solidBox = s.GetBoundingBox();
+            var topZ = Math.Max(100, solidBox.Transform.OfPoint(solidBox.Max).Z + 1);
+
             var lineIntersect = Line.CreateBound(
                 new XYZ(point.X, point.Y, -1),
-                new XYZ(point.X, point.Y, 100));
+                new XYZ(point.X, point.Y, topZ));
 
             // Solid intersection
             var intersectionResult = s
