@@ -183,14 +183,27 @@ namespace LightningProtection
                         intersectionXYZ2 = new XYZ(x33, y33, center2.Z);
                         double l1 = (endPoint1 - startPoint2).GetLength();
                         double l2 = (startPoint1 - endPoint2).GetLength();
-                        // The candidate kept is the one closer to arc1's end, but only when arc1's
-                        // end lies nearer arc2's start than arc1's start lies to arc2's end. In
-                        // the other case intersectionXYZ stays null.
+                        // The candidate kept is the one closer to arc1's end, when arc1's end lies
+                        // nearer arc2's start than arc1's start lies to arc2's end. In the other
+                        // case the candidate closer to arc1's start is kept.
                         if (l1 < l2)
                         {
                             double h1p1 = (endPoint1 - intersectionXYZ1).GetLength();
                             double h1p2 = (endPoint1 - intersectionXYZ2).GetLength();
                             if (h1p1 < h1p2)
+                            {
+                                intersectionXYZ = intersectionXYZ1;
+                            }
+                            else
+                            {
+                                intersectionXYZ = intersectionXYZ2;
+                            }
+                        }
+                        else
+                        {
+                            double h2p1 = (startPoint1 - intersectionXYZ1).GetLength();
+                            double h2p2 = (startPoint1 - intersectionXYZ2).GetLength();
+                            if (h2p1 < h2p2)
                             {
                                 intersectionXYZ = intersectionXYZ1;
                             }
@@ -583,13 +596,13 @@ namespace LightningProtection
             if (point1.DistanceTo(point2) < 0.0001) return angle = 0;
             if ((center.X - point1.X) * (center.X - point1.X) < 0.0001 && (center.X - point2.X) * (center.X - point2.X) < 0.0001) return angle = 0;
             // When only one point shares center's X, that point's slope cannot be computed. Its
-            // direction vector is set to (1,0) and only the other point's slope is used.
+            // direction vector is set to (0,1) and only the other point's slope is used.
             if ((center.X - point1.X) * (center.X - point1.X) < 0.0001)
             {
                 double leadingCoefficientLine1Line2 = (point2.Y - center.Y) / (center.X - point2.X);
-                double a = 1.0;
+                double a = 0.0;
                 double a2 = 1.0;
-                double b = 0.0;
+                double b = 1.0;
                 double by = leadingCoefficientLine1Line2 * a2;
                 angle = Math.Acos((a * a2 + b * by) / (Math.Sqrt(a * a + b * b) * Math.Sqrt(a2 * a2 + by * by)));
             }
@@ -597,9 +610,9 @@ namespace LightningProtection
             {
                 double leadingCoefficientLine1Line1 = (point1.Y - center.Y) / (center.X - point1.X);
                 double b1 = 1.0;
-                double b2 = 1.0;
+                double b2 = 0.0;
                 double bx = leadingCoefficientLine1Line1 * b1;
-                double b = 0.0;
+                double b = 1.0;
                 angle = Math.Acos((b1 * b2 + bx * b) / (Math.Sqrt(b1 * b1 + bx * bx) * Math.Sqrt(b2 * b2 + b * b)));
             }
             else
