@@ -80,11 +80,12 @@ namespace SolvoRio
             var count_save = 0;
             foreach (var r in fams4)
             {
+                Document revitFamilyDoc = null;
                 try
                 {
                     // EditFamily opens a separate family document; changes to it and its save do
                     // not touch the project.
-                    var revitFamilyDoc = doc.EditFamily(r);
+                    revitFamilyDoc = doc.EditFamily(r);
                     var save_path = Path.Combine(targetPath, r.Name + ".rfa");
 
                     var comments = "";
@@ -138,18 +139,16 @@ namespace SolvoRio
                                         .FirstOrDefault(x => x.ViewFamily == ViewFamily.ThreeDimensional);
 
                                 var view3D = viewFamilyType != null ? View3D.CreateIsometric(revitFamilyDoc, viewFamilyType.Id) : null;
-                                view3D = View3D.CreateIsometric(revitFamilyDoc, viewFamilyType.Id);
-                                // The view name is used by Revit in the exported file name, which
-                                // is why the stored image name below is rebuilt with " - 3D вид -
-                                // image.png".
-                                view3D.Name = "image";
-                                view3D.DisplayStyle = DisplayStyle.Realistic;
-                                view3D.DetailLevel = ViewDetailLevel.Fine;
-                                view3D.Scale = 1;
-                                ThinLinesOptions.AreThinLinesEnabled = true;
-
                                 if (view3D != null)
                                 {
+                                    // The view name is used by Revit in the exported file name, which
+                                    // is why the stored image name below is rebuilt with " - 3D вид -
+                                    // image.png".
+                                    view3D.Name = "image";
+                                    view3D.DisplayStyle = DisplayStyle.Realistic;
+                                    view3D.DetailLevel = ViewDetailLevel.Fine;
+                                    view3D.Scale = 1;
+                                    ThinLinesOptions.AreThinLinesEnabled = true;
                                     AppMain.LoggerShow("view3D.Document: " + view3D.Document.Title);
                                     view3D.get_Parameter(BuiltInParameter.MODEL_GRAPHICS_STYLE).Set(6);
                                     var pathweb = Path.Combine(targetPath, r.Name + ".png");
@@ -196,6 +195,10 @@ namespace SolvoRio
                 catch (Exception ex)
                 {
                     AppMain.LoggerShow(ex.ToString());
+                }
+                finally
+                {
+                    revitFamilyDoc?.Close(false);
                 }
 
                 // The counter also advances on failure; processing stops after 201 families.
