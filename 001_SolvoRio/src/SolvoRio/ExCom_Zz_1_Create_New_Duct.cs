@@ -126,8 +126,8 @@ namespace SolvoRio
                     // The seed duct is selected before the posted command, because a posted
                     // command acts on the current selection once Execute returns.
                     uiDoc.Selection.SetElementIds(new List<ElementId>() { TempDuct.Id });
-                    RevitCommandId commandTempDelete = RevitCommandId.LookupPostableCommandId(PostableCommand.Delete);
-                    uiDoc.Application.PostCommand(commandTempDelete);
+                    RevitCommandId commandCreateSimilar = RevitCommandId.LookupPostableCommandId(PostableCommand.CreateSimilar);
+                    uiDoc.Application.PostCommand(commandCreateSimilar);
                 }
                 // The handler is attached even when no duct was made; in that case it only
                 // detaches itself.
