@@ -3,6 +3,7 @@ using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace SolvoRio
@@ -94,10 +95,10 @@ namespace SolvoRio
                                     // them; any value that fails to parse is written as text.
                                     if(type.Equals("Double"))
                                     {
-                                        // The dot is turned into a comma, so parsing only works
-                                        // under a culture that uses a comma as decimal separator.
-                                        // "1.5" becomes "1,5" and parses to 1.5 there.
-                                        if(double.TryParse(value.Replace(".", ","),out double res_double))
+                                        // The comma is turned into a dot and parsed with the
+                                        // invariant culture, so it works under any culture.
+                                        // "1,5" becomes "1.5" and parses to 1.5.
+                                        if(double.TryParse(value.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out double res_double))
                                             worksheet.Cells[row, localCol].Value = res_double;
                                         else 
                                             worksheet.Cells[row, localCol].Value = value;
