@@ -93,10 +93,10 @@ public class handler_12_place_new_machta : RevitAsync.ExternalEvents.SyncGeneric
                 }
                 catch (Exception ex)
                 {
-                    // Any failure between Start and Commit undoes the partial placement, but
-                    // famInstance may still refer to the element that was created and is returned
-                    // as it is.
+                    // Any failure between Start and Commit undoes the partial placement, so
+                    // famInstance is cleared and null is returned.
                     t.RollBack();
+                    famInstance = null;
 
                     AppMain.LoggerShow(ex.ToString());
                 }
