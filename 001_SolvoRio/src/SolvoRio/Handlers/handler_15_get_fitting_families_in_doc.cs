@@ -57,15 +57,23 @@ namespace SolvoRio.Handlers
                 {
                     // Every candidate family is opened with EditFamily, so the time this takes
                     // grows with the number of duct-fitting families.
-                    var connectors = new FilteredElementCollector(doc.EditFamily(f)).OfCategory(BuiltInCategory.SOLVITIX_ConnectorElem).Cast<ConnectorElement>().ToArray();
-                    if (connectors.Count() == 2)
+                    Document familyDoc = doc.EditFamily(f);
+                    try
                     {
-                        // Opposite Z axes mean the connectors face away from each other, as on a
-                        // straight-through fitting. IsAlmostEqualTo allows for rounding error.
-                        if (connectors[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connectors[1].CoordinateSystem.BasisZ))
+                        var connectors = new FilteredElementCollector(familyDoc).OfCategory(BuiltInCategory.SOLVITIX_ConnectorElem).Cast<ConnectorElement>().ToArray();
+                        if (connectors.Count() == 2)
                         {
-                            deskFamilies.Add(f);
+                            // Opposite Z axes mean the connectors face away from each other, as on a
+                            // straight-through fitting. IsAlmostEqualTo allows for rounding error.
+                            if (connectors[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connectors[1].CoordinateSystem.BasisZ))
+                            {
+                                deskFamilies.Add(f);
+                            }
                         }
+                    }
+                    finally
+                    {
+                        familyDoc.Close(false);
                     }
                 }
 
