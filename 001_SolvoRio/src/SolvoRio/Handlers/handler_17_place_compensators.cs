@@ -267,13 +267,11 @@ namespace SolvoRio.Handlers
                                                     insertPoints.Add(locCurv.GetEndPoint(1));
 
                                                     #region Create Duct
-                                                    // The first duct system found in the document is
+                                                    // The system type of the picked conductor is
                                                     // used for every new segment.
                                                     Element ductSystem =
-                                                        new FilteredElementCollector(doc)
-                                                        .OfCategory(BuiltInCategory.SOLVITIX_DuctSystem)
-                                                        .ToArray()
-                                                        .FirstOrDefault();
+                                                        doc.GetElement(Conduct.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM)?.AsElementId()
+                                                        ?? ElementId.InvalidElementId);
 
                                                     //создаем воздуховоды между точками разбиения
                                                     try
@@ -543,7 +541,8 @@ namespace SolvoRio.Handlers
                                         AppMain.LoggerShow(item.IntegerValue.ToString());
                                     }
 
-                                    doc.Delete(elIdsDel);
+                                    if (insertPoints.Count > 1 && newDucts.Count == insertPoints.Count - 1)
+                                        doc.Delete(elIdsDel);
                                 }
                                 catch (Exception ex)
                                 {
