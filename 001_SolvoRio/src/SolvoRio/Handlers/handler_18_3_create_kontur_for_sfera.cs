@@ -178,10 +178,16 @@ namespace SolvoRio.Handlers
                         break;
                     }
 
+                    if (listCurve.Any(c => !(c is Line)))
+                    {
+                        AppMain.ShowInformView($"Контур должен состоять только из прямых линий");
+                        return;
+                    }
+
                     // Builds a throwaway solid by lofting the outline to a copy raised 0.1 ft. It
                     // is passed only to GetAngleBtwLines as context for measuring corner angles.
-                    // The "as Line" casts assume every boundary curve is straight; an arc gives a
-                    // null and throws.
+                    // The "as Line" casts assume every boundary curve is straight; outlines with
+                    // other curves are rejected above.
                     List<Vertex2Curves> listCurveRet = new List<Vertex2Curves>();
                     CurveLoop curveLoopBottom = new CurveLoop();
                     CurveLoop curveLoopTop = new CurveLoop();
@@ -403,11 +409,16 @@ namespace SolvoRio.Handlers
                                     // ADSK_Размер_Высота, or 0 if that parameter is missing. The
                                     // marker is placed h below that top. For example, with Z = 3
                                     // ft, height 10 ft and h = 26.25 ft (8000 mm), the marker goes
-                                    // at −13.25 ft. Instances without a LocationPoint fail here
-                                    // with a null reference.
+                                    // at −13.25 ft. Instances without a LocationPoint are
+                                    // skipped.
                                     var height = fi.Symbol.LookupParameter("ADSK_Размер_Высота")?.AsDouble() ?? 0.0;
 
                                     fieldOffsetTop = realOffsetBottom + height;
+
+                                    if (locationPoint == null)
+                                    {
+                                        continue;
+                                    }
 
                                     var point = new XYZ(locationPoint.Point.X, locationPoint.Point.Y, fieldOffsetTop - visota);
 
