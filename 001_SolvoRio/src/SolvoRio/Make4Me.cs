@@ -211,9 +211,8 @@ namespace SolvoRio
             ptr2 = new XYZ(resX2, resY2, b.Z);
 
 
-            // A root is picked only when arc1's end is nearer arc2's start than the reverse. In
-            // that case the root nearer arc1's end is returned. Otherwise the result stays null
-            // even though the circles cross.
+            // When arc1's end is nearer arc2's start than the reverse, the root nearer arc1's end
+            // is returned. Otherwise the root nearer arc1's start is returned.
             if ((a2 - b1).GetLength() < (a1 - b2).GetLength())
             {
               if ((a2 - ptr1).GetLength() < (a2 - ptr2).GetLength())
@@ -224,6 +223,14 @@ namespace SolvoRio
               {
                 crossPoint = ptr2;
               }
+            }
+            else if ((a1 - ptr1).GetLength() < (a1 - ptr2).GetLength())
+            {
+              crossPoint = ptr1;
+            }
+            else
+            {
+              crossPoint = ptr2;
             }
           }
         }
@@ -706,9 +713,9 @@ namespace SolvoRio
       if ((center.X - point1.X) * (center.X - point1.X) < 0.0001)
       {
         k = (point2.Y - center.Y) / (center.X - point2.X);
-        a = 1;
+        a = 0;
         b = 1;
-        c = 0;
+        c = 1;
         resultAngle = Math.Acos((a * b + c * (k * b)) / (Math.Sqrt(a * a + c * c) * Math.Sqrt(b * b + (k * b) * (k * b))));
         return resultAngle;
       }
@@ -722,7 +729,7 @@ namespace SolvoRio
         a = 1;
         b = 1;
         c = k * a;
-        resultAngle = Math.Acos((b * a + c * (0)) / (Math.Sqrt(b * b + c * c) * Math.Sqrt(a * a + (0))));
+        resultAngle = Math.Acos((b * 0 + c * a) / (Math.Sqrt(b * b + c * c) * Math.Sqrt(0 + a * a)));
         return resultAngle;
       }
 
