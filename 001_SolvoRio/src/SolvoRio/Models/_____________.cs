@@ -76,9 +76,13 @@ namespace SolvoRio.Models
             var _catSet = uiapp.Application.Create.NewCategorySet();
             foreach (var builtInCategory in builtInCategories)
             {
-                // get_Item can return null for a category absent in this document; this overload
-                // inserts it without a check, unlike Загрузить.
-                _catSet.Insert(doc.Settings.Categories.get_Item(builtInCategory));
+                // get_Item can return null for a category absent in this document; such categories
+                // are skipped, as in Загрузить.
+                var category = doc.Settings.Categories.get_Item(builtInCategory);
+                if (category != null)
+                {
+                    _catSet.Insert(category);
+                }
             }
             foreach (var item in общиеПараметры)
             {
@@ -158,7 +162,11 @@ namespace SolvoRio.Models
             var _catSet = commandData.Application.Application.Create.NewCategorySet();
             foreach (var builtInCategory in builtInCategories)
             {
-                _catSet.Insert(doc.Settings.Categories.get_Item(builtInCategory));
+                var category = doc.Settings.Categories.get_Item(builtInCategory);
+                if (category != null)
+                {
+                    _catSet.Insert(category);
+                }
             }
             foreach (var item in общиеПараметры)
             {
@@ -382,16 +390,15 @@ namespace SolvoRio.Models
             app.SharedParametersFilename = путьКФОП;
             string msg = string.Empty;
 
-            // A single set collects categories across all parameters in the list, so a later
-            // parameter also receives the categories of earlier ones.
+            // A single set is cleared for each parameter in the list, so every parameter receives
+            // only its own categories.
             var _catSet = app.Create.NewCategorySet();
 
             DefinitionBindingMapIterator iter = null;
             try
             {
-                // The binding map iterator is created once; after it runs to the end for the first
-                // parameter, MoveNext returns false for the rest of the list, so their existing
-                // categories are not merged.
+                // The binding map iterator is created once and reset for each parameter, so the
+                // existing categories of every parameter are merged.
                 iter = doc.ParameterBindings.ForwardIterator();
             }
             catch (System.Exception ex)
@@ -409,6 +416,8 @@ namespace SolvoRio.Models
                 {
                     foreach (var item in общиеПараметры)
                     {
+                        _catSet.Clear();
+                        iter?.Reset();
                         if (iter != null)
                             while (iter.MoveNext())
                             {
