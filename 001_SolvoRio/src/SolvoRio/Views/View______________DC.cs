@@ -208,7 +208,7 @@ public class View_ВставкаМачты_DC : INotifyPropertyChanged
                         }
                     }
                     Families = collection;
-                    SelectedFamily = Families?.Cast<RvtDynamyc.Family>().First();
+                    SelectedFamily = Families?.Cast<RvtDynamyc.Family>().FirstOrDefault();
                 }
                 catch (Exception ex) { AppMain.LoggerShow(ex.ToString()); }
             });
