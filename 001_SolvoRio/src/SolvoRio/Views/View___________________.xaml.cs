@@ -79,15 +79,21 @@ public partial class View_Сохранить_в_Эксель : Window
                 double widthWindow = Width;
                 double heightWindow = Height;
                 Rectangle r = scr.WorkingArea;
-                double wScr = scr.WorkingArea.Size.Width;
-                double hScr = scr.WorkingArea.Size.Height;
+                double scaleX = 1.0, scaleY = 1.0;
+                using (var g = Graphics.FromHwnd(IntPtr.Zero))
+                {
+                    scaleX = g.DpiX / 96.0;
+                    scaleY = g.DpiY / 96.0;
+                }
+                double wScr = scr.WorkingArea.Size.Width / scaleX;
+                double hScr = scr.WorkingArea.Size.Height / scaleY;
 
 
                 // Centre on the working area of the screen under the cursor, so the taskbar is
                 // excluded. Example: an area at Left 1920, 1920 wide, and a window 400 wide give
                 // Left = 1920 + 960 − 200 = 2680.
-                Left = r.Left + (wScr / 2) - (widthWindow / 2);
-                Top = r.Top + (hScr / 2) - (heightWindow / 2);
+                Left = r.Left / scaleX + (wScr / 2) - (widthWindow / 2);
+                Top = r.Top / scaleY + (hScr / 2) - (heightWindow / 2);
 
                 WindowState = WindowState.Normal;
             }
