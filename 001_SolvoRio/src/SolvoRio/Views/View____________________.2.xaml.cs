@@ -111,15 +111,21 @@ namespace SolvoRio.Views
                     double window_w = this.Width;
                     double window_h = this.Height;
                     System.Drawing.Rectangle screen_size = screen.WorkingArea;
+                    double scale_x, scale_y;
+                    using (var g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+                    {
+                        scale_x = 96.0 / g.DpiX;
+                        scale_y = 96.0 / g.DpiY;
+                    }
                     double center_screen_w = screen.WorkingArea.Size.Width;
                     double center_screen_h = screen.WorkingArea.Size.Height;
                     // Width and Height are the XAML values (400×260), read before the window is
                     // shown, so they are valid here. WorkingArea is in device pixels while
-                    // Left/Top are device-independent units, so on a scaled monitor the window
-                    // lands off centre. Example: a 1920×1040 area at 0,0 gives Left = 960 − 200 =
+                    // Left/Top are device-independent units, so the area is scaled by the DPI
+                    // first. Example: a 1920×1040 area at 0,0 at 100 % gives Left = 960 − 200 =
                     // 760.
-                    this.Left = screen_size.Left + (center_screen_w / 2) - (window_w / 2);
-                    this.Top = screen_size.Top + (center_screen_h / 2) - (window_h / 2);
+                    this.Left = (screen_size.Left + (center_screen_w / 2)) * scale_x - (window_w / 2);
+                    this.Top = (screen_size.Top + (center_screen_h / 2)) * scale_y - (window_h / 2);
                     this.WindowState = WindowState.Normal;
                 }
             }
