@@ -129,13 +129,16 @@ namespace LightningProtection.Views
                     // Получаем границы экрана
                     var rect = screen.WorkingArea;
 
-                    double screenWidth = screen.WorkingArea.Size.Width;
-                    double screenHeight = screen.WorkingArea.Size.Height;
+                    // WorkingArea is in device pixels; convert to device-independent units used by Left/Top.
+                    var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+
+                    double screenWidth = screen.WorkingArea.Size.Width / dpi.DpiScaleX;
+                    double screenHeight = screen.WorkingArea.Size.Height / dpi.DpiScaleY;
                     // Centre = working-area origin plus half the free space; e.g. a 1920-wide area
                     // at Left 0 with a 400-wide window gives Left = 0 + 960 - 200 = 760. Working
                     // area excludes the taskbar.
-                    this.Left = rect.Left + (screenWidth / 2) - (thisWindowWidth / 2);
-                    this.Top = rect.Top + (screenHeight / 2) - (thisWindowHeight / 2);
+                    this.Left = rect.Left / dpi.DpiScaleX + (screenWidth / 2) - (thisWindowWidth / 2);
+                    this.Top = rect.Top / dpi.DpiScaleY + (screenHeight / 2) - (thisWindowHeight / 2);
 
                     WindowState = WindowState.Normal;
                 }
