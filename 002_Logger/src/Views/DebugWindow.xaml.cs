@@ -32,6 +32,13 @@ namespace Logger.Views
 
         public static void CreateAndShow(string str)
         {
+            if (Instance == null)
+                new DebugWindow();
+            if (!Instance.Dispatcher.CheckAccess())
+            {
+                Instance.Dispatcher.Invoke(new System.Action(() => CreateAndShow(str)));
+                return;
+            }
             string text = Instance.TextBoxDebugInfo.Text;
             // The new text goes before the old one, with no separator.
             string val = str + text;
