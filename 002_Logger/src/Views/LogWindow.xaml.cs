@@ -94,6 +94,7 @@ namespace Logger.Views
             var thread = new Thread(() =>
             {
                 var view = new LogWindow(message);
+                view.Closed += (s, a) => view.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
                 view.Show();
                 Dispatcher.Run();
             });
