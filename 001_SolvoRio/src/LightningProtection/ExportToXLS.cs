@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using OfficeOpenXml;
@@ -109,11 +110,10 @@ public static class ExportToXLS
 
                                 if (type2.Equals("Double"))
                                 {
-                                    // Points are swapped for commas before parsing, so "1.5" reads
-                                    // as a number only under a culture that uses a comma decimal
-                                    // separator.
+                                    // Commas are swapped for points and parsed with the invariant
+                                    // culture, so "1,5" and "1.5" both read as 1.5 under any culture.
                                     bool success =
-                                        double.TryParse(dataCell.Replace(".", ","), out double resultDouble);
+                                        double.TryParse(dataCell.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out double resultDouble);
                                     if (success)
                                     {
                                         firstWorksheet.Cells[row, column].Value = resultDouble;
