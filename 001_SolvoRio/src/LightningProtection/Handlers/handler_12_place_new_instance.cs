@@ -153,6 +153,7 @@ namespace LightningProtection.Handlers
                     {
                         t0.RollBack();
                     }
+                    result.FamilyInstance = null;
                     AppMain.LoggerShow(ex.ToString());
                 }
             }

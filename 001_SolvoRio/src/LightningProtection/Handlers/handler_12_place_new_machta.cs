@@ -96,6 +96,7 @@ public class handler_12_place_new_machta : SyncGenericExternalEventHandler<Famil
                 {
                     ts1.RollBack();
                 }
+                result = null;
                 AppMain.LoggerShow(e1.ToString());
             }
         }
