@@ -288,10 +288,10 @@ namespace SolvoRio
                 try
                 {
                     var length = line.Length;
-                    // Interior count is how many whole steps fit once 4 mm is removed at each end.
-                    // For example, a 10 ft line with a 1 ft step gives trunc((10 − 0.026) / 1) =
-                    // 9.
-                    int count = (int)Math.Truncate((length - 2 * DoubleIntExtension.MMIntoFeet(4)) / step);
+                    // Interior count is how many whole steps fit after the 20 mm start offset and 4
+                    // mm at the end. For example, a 10 ft line with a 1 ft step gives trunc((10 −
+                    // 0.079) / 1) = 9.
+                    int count = (int)Math.Truncate((length - DoubleIntExtension.MMIntoFeet(20) - DoubleIntExtension.MMIntoFeet(4)) / step);
 
                     if (count > 0)
                     {
@@ -580,7 +580,7 @@ namespace SolvoRio
                 List<XYZ_DistanceFromFirst> XYZ_DistancesFromFirst = new List<XYZ_DistanceFromFirst>();
                 foreach (var point in points)
                 {
-                    XYZ_DistanceFromFirst xYZ_DistanceFromFirst = new XYZ_DistanceFromFirst() { Point = point, DistanceToFirst = point.DistanceTo(points.First()) };
+                    XYZ_DistanceFromFirst xYZ_DistanceFromFirst = new XYZ_DistanceFromFirst() { Point = point, DistanceToFirst = point.DistanceTo(line.GetEndPoint(0)) };
                     XYZ_DistancesFromFirst.Add(xYZ_DistanceFromFirst);
                 }
 
@@ -677,7 +677,7 @@ namespace SolvoRio
                 List<XYZ_DistanceFromFirst> XYZ_DistancesFromFirst = new List<XYZ_DistanceFromFirst>();
                 foreach (var point in points)
                 {
-                    XYZ_DistanceFromFirst xYZ_DistanceFromFirst = new XYZ_DistanceFromFirst() { Point = point, DistanceToFirst = point.DistanceTo(points.First()) };
+                    XYZ_DistanceFromFirst xYZ_DistanceFromFirst = new XYZ_DistanceFromFirst() { Point = point, DistanceToFirst = point.DistanceTo(line.GetEndPoint(0)) };
                     XYZ_DistancesFromFirst.Add(xYZ_DistanceFromFirst);
                 }
 
