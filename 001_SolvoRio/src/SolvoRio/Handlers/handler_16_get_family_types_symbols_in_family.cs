@@ -89,8 +89,10 @@ namespace LightningProtection.Handlers
             try
             {
                 // EditFamily opens the family document so its connector elements can be read. This
-                // must run outside an open transaction.
-                var connectors = new FilteredElementCollector(doc.EditFamily(family)).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToList();
+                // must run outside an open transaction. The document is closed without saving once
+                // the connectors are read.
+                var familyDocument = doc.EditFamily(family);
+                var connectors = new FilteredElementCollector(familyDocument).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToList();
 
                 // The 400 mm default stays in place unless the family has exactly two connectors.
                 double distanceBtwConnecors = 400.MMIntoFeet(); ;
@@ -143,6 +145,7 @@ namespace LightningProtection.Handlers
                 // named after Y.
                 result.AngleToXAxis = angleToYaxis;
                 result.AngleToZAxis = angleToZaxis;
+                familyDocument.Close(false);
             }
             catch (Exception exception)
             {
