@@ -84,12 +84,14 @@ namespace LightningProtection.Views
                 double width_window = this.Width;
                 double height_window = this.Height;
             
-                double width_screen = screen.WorkingArea.Size.Width;
-                double height_screen = screen.WorkingArea.Size.Height;
-                double left_screen = screen.WorkingArea.Left;
+                // WorkingArea is in device pixels; Left and Top are device-independent units.
+                var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+                double width_screen = screen.WorkingArea.Size.Width / dpi.DpiScaleX;
+                double height_screen = screen.WorkingArea.Size.Height / dpi.DpiScaleY;
+                double left_screen = screen.WorkingArea.Left / dpi.DpiScaleX;
 
                 this.Left = (width_screen / 2) - (width_window / 2) + left_screen;
-                this.Top = screen.WorkingArea.Bottom - height_window * 2.7;
+                this.Top = screen.WorkingArea.Bottom / dpi.DpiScaleY - height_window * 2.7;
 
                 this.Width = width_window;
                 this.Height = height_window;

@@ -390,11 +390,12 @@ namespace LightningProtection.Views
                     double maxHigth = 600;
 
                     var c = scr.WorkingArea;
-                    double screenWidth = scr.WorkingArea.Size.Width;
-                    double screenHegth = scr.WorkingArea.Size.Height;
+                    var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+                    double screenWidth = scr.WorkingArea.Size.Width / dpi.DpiScaleX;
+                    double screenHegth = scr.WorkingArea.Size.Height / dpi.DpiScaleY;
 
-                    this.Left = c.Left + screenWidth / 2 - maxWidth / 2;
-                    this.Top = c.Top + screenHegth / 2 - maxHigth / 2;
+                    this.Left = c.Left / dpi.DpiScaleX + screenWidth / 2 - maxWidth / 2;
+                    this.Top = c.Top / dpi.DpiScaleY + screenHegth / 2 - maxHigth / 2;
 
                     this.Width = maxWidth;
                     this.Height = maxHigth;

@@ -97,14 +97,15 @@ namespace LightningProtection.Views
                     var height = this.Height;
 
                     var workingArea = screen.WorkingArea;
-                    double screenWidth = screen.WorkingArea.Size.Width;
-                    double screenHeight = screen.WorkingArea.Size.Height;
+                    var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+                    double screenWidth = screen.WorkingArea.Size.Width / dpi.DpiScaleX;
+                    double screenHeight = screen.WorkingArea.Size.Height / dpi.DpiScaleY;
 
                     // Centres on the working area of the screen holding the cursor, not the
                     // primary screen. For example, with a working area at left 1920 and width
                     // 1920, Left = 1920 + 960 - 200 = 2680.
-                    this.Left = workingArea.Left + screenWidth / 2 - width / 2;
-                    this.Top = workingArea.Top + screenHeight / 2 - height / 2;
+                    this.Left = workingArea.Left / dpi.DpiScaleX + screenWidth / 2 - width / 2;
+                    this.Top = workingArea.Top / dpi.DpiScaleY + screenHeight / 2 - height / 2;
 
                     this.WindowState = WindowState.Normal;
                 }

@@ -77,14 +77,15 @@ namespace LightningProtection.Views
                     var widthForm = this.Width;
                     var heightForm = this.Height;
                     var workingArea = screen.WorkingArea;
-                    double widthWorkingArea = screen.WorkingArea.Size.Width;
-                    double heightWorkingArea = screen.WorkingArea.Size.Height;
-
                     // Screen.WorkingArea is in device pixels while Left and Width are WPF units,
-                    // so on a scaled display the window is not exactly centred. Example: working
-                    // area 1920 wide at Left 0 with Width 420 gives Left 750.
-                    this.Left = workingArea.Left + (widthWorkingArea / 2) - (widthForm / 2);
-                    this.Top = workingArea.Top + (heightWorkingArea / 2) - (heightForm / 2);
+                    // so the area is scaled by the DPI first. Example: working area 1920 wide at
+                    // Left 0 at 100 % with Width 420 gives Left 750.
+                    var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+                    double widthWorkingArea = screen.WorkingArea.Size.Width / dpi.DpiScaleX;
+                    double heightWorkingArea = screen.WorkingArea.Size.Height / dpi.DpiScaleY;
+
+                    this.Left = workingArea.Left / dpi.DpiScaleX + (widthWorkingArea / 2) - (widthForm / 2);
+                    this.Top = workingArea.Top / dpi.DpiScaleY + (heightWorkingArea / 2) - (heightForm / 2);
                     this.Width = widthForm;
                     this.Height = heightForm;
                     this.WindowState = WindowState.Normal;
