@@ -166,11 +166,12 @@ namespace SolvoRio.Views
                     var H = this.Height;
 
                     var SW = ActiveScreen.WorkingArea;
-                    double PSW = ActiveScreen.WorkingArea.Size.Width;
-                    double PSH = ActiveScreen.WorkingArea.Size.Height;
+                    var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+                    double PSW = ActiveScreen.WorkingArea.Size.Width / dpi.DpiScaleX;
+                    double PSH = ActiveScreen.WorkingArea.Size.Height / dpi.DpiScaleY;
 
-                    this.Left = SW.Left + PSW / 2 - W / 2;
-                    this.Top = SW.Top + PSH / 2 - H / 2;
+                    this.Left = SW.Left / dpi.DpiScaleX + PSW / 2 - W / 2;
+                    this.Top = SW.Top / dpi.DpiScaleY + PSH / 2 - H / 2;
                     this.WindowState = WindowState.Normal;
                 }
             }

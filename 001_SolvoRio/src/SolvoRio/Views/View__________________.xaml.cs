@@ -138,10 +138,11 @@ namespace SolvoRio.Views
                     var windowW = Width;
                     var windowH = Height;
                     // Размер монитора
-                    var W = window.WorkingArea.Location.X;
-                    var H = window.WorkingArea.Location.Y;
-                    double w = window.WorkingArea.Size.Width;
-                    double h = window.WorkingArea.Size.Height;
+                    var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+                    var W = window.WorkingArea.Location.X / dpi.DpiScaleX;
+                    var H = window.WorkingArea.Location.Y / dpi.DpiScaleY;
+                    double w = window.WorkingArea.Size.Width / dpi.DpiScaleX;
+                    double h = window.WorkingArea.Size.Height / dpi.DpiScaleY;
                     Left = W + ((w / 2) - (windowW / 2));
                     Top = H + ((h / 2) - (windowH / 2));
                     WindowState = WindowState.Normal;
