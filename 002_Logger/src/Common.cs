@@ -38,6 +38,7 @@ namespace Logger
                 var view = new DebugWindow();
                 var viewModel = new DebugWindowViewModel();
                 view.DataContext = viewModel;
+                view.Closed += (s, a) => view.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
                     
                 viewModel.DebugInfo = message;
 

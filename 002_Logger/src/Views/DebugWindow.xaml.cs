@@ -69,6 +69,7 @@ namespace Logger.Views
         {
             var thread = new Thread(() => {
                 var view = new DebugWindow();
+                view.Closed += (s, a) => view.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
 
                 view.Show();
                 Dispatcher.Run();
