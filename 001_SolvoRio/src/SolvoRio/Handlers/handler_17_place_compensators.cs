@@ -392,12 +392,13 @@ namespace SolvoRio.Handlers
                                                                     if (ZASp == 0) { ZASp = 1; }
                                                                     // The vertical tilt axis is the normal of the
                                                                     // vertical plane through the conductor and the point
-                                                                    // below its end at Z = 0. That normal is horizontal
-                                                                    // and perpendicular to the conductor.
+                                                                    // 1 ft below its end (above it when the end is below
+                                                                    // zero). That normal is horizontal and perpendicular
+                                                                    // to the conductor.
                                                                     normal_rot = Plane.CreateByThreePoints(
                                                                         locCurv.GetEndPoint(0),
                                                                         locCurv.GetEndPoint(1),
-                                                                        new XYZ(locCurv.GetEndPoint(1).X, locCurv.GetEndPoint(1).Y, 0)).Normal;
+                                                                        new XYZ(locCurv.GetEndPoint(1).X, locCurv.GetEndPoint(1).Y, locCurv.GetEndPoint(1).Z >= 0 ? locCurv.GetEndPoint(1).Z - 1 : locCurv.GetEndPoint(1).Z + 1)).Normal;
 
                                                                     // The elevation is the angle between the direction
                                                                     // and its horizontal projection, signed by Z. The
