@@ -8,18 +8,18 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory : long
     {
-        SOLVITIX_Walls = -2000011,
-        SOLVITIX_GenericAnnotation = -2000150,
-        SOLVITIX_GenericModel = -2000151,
-        SOLVITIX_Levels = -2000240,
-        SOLVITIX_ElectricalEquipment = -2001040,
-        SOLVITIX_SecurityDevices = -2008079,
-        SOLVITIX_DuctCurves = -2008000,
-        SOLVITIX_DuctFitting = -2008010,
-        SOLVITIX_DuctSystem = -2008015,
-        SOLVITIX_CableTray = -2008130,
-        SOLVITIX_Connector = -2001321,
-        SOLVITIX_FabricationDuctwork = -2008193,
+        OST_Walls = -2000011,
+        OST_GenericAnnotation = -2000150,
+        OST_GenericModel = -2000151,
+        OST_Levels = -2000240,
+        OST_ElectricalEquipment = -2001040,
+        OST_SecurityDevices = -2008079,
+        OST_DuctCurves = -2008000,
+        OST_DuctFitting = -2008010,
+        OST_DuctSystem = -2008015,
+        OST_CableTray = -2008130,
+        OST_ConnectorElem = -2001321,
+        OST_FabricationDuctwork = -2008193,
     }
 
     public enum BuiltInParameter : long

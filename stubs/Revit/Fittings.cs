@@ -34,7 +34,7 @@ namespace Autodesk.Revit.DB
             if (IsModifiable) throw new InvalidOperationException("A family cannot be edited while a transaction is open.");
             var familyDocument = new Document(family.Name);
             foreach (var frame in family.ConnectorFrames)
-                familyDocument.Add(new ConnectorElement(frame) { Category = Category.GetCategory(familyDocument, BuiltInCategory.SOLVITIX_Connector) });
+                familyDocument.Add(new ConnectorElement(frame) { Category = Category.GetCategory(familyDocument, BuiltInCategory.OST_ConnectorElem) });
             return familyDocument;
         }
 

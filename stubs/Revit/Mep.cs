@@ -176,7 +176,7 @@ namespace Autodesk.Revit.DB.Mechanical
         {
             if (document.GetElement(ductTypeId) is not Mechanical.DuctType) throw new System.ArgumentException("The duct type does not exist in the document.");
             if (startPoint.DistanceTo(endPoint) < 1e-9) throw new System.ArgumentException("The start and end points coincide.");
-            var duct = new Duct { TypeId = ductTypeId, LevelId = levelId, Category = Category.GetCategory(document, BuiltInCategory.SOLVITIX_DuctCurves) };
+            var duct = new Duct { TypeId = ductTypeId, LevelId = levelId, Category = Category.GetCategory(document, BuiltInCategory.OST_DuctCurves) };
             duct.Location = new LocationCurve(duct, Line.CreateBound(startPoint, endPoint));
             return document.AddCreated(duct);
         }

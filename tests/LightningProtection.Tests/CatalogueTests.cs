@@ -11,7 +11,7 @@ namespace LightningProtection.Tests
         public void The_conductor_catalogue_written_from_the_conductors_model_is_what_the_loading_window_lists()
         {
             var conductors = new Document("Conductors without fittings R25");
-            var elbowFamily = conductors.Add(new Family { Name = "Отвод круглого проводника", FamilyCategory = Category.GetCategory(conductors, BuiltInCategory.SOLVITIX_DuctFitting) });
+            var elbowFamily = conductors.Add(new Family { Name = "Отвод круглого проводника", FamilyCategory = Category.GetCategory(conductors, BuiltInCategory.OST_DuctFitting) });
             var elbow = conductors.Add(new FamilySymbol(elbowFamily) { Name = "Стандартный" });
             var round = conductors.Add(new DuctType { Name = "Круглый проводник 10 мм", FamilyName = "Воздуховод круглого сечения" });
             Host.Change(conductors, () =>

@@ -16,7 +16,7 @@ namespace LightningProtection.Tests
         {
             var doc = new Document();
             var level = doc.Add(new Level { Elevation = Level });
-            doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_DuctSystem) });
+            doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.OST_DuctSystem) });
             var types = new[] { Grounding, Lightning }.Select(name => doc.Add(new DuctType { Name = name })).ToList();
             var fittings = new[] { (RoutingPreferenceRuleGroupType.Elbows, 2), (RoutingPreferenceRuleGroupType.Junctions, 3), (RoutingPreferenceRuleGroupType.Crosses, 4) }
                 .Select(fitting =>

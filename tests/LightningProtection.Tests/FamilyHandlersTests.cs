@@ -21,11 +21,11 @@ namespace LightningProtection.Tests
                 Host.Change(doc, () => symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set(comment));
                 return symbol;
             }
-            Family mast = AddFamily("Мачта МП", BuiltInCategory.SOLVITIX_SecurityDevices);
+            Family mast = AddFamily("Мачта МП", BuiltInCategory.OST_SecurityDevices);
             AddType(mast, "h=12", "");
             AddType(mast, "h=10", "Мачта молниеприемная");
-            AddType(AddFamily("Шина", BuiltInCategory.SOLVITIX_ElectricalEquipment), "100", "Шина заземления");
-            AddType(AddFamily("Мачта обобщенная", BuiltInCategory.SOLVITIX_GenericModel), "h=8", "Мачта молниеприемная");
+            AddType(AddFamily("Шина", BuiltInCategory.OST_ElectricalEquipment), "100", "Шина заземления");
+            AddType(AddFamily("Мачта обобщенная", BuiltInCategory.OST_GenericModel), "h=8", "Мачта молниеприемная");
             Host.Open(doc);
 
             IRevitTask scopedRevitTask = new RevitTask();

@@ -19,7 +19,7 @@ namespace LightningProtection.Tests
             {
                 var doc = new Document();
                 var strip = doc.Add(new DuctType { Name = "Полоса 40x4" });
-                var rods = doc.Add(new Family { Name = "Стержень", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_SecurityDevices) });
+                var rods = doc.Add(new Family { Name = "Стержень", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_SecurityDevices) });
                 var rod = doc.Add(new FamilySymbol(rods));
                 Host.Change(doc, () =>
                 {
@@ -61,7 +61,7 @@ namespace LightningProtection.Tests
                 foreach (var name in new[] { AppMain.TA_Чертежик, AppMain.TA_ЛегендаСПараметрами, AppMain.TA_КоэффициентыВертикальные,
                                              AppMain.TA_КоэффициентыГоризонтальные, AppMain.TA_СопротивленияГрунтов, AppMain.TA_Табличка })
                 {
-                    var family = doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_GenericAnnotation) });
+                    var family = doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_GenericAnnotation) });
                     foreach (var parameter in new[] { "p1", "Rз", "n", "t", "d", "lг", "rэкв" }) family.AddParameter(parameter);
                     table = doc.Add(new AnnotationSymbolType(family));
                 }

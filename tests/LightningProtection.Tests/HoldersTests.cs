@@ -23,7 +23,7 @@ namespace LightningProtection.Tests
         /// <summary>A duct fitting family whose two connectors, 100 mm apart, face away along X, or meet at a right angle.</summary>
         private static FamilySymbol AddFitting(Document doc, string name, bool straight = true)
         {
-            var family = doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_DuctFitting) });
+            var family = doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_DuctFitting) });
             family.AddParameter("Id проводника", FOP_.Id_проводника.Guid);
             family.ConnectorFrames.Add(new Transform { Origin = new XYZ(Mm(-50), 0, 0), BasisX = XYZ.BasisY, BasisY = XYZ.BasisZ, BasisZ = -XYZ.BasisX });
             family.ConnectorFrames.Add(straight
@@ -37,7 +37,7 @@ namespace LightningProtection.Tests
         /// <summary>A family of flat-roof holders that stand 50 mm below the conductor and carry the conductor's id.</summary>
         private static FamilySymbol AddHolder(Document doc)
         {
-            var family = doc.Add(new Family { Name = "Держатель", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_SecurityDevices) });
+            var family = doc.Add(new Family { Name = "Держатель", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_SecurityDevices) });
             family.AddParameter("Id проводника", FOP_.Id_проводника.Guid);
             var holder = doc.Add(new FamilySymbol(family) { Name = "Тип 1" });
             Host.Change(doc, () =>
@@ -160,7 +160,7 @@ namespace LightningProtection.Tests
             var doc = new Document();
             AddFitting(doc, "Отвод_Компенсатор_МС", straight: false);
             var compensatorType = AddFitting(doc, "Veltetec_Компенсатор_МС");
-            doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_DuctSystem) });
+            doc.Add(new Element { Category = Category.GetCategory(doc, BuiltInCategory.OST_DuctSystem) });
             var conductor = AddConductor(doc, 9000, elevation: elevation);
             var picks = Host.Open(doc).ActiveUIDocument!.Selection.Picks;
             List<Duct> Pieces() => Host.All<Duct>(doc);

@@ -23,7 +23,7 @@ namespace LightningProtection.Tests
         public void A_checked_conductor_type_is_copied_from_the_conductors_model_with_its_fittings_and_removed_again()
         {
             var conductors = new Document("Conductors without fittings R25");
-            var elbow = FamilyFile("Отвод круглого проводника", BuiltInCategory.SOLVITIX_DuctFitting, "Стандартный");
+            var elbow = FamilyFile("Отвод круглого проводника", BuiltInCategory.OST_DuctFitting, "Стандартный");
             var round = conductors.Add(new DuctType { Name = "Круглый проводник 8 мм", FamilyName = "Воздуховод круглого сечения" });
             Host.Change(conductors, () =>
             {
@@ -58,7 +58,7 @@ namespace LightningProtection.Tests
         [Fact]
         public async Task A_checked_family_is_loaded_once_with_the_shared_parameters_of_the_file_and_the_foreign_ones_are_deleted()
         {
-            var holder = FamilyFile("Держатель проводника плоская кровля", BuiltInCategory.SOLVITIX_SecurityDevices, "Стандартный");
+            var holder = FamilyFile("Держатель проводника плоская кровля", BuiltInCategory.OST_SecurityDevices, "Стандартный");
             var project = new Document();
             var uiapp = Host.Open(project);
 
@@ -80,7 +80,7 @@ namespace LightningProtection.Tests
             // Another tool's parameter, one of those handler_00_delete_parameters names, goes with its values.
             string file = Path.GetTempFileName();
             File.WriteAllLines(file, new[] { "GROUP\t1\t01 Общие параметры", "PARAM\t" + Guid.NewGuid() + "\tADSK_Размер_Объем\tTEXT\t\t1\t1\t\t1\t0" });
-            Models.ОбщийПараметр.Загрузить(new List<Models.ОбщийПараметр> { new("ADSK_Размер_Объем") }, file, [BuiltInCategory.SOLVITIX_SecurityDevices], uiapp, GroupTypeId.Text);
+            Models.ОбщийПараметр.Загрузить(new List<Models.ОбщийПараметр> { new("ADSK_Размер_Объем") }, file, [BuiltInCategory.OST_SecurityDevices], uiapp, GroupTypeId.Text);
             Assert.NotNull(instance.LookupParameter("ADSK_Размер_Объем"));
             var scopedRevitTask = new RevitTask();
             scopedRevitTask.Register(new handler_00_delete_parameters());

@@ -13,7 +13,7 @@ namespace LightningProtection.Tests
         public void After_the_users_Yes_the_Veltetec_types_get_the_manufacturer_and_the_duct_types_their_mark()
         {
             var doc = new Document();
-            var family = doc.Add(new Family { Name = "Разрядник", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_SecurityDevices) });
+            var family = doc.Add(new Family { Name = "Разрядник", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_SecurityDevices) });
             var device = doc.Add(new FamilySymbol(family) { Name = "Тип 1" });
             var conductor = doc.Add(new DuctType { Name = "Круглый проводник 8 мм" });
             var other = doc.Add(new DuctType { Name = "Воздуховод" });

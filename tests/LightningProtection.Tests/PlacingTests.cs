@@ -11,7 +11,7 @@ namespace LightningProtection.Tests
         /// <summary>A family of security devices whose types carry the type comment the window looks for.</summary>
         private static FamilySymbol[] AddFamily(Document doc, string name, string typeComment, params string[] types)
         {
-            var family = doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_SecurityDevices) });
+            var family = doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_SecurityDevices) });
             family.AddParameter("Id проводника", FOP_.Id_проводника.Guid);
             var symbols = types.Select(type => doc.Add(new FamilySymbol(family) { Name = type })).ToArray();
             Host.Change(doc, () => { foreach (var symbol in symbols) symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS).Set(typeComment); });
@@ -98,7 +98,7 @@ namespace LightningProtection.Tests
         {
             var doc = new Document();
             foreach (var elevation in new[] { -3.5, 0, 9.0 })
-                doc.Add(new Level { Elevation = elevation, Category = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_Levels) });
+                doc.Add(new Level { Elevation = elevation, Category = Category.GetCategory(doc, BuiltInCategory.OST_Levels) });
             doc.ActiveView = doc.Add(new View());
             var bus = AddFamily(doc, "Шина", "Шина заземления", "100")[0];
             Host.Open(doc).ActiveUIDocument!.Selection.Picks.Enqueue(new XYZ(3, 4, 0));

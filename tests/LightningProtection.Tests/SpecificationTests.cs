@@ -36,7 +36,7 @@ namespace LightningProtection.Tests
                 doc.Add(new FamilySymbol(doc.Add(new Family { Name = name, FamilyCategory = Category.GetCategory(doc, category) })) { Name = name });
             DuctType veltetec = doc.Add(new DuctType { Name = "Круглый проводник 8 мм" }), other = doc.Add(new DuctType { Name = "Воздуховод" });
             veltetec.AddParameter("ADSK_Марка", new Guid("56495fa4-6605-422a-87b5-a1c4f195bd90"));
-            FamilySymbol holder = Symbol("Держатель", BuiltInCategory.SOLVITIX_SecurityDevices), bus = Symbol("Шина", BuiltInCategory.SOLVITIX_ElectricalEquipment);
+            FamilySymbol holder = Symbol("Держатель", BuiltInCategory.OST_SecurityDevices), bus = Symbol("Шина", BuiltInCategory.OST_ElectricalEquipment);
             Duct[] ducts = null!;
             Host.Change(doc, () =>
             {

@@ -17,7 +17,7 @@ namespace LightningProtection.Tests
             var doc = new Document();
             var roof = doc.Add(new Level { Elevation = Mm(roofHeight) });
             doc.ActiveView = doc.Add(new ViewPlan { GenLevel = roof });
-            var family = doc.Add(new Family { Name = "Мачта", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_SecurityDevices) });
+            var family = doc.Add(new Family { Name = "Мачта", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_SecurityDevices) });
             foreach (var (x, y, height) in masts)
             {
                 var symbol = doc.Add(new FamilySymbol(family) { Name = "h=" + height });
@@ -58,7 +58,7 @@ namespace LightningProtection.Tests
             var (doc, uiapp) = Roof(3000, (1000, 2000, 5000), (4000, 6000, 6000));
             var masts = Host.All<FamilyInstance>(doc);
             Host.Change(doc, () => { masts[0].AddParameter("Класс защиты по СО 153").Set(2); masts[1].AddParameter("Класс защиты по СО 153").Set(3); });
-            var zoneFamily = doc.Add(new Family { Name = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.SOLVITIX_GenericModel) });
+            var zoneFamily = doc.Add(new Family { Name = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_GenericModel) });
             foreach (var name in new[] { "L", "h1", "h2", "Класс защиты" }) zoneFamily.AddParameter(name);
             var zoneType = doc.Add(new FamilySymbol(zoneFamily) { Name = "Тело защиты" });
             foreach (var mast in masts) uiapp.ActiveUIDocument!.Selection.Picks.Enqueue(mast);
@@ -69,7 +69,7 @@ namespace LightningProtection.Tests
             scopedRevitTask.Register(new handler_18_2_raschet_zon_zaschiti());
             await RevitTask.RunAsync(async app =>
             {
-                var parameter = new handler_18_parameter { BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel, FamilyName = zoneFamily.Name, Method = RMethod.CO };
+                var parameter = new handler_18_parameter { BuiltInCategory = BuiltInCategory.OST_GenericModel, FamilyName = zoneFamily.Name, Method = RMethod.CO };
                 var fsCollection = await scopedRevitTask.RaiseNew<handler_18_1_get_family_sumbol, handler_18_parameter, System.Collections.ObjectModel.ObservableCollection<FamilySymbol>>(parameter);
                 parameter.FamilySymbol = fsCollection?.FirstOrDefault();
                 await scopedRevitTask.RaiseNew<handler_18_2_raschet_zon_zaschiti, handler_18_parameter, FamilyInstance>(parameter);

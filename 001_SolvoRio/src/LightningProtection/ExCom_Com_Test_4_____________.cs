@@ -35,15 +35,15 @@ public class ExCom_Com_Test_4_Изготовитель : IExternalCommand
 
         var families_airTerminal = new FilteredElementCollector(doc).OfClass(typeof(Family))
             .Cast<Family>().Where(family => family.IsEditable
-                && family.FamilyCategoryId.GetValue() == (int)BuiltInCategory.SOLVITIX_SecurityDevices).ToArray();
+                && family.FamilyCategoryId.GetValue() == (int)BuiltInCategory.OST_SecurityDevices).ToArray();
 
         var families_damper = new FilteredElementCollector(doc).OfClass(typeof(Family))
             .Cast<Family>().Where(family => family.IsEditable
-                && family.FamilyCategoryId.GetValue() == (int)BuiltInCategory.SOLVITIX_DuctFitting).ToArray();
+                && family.FamilyCategoryId.GetValue() == (int)BuiltInCategory.OST_DuctFitting).ToArray();
 
         var families_casing = new FilteredElementCollector(doc).OfClass(typeof(Family))
             .Cast<Family>().Where(family => family.IsEditable
-                && family.FamilyCategoryId.GetValue() == (int)BuiltInCategory.SOLVITIX_ElectricalEquipment).ToArray();
+                && family.FamilyCategoryId.GetValue() == (int)BuiltInCategory.OST_ElectricalEquipment).ToArray();
 
         if (families_airTerminal != null && families_airTerminal.Length > 0)
             families_airTerminal = families_airTerminal.OrderBy(x => x.Name).ToArray();

@@ -108,7 +108,7 @@ namespace LightningProtection
                         // needs a system type id, and a document with none makes mst null, so the
                         // shared catch below ends the whole build.
                         Element mst = new FilteredElementCollector(doc)
-                                                                                    .OfCategory(BuiltInCategory.SOLVITIX_DuctSystem)
+                                                                                    .OfCategory(BuiltInCategory.OST_DuctSystem)
                                                                                     .ToArray()
                                                                                     .FirstOrDefault();
 

@@ -22,7 +22,7 @@ public class ExCom_Zz_1_Create_New_Duct : IExternalCommand
         {
             // The first duct system element is passed to Duct.Create as the system type; if the
             // project has none this is null and the create call throws.
-            Element ductTypeElement = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray()
+            Element ductTypeElement = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctSystem).ToArray()
                 .FirstOrDefault();
             DuctType ductType = null;
             try

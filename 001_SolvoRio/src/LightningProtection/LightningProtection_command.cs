@@ -44,7 +44,7 @@ namespace LightningProtection
             Document doc = uidoc.Document;
 
             var duct_type = new FilteredElementCollector(doc)
-                .OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault();
+                .OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault();
             DuctType ductType = null;
             try
             {
@@ -405,7 +405,7 @@ namespace LightningProtection
                             // conductor. If none exists, duct_base is null and the outer catch
                             // logs the failure.
                             Element duct_base = new FilteredElementCollector(doc)
-                                .OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault();
+                                .OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault();
 
                             DuctType ductType = null;
                             try
@@ -1057,7 +1057,7 @@ namespace LightningProtection
                         try
                         {
                             Element duct_base = new FilteredElementCollector(doc)
-                                .OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault();
+                                .OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault();
 
                             DuctType ductType = null;
                             try

@@ -31,7 +31,7 @@ namespace LightningProtection
             {
                 // The first duct system in the project is used as the system type. If there is
                 // none, the create call below throws, and that error is logged and shown.
-                Element fitting = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault() as Element;
+                Element fitting = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault() as Element;
                 DuctType ductType = null;
                 try
                 {

@@ -36,7 +36,7 @@ namespace LightningProtection
             try
             {
 
-                Element complex = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault();
+                Element complex = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault();
 
                 DuctType currentType = null;
                 try

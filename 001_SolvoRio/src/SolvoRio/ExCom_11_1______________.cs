@@ -101,7 +101,7 @@ namespace LightningProtection
                     // get security devices
 
                     IList<Element> _abratorList = new FilteredElementCollector( doc )
-                        .OfCategory( BuiltInCategory. SOLVITIX_SecurityDevices)
+                        .OfCategory( BuiltInCategory. OST_SecurityDevices)
                         ?.ToElements();
 
                     if( _abratorList != null )
@@ -138,10 +138,10 @@ namespace LightningProtection
                 // Same rule as the security-device pass, applied to electrical equipment.
                 try
                 {
-                    // get  elements in category SOLVITIX_ElectricalEquipment
+                    // get  elements in category OST_ElectricalEquipment
 
                     IList<Element> _conduitList = new FilteredElementCollector( doc )
-                        .OfCategory( BuiltInCategory. SOLVITIX_ElectricalEquipment)
+                        .OfCategory( BuiltInCategory. OST_ElectricalEquipment)
                         ?.ToElements();
 
                     if( _conduitList != null )

@@ -34,16 +34,16 @@ namespace SolvoRio
             // are used.
             Family[] fc_family_original_2 = new FilteredElementCollector(doc)
             .OfClass(typeof(Family))
-            .Cast<Family>().Where(family => family.IsEditable == true && family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_SecurityDevices).ToArray();
+            .Cast<Family>().Where(family => family.IsEditable == true && family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_SecurityDevices).ToArray();
 
             // This duct fitting list is collected and sorted but never added to fc_family.
             Family[] fc_family_conductors = new FilteredElementCollector(doc)
             .OfClass(typeof(Family))
-            .Cast<Family>().Where(family => family.IsEditable == true && family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_DuctFitting).ToArray();
+            .Cast<Family>().Where(family => family.IsEditable == true && family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_DuctFitting).ToArray();
 
             Family[] fc_family_air_termination = new FilteredElementCollector(doc)
             .OfClass(typeof(Family))
-            .Cast<Family>().Where(family => family.IsEditable == true && family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_ElectricalEquipment).ToArray();
+            .Cast<Family>().Where(family => family.IsEditable == true && family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_ElectricalEquipment).ToArray();
 
             // ToArray never returns null, so the null checks always pass; sorting by name fixes
             // the processing order.

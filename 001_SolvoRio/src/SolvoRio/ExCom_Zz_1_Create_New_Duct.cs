@@ -28,10 +28,10 @@ namespace SolvoRio
             Autodesk.Revit.ApplicationServices.Application app = uIApp.Application;
             try
             {
-                // Duct.Create needs a system type id, taken as the first SOLVITIX_DuctSystem element.
+                // Duct.Create needs a system type id, taken as the first OST_DuctSystem element.
                 // If the project has none, fitting is null and the create call throws, which the
                 // inner catch only logs.
-                Element fitting = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault() as Element;
+                Element fitting = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault() as Element;
                 DuctType ductType = null;
                 try
                 {

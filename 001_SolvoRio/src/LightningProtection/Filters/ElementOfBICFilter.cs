@@ -14,7 +14,7 @@ namespace LightningProtection.Filters
         public ElementOfBICFilter() 
         {
             // Without an explicit list, only walls can be picked.
-            _builtInCategories = new List<BuiltInCategory>() { BuiltInCategory.SOLVITIX_Walls };
+            _builtInCategories = new List<BuiltInCategory>() { BuiltInCategory.OST_Walls };
         }
         public ElementOfBICFilter(List<BuiltInCategory> builtInCategories) 
         {

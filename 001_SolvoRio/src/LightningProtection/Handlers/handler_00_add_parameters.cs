@@ -141,7 +141,7 @@ namespace LightningProtection.Handlers
 
                 // When nothing is missing the list passed in is empty; the result is shown and
                 // logged only when the returned text is not empty.
-                s += ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.SOLVITIX_SecurityDevices, BuiltInCategory.SOLVITIX_DuctFitting], uiapp, GroupTypeId.Text);
+                s += ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.OST_SecurityDevices, BuiltInCategory.OST_DuctFitting], uiapp, GroupTypeId.Text);
 
                 if (!string.IsNullOrEmpty(s))
 
@@ -263,7 +263,7 @@ namespace LightningProtection.Handlers
 
                 // Uses plain assignment rather than +=, so s holds only this group's result, and
                 // str holds the running total.
-                s = ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.SOLVITIX_DuctCurves], uiapp, GroupTypeId.Text);
+                s = ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.OST_DuctCurves], uiapp, GroupTypeId.Text);
 
                 if (!string.IsNullOrEmpty(s))
 
@@ -321,7 +321,7 @@ namespace LightningProtection.Handlers
 
                     // The load runs inside the null check, so nothing is called at all when the
                     // parameter is already in the model.
-                    s = ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.SOLVITIX_DuctCurves, BuiltInCategory.SOLVITIX_SecurityDevices, BuiltInCategory.SOLVITIX_DuctFitting], uiapp, GroupTypeId.Text);
+                    s = ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.OST_DuctCurves, BuiltInCategory.OST_SecurityDevices, BuiltInCategory.OST_DuctFitting], uiapp, GroupTypeId.Text);
 
                     if (!string.IsNullOrEmpty(s))
 
@@ -377,7 +377,7 @@ namespace LightningProtection.Handlers
 
 
 
-                    s = ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.SOLVITIX_DuctCurves, BuiltInCategory.SOLVITIX_SecurityDevices, BuiltInCategory.SOLVITIX_DuctFitting], uiapp, GroupTypeId.Text);
+                    s = ОбщийПараметр.Загрузить(parameters, fopFilePath, [BuiltInCategory.OST_DuctCurves, BuiltInCategory.OST_SecurityDevices, BuiltInCategory.OST_DuctFitting], uiapp, GroupTypeId.Text);
 
                     if (!string.IsNullOrEmpty(s))
 

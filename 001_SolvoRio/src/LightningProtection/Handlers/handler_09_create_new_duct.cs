@@ -50,7 +50,7 @@ namespace LightningProtection.Handlers
                 Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
                 UIDocument activeUIDoc = uiapp.ActiveUIDocument;
                 // create first temp duct
-                Element elem = (new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault())!;
+                Element elem = (new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault())!;
                 DuctType ductType = (new FilteredElementCollector(doc).OfClass(typeof(DuctType)).Cast<DuctType>().ToArray().FirstOrDefault())!;
                 // Plan views carry a level; views without one, such as 3D, fall back to the first
                 // level collected.

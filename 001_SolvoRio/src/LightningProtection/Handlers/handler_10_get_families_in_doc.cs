@@ -48,7 +48,7 @@ namespace LightningProtection.Handlers
                 try
                 {
                     // A failed query leaves this list empty instead of stopping the whole search.
-                    fL1 = (new FilteredElementCollector(doc).OfClass(typeof(Family)))?.Cast<Family>().Where((f) => f.FamilyCategoryId.GetValue() == (int)BuiltInCategory.SOLVITIX_SecurityDevices).ToList();
+                    fL1 = (new FilteredElementCollector(doc).OfClass(typeof(Family)))?.Cast<Family>().Where((f) => f.FamilyCategoryId.GetValue() == (int)BuiltInCategory.OST_SecurityDevices).ToList();
                 }
                 catch
                 {
@@ -56,7 +56,7 @@ namespace LightningProtection.Handlers
                 }
                 try
                 {
-                    fL2 = (new FilteredElementCollector(doc).OfClass(typeof(Family)))?.Cast<Family>().Where((f) => f.FamilyCategoryId.GetValue() == (int)BuiltInCategory.SOLVITIX_ElectricalEquipment).ToList();
+                    fL2 = (new FilteredElementCollector(doc).OfClass(typeof(Family)))?.Cast<Family>().Where((f) => f.FamilyCategoryId.GetValue() == (int)BuiltInCategory.OST_ElectricalEquipment).ToList();
                 }
                 catch
                 {

@@ -66,9 +66,9 @@ namespace LightningProtection.Handlers
                         {
                             // Category is checked first, so a family from another category that
                             // happens to share the name is left out.
-                            if ((familySymbol.Category.Id.GetValue() == (int)BuiltInCategory.SOLVITIX_SecurityDevices)
+                            if ((familySymbol.Category.Id.GetValue() == (int)BuiltInCategory.OST_SecurityDevices)
                                 ||
-                                (familySymbol.Category.Id.GetValue() == (int)BuiltInCategory.SOLVITIX_ElectricalEquipment))
+                                (familySymbol.Category.Id.GetValue() == (int)BuiltInCategory.OST_ElectricalEquipment))
                             {
                                 // Types are matched to the family by family name, not by family
                                 // id, and the comparison is exact.

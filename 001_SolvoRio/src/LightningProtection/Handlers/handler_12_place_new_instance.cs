@@ -90,7 +90,7 @@ namespace LightningProtection.Handlers
                             {
                                 // trying set onlevel position X1 up or zero position OR not apply
                                 var allLevels = new FilteredElementCollector(doc)
-                                    .OfCategory(BuiltInCategory.SOLVITIX_Levels)
+                                    .OfCategory(BuiltInCategory.OST_Levels)
                                     .WhereElementIsNotElementType()
                                     .Cast<Level>()
                                     .OrderBy((l) => l.Elevation)

@@ -63,7 +63,7 @@ public class handler_12_place_new_machta : SyncGenericExternalEventHandler<Famil
                         if (doc.ActiveView.GenLevel == null)
                         {
                             var items = new FilteredElementCollector(doc)
-                                .OfCategory(BuiltInCategory.SOLVITIX_Levels)
+                                .OfCategory(BuiltInCategory.OST_Levels)
                                 .WhereElementIsNotElementType()
                                 .Cast<Level>()
                                 .OrderBy(l => l.Elevation)

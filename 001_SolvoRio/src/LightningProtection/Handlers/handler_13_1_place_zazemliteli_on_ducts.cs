@@ -133,7 +133,7 @@ public class handler_13_1_place_zazemliteli_on_ducts : SyncGenericExternalEventH
 
         ElementOfBICFilter elementOfBICFilter = new(new List<BuiltInCategory>
         {
-            BuiltInCategory.SOLVITIX_DuctCurves,
+            BuiltInCategory.OST_DuctCurves,
         });
 
         IList<Reference>? elementReferences = null;
@@ -186,7 +186,7 @@ public class handler_13_1_place_zazemliteli_on_ducts : SyncGenericExternalEventH
         var symbol = new FilteredElementCollector(doc)
             .OfClass(typeof(FamilySymbol))
             .Cast<FamilySymbol>()
-            .Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.SOLVITIX_SecurityDevices)
+            .Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.OST_SecurityDevices)
             .Where(s => s.FamilyName.Equals(parameter.FamilySymbol.FamilyName))
             .Where(s => s.Name.Equals(parameter.FamilySymbol.Name))
             .ToList()

@@ -81,7 +81,7 @@ namespace LightningProtection.Handlers
                 if (selection is null) return output;
                 ISelectionFilter selFilt = new ElementOfBICFilter(new List<BuiltInCategory>()
                 {
-                    BuiltInCategory.SOLVITIX_DuctCurves                                                                         //это проводники
+                    BuiltInCategory.OST_DuctCurves                                                                         //это проводники
                 });
 
                 IList<Reference> selected = null;
@@ -135,7 +135,7 @@ selected.Add(selectedElementReference);
                 symbolPloskayaKrovlya = new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol))
                 .Cast<FamilySymbol>()
                 .Where(s => s.Category.Id.GetValue() ==
-                            (int)BuiltInCategory.SOLVITIX_SecurityDevices)
+                            (int)BuiltInCategory.OST_SecurityDevices)
                 .Where(s => s.FamilyName.Equals(
                     parameter.FamilySymbolForPloskayaKrovla.FamilyName))
                 .Where(s => s.Name.Equals(parameter.FamilySymbolForPloskayaKrovla.Name))
@@ -151,7 +151,7 @@ selected.Add(selectedElementReference);
                 symbolNaklonnayaKrovlya = new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol))
                 .Cast<FamilySymbol>()
                 .Where(s => s.Category.Id.GetValue() ==
-                            (int)BuiltInCategory.SOLVITIX_SecurityDevices)
+                            (int)BuiltInCategory.OST_SecurityDevices)
                 .Where(s => s.FamilyName.Equals(
                     parameter.FamilySymbolForNaklonnayaKrovla.FamilyName))
                 .Where(s => s.Name.Equals(parameter.FamilySymbolForNaklonnayaKrovla.Name))
@@ -167,7 +167,7 @@ selected.Add(selectedElementReference);
                 symbolVertTokovod = new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol))
                 .Cast<FamilySymbol>()
                 .Where(s => s.Category.Id.GetValue() ==
-                            (int)BuiltInCategory.SOLVITIX_SecurityDevices)
+                            (int)BuiltInCategory.OST_SecurityDevices)
                 .Where(s => s.FamilyName.Equals(
                     parameter.FamilySymbolForVertikalniiTokovod.FamilyName))
                 .Where(s => s.Name.Equals(parameter.FamilySymbolForVertikalniiTokovod.Name))

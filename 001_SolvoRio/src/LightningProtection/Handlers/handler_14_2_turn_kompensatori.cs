@@ -52,7 +52,7 @@ namespace LightningProtection.Handlers
 
             Selection sel = uidoc.Selection;
             if (sel == null) return "";
-            ElementOfBICFilter Compensator = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_DuctFitting });
+            ElementOfBICFilter Compensator = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.OST_DuctFitting });
             {
                 IList<Reference> pickElement;
                 // ByOne picks a single fitting; otherwise a multi-pick is used, and both paths end

@@ -46,8 +46,8 @@ namespace LightningProtection.Handlers
             angleRadians = angleRadians * (parameter.NegativeRotation ? -1 : 1);
 
             Selection sel = uidoc.Selection;
-            ElementOfBICFilter Conductor = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_DuctCurves });
-            ElementOfBICFilter Holder = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_SecurityDevices });
+            ElementOfBICFilter Conductor = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.OST_DuctCurves });
+            ElementOfBICFilter Holder = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.OST_SecurityDevices });
             try
             {
                 // ByOne picks a holder directly; otherwise a conductor is picked and its holders
@@ -186,7 +186,7 @@ namespace LightningProtection.Handlers
                     var dos = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance));
                     // An element with no category would make this filter throw, and the outer
                     // catch would then log it and end the run.
-                    var docElements = dos?.Cast<FamilyInstance>().Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.SOLVITIX_SecurityDevices).ToList();
+                    var docElements = dos?.Cast<FamilyInstance>().Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.OST_SecurityDevices).ToList();
 
                     // With no security devices in the model there is nothing to rotate, and
                     // the method returns before any transaction.

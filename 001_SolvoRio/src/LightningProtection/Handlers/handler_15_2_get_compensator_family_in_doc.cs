@@ -47,7 +47,7 @@ namespace LightningProtection.Handlers
             try
             {
                 // The result collection is not used; only the single family found is returned.
-                var fams = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(f => f.FamilyCategoryId.GetValue() == (long)BuiltInCategory.SOLVITIX_DuctFitting).ToList();
+                var fams = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(f => f.FamilyCategoryId.GetValue() == (long)BuiltInCategory.OST_DuctFitting).ToList();
                 foreach (var f in fams)
                 {
                     // The name suffix is checked before opening the family document, so other
@@ -57,7 +57,7 @@ namespace LightningProtection.Handlers
                         // Each matching family is opened for editing to read its connector
                         // elements, and the opened document is closed without saving.
                         Document fdoc = doc.EditFamily(f);
-                        ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToArray();
+                        ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.OST_ConnectorElem).Cast<ConnectorElement>().ToArray();
                         if (connector_elements.Count() == 2)
                         {
                             if (connector_elements[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connector_elements[1].CoordinateSystem.BasisZ))

@@ -42,7 +42,7 @@ namespace LightningProtection.Handlers
             IEnumerable<DB.Family> holders = null;
             try
             {
-                holders = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(f => f.FamilyCategoryId.GetValue() == (long)BuiltInCategory.SOLVITIX_DuctFitting).ToList();
+                holders = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Where(f => f.FamilyCategoryId.GetValue() == (long)BuiltInCategory.OST_DuctFitting).ToList();
                 List<Family> holdersList = new List<Family>();
                 foreach (var h in holders)
                 {
@@ -52,7 +52,7 @@ namespace LightningProtection.Handlers
                     Document fdoc = doc.EditFamily(h);
                     try
                     {
-                        ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToArray();
+                        ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.OST_ConnectorElem).Cast<ConnectorElement>().ToArray();
                         if (connector_elements.Count() == 2)
                         {
                             // Opposite connector Z axes mark a straight pass-through fitting; elbows

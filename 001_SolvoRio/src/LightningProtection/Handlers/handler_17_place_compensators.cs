@@ -51,7 +51,7 @@ namespace LightningProtection.Handlers
             IList<Reference> lstRefs = null;
             try
             {
-                List<BuiltInCategory> parameter_element_categories = new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_DuctCurves };
+                List<BuiltInCategory> parameter_element_categories = new List<BuiltInCategory> { BuiltInCategory.OST_DuctCurves };
                 ISelectionFilter parameter_element_class_filter = new ElementOfBICFilter(parameter_element_categories);
                 // Only duct elements can be picked. Esc adds "esc" to the log and leaves lstRefs
                 // null, so the method returns further down without changing the model.
@@ -75,7 +75,7 @@ namespace LightningProtection.Handlers
             FamilySymbol symboFitting = new FilteredElementCollector(doc)
                       .OfClass(typeof(FamilySymbol))
                       .Cast<FamilySymbol>()
-                      .Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.SOLVITIX_DuctFitting)
+                      .Where(s => s.Category.Id.GetValue() == (long)BuiltInCategory.OST_DuctFitting)
                       .Where(s => s.FamilyName.Equals(parameter.FamilySymbolFitting.FamilyName))
                       .Where(s => s.Name.Equals(parameter.FamilySymbolFitting.Name))
                       .ToList()
@@ -111,7 +111,7 @@ namespace LightningProtection.Handlers
                         List<FamilyInstance> connected_fitting = new List<FamilyInstance>();
 
                         FilteredElementCollector fittings = new FilteredElementCollector(doc)
-                                                    .OfCategory(BuiltInCategory.SOLVITIX_DuctFitting);
+                                                    .OfCategory(BuiltInCategory.OST_DuctFitting);
 
                         List<FamilyInstance> lightning_protection_fittings = new List<FamilyInstance>();
                         foreach (Element element in fittings)
@@ -126,7 +126,7 @@ namespace LightningProtection.Handlers
                         
 
                         FilteredElementCollector collector = new FilteredElementCollector(doc)
-                                                .OfCategory(BuiltInCategory.SOLVITIX_DuctCurves);
+                                                .OfCategory(BuiltInCategory.OST_DuctCurves);
                         List<Duct> ducts_collector = new List<Duct>();
                         foreach (Element element in collector)
                         {
@@ -252,7 +252,7 @@ namespace LightningProtection.Handlers
                             //создаем в центре точек воздуховод
 
                             Element ds = new FilteredElementCollector(doc)
-                                        .OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault();
+                                        .OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault();
                             try
                             {
 
@@ -461,7 +461,7 @@ namespace LightningProtection.Handlers
                             {
                                 List<ElementId> list_delete = new List<ElementId>();
                                 FilteredElementCollector fittings_collector = new FilteredElementCollector(doc)
-                                            .OfCategory(BuiltInCategory.SOLVITIX_DuctFitting);
+                                            .OfCategory(BuiltInCategory.OST_DuctFitting);
                                 List<FamilyInstance> ducts_instances = new List<FamilyInstance>();
                                 foreach (Element elem in fittings_collector)
                                 {

@@ -44,7 +44,7 @@ namespace LightningProtection.Handlers
                     return familyInstance; 
                 }
 
-                ElementOfBICFilter elementOfBICFilter = new ElementOfBICFilter(new List<BuiltInCategory>() { BuiltInCategory.SOLVITIX_SecurityDevices });
+                ElementOfBICFilter elementOfBICFilter = new ElementOfBICFilter(new List<BuiltInCategory>() { BuiltInCategory.OST_SecurityDevices });
 
                 IList<Reference>? references = null;
                 try

@@ -325,7 +325,7 @@ namespace LightningProtection.Handlers
 
                             // This collects every generic model instance in the document, not only
                             // those placed by this run.
-                            var elements = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_GenericModel)
+                            var elements = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_GenericModel)
                                 ?.OfClass(typeof(FamilyInstance))
                                 ?.ToElements();
                             var vertexss = new List<FamilyInstance>();

@@ -501,7 +501,7 @@ namespace LightningProtection.Handlers
                         // strictly inside the outer grid rectangle.
                         IList<Element>? machta
                             = new FilteredElementCollector(doc)
-                            .OfCategory(BuiltInCategory.SOLVITIX_SecurityDevices)?
+                            .OfCategory(BuiltInCategory.OST_SecurityDevices)?
                             .OfClass(typeof(FamilyInstance))?
                             .ToElements();
 

@@ -15,7 +15,7 @@ namespace LightningProtection.Handlers
         private double borderOffsetFeet;
         private double levelOffsetFeet;
 
-        public BuiltInCategory BuiltInCategory { get; set; } = BuiltInCategory.SOLVITIX_GenericModel;
+        public BuiltInCategory BuiltInCategory { get; set; } = BuiltInCategory.OST_GenericModel;
         public string FamilyNameVertex { get; set; } = "";
         public string FamilyNameLine { get; set; } = "";
         public FamilySymbol FamilySymbolVertex { get; set; }

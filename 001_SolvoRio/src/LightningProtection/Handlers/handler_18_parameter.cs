@@ -9,7 +9,7 @@ namespace LightningProtection.Handlers
     public class handler_18_parameter
     {
 
-        public BuiltInCategory BuiltInCategory { get; set; } = BuiltInCategory.SOLVITIX_GenericModel;
+        public BuiltInCategory BuiltInCategory { get; set; } = BuiltInCategory.OST_GenericModel;
         public string FamilyName { get; set; } = "";
         public FamilySymbol FamilySymbol { get; set; }
         public RMethod Method { get; set; }

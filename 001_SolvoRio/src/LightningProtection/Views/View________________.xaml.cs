@@ -50,18 +50,18 @@ namespace LightningProtection.Views {
                         Autodesk.Revit.DB.FamilyInstance fis;
                         handler_18_3_parameter parameter_18_3;
                         if(this.TICO.IsSelected) {
-                            var parameter = new handler_18_parameter() { BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel, FamilyName = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003", Method = RMethod.CO };
+                            var parameter = new handler_18_parameter() { BuiltInCategory = BuiltInCategory.OST_GenericModel, FamilyName = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003", Method = RMethod.CO };
                             var fsCollection = await this.ScopedRevitTask.RaiseNew<handler_18_1_get_family_sumbol, handler_18_parameter, ObservableCollection<FamilySymbol>>(parameter);
                             parameter.FamilySymbol = fsCollection?.FirstOrDefault();
                             fis = await this.ScopedRevitTask.RaiseNew<handler_18_2_raschet_zon_zaschiti, handler_18_parameter, Autodesk.Revit.DB.FamilyInstance>(parameter);
                         } else if(this.TIRD.IsSelected) {
-                            var parameter = new handler_18_parameter() { BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel, FamilyName = "Тело_защиты_от_двух_молниеприемников_РД_34_21_122_87", Method = RMethod.RD };
+                            var parameter = new handler_18_parameter() { BuiltInCategory = BuiltInCategory.OST_GenericModel, FamilyName = "Тело_защиты_от_двух_молниеприемников_РД_34_21_122_87", Method = RMethod.RD };
                             var fsCollection = await this.ScopedRevitTask.RaiseNew<handler_18_1_get_family_sumbol, handler_18_parameter, ObservableCollection<FamilySymbol>>(parameter);
                             parameter.FamilySymbol = fsCollection?.FirstOrDefault();
                             fis = await this.ScopedRevitTask.RaiseNew<handler_18_2_raschet_zon_zaschiti, handler_18_parameter, Autodesk.Revit.DB.FamilyInstance>(parameter);
                         } else {
                             parameter_18_3 = new handler_18_3_parameter() {
-                                BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel,
+                                BuiltInCategory = BuiltInCategory.OST_GenericModel,
                                 FamilyNameVertex = "Сфера одиночная",
                                 SferaRadiusText = this.TBSferaRadius.Text,
                                 SferaVisotaText = this.TBSferaVisota.Text,

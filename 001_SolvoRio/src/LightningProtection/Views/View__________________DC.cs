@@ -70,7 +70,7 @@ namespace LightningProtection.Views
 
                         // получаем все плоские проводники
                         var ducts = new FilteredElementCollector(uiapp.ActiveUIDocument.Document)
-                                                .OfCategory(BuiltInCategory.SOLVITIX_DuctCurves)
+                                                .OfCategory(BuiltInCategory.OST_DuctCurves)
                                                 .WhereElementIsNotElementType()
                                                 .ToElements();
 
@@ -165,7 +165,7 @@ namespace LightningProtection.Views
 
                         // Grounding rods are looked up in the Security Devices category.
                         var families = new FilteredElementCollector(uiapp.ActiveUIDocument.Document)
-                                .OfCategory(BuiltInCategory.SOLVITIX_SecurityDevices)
+                                .OfCategory(BuiltInCategory.OST_SecurityDevices)
                                 .WhereElementIsNotElementType()
                                 .ToElements();
                         if (families != null && families.Count > 0)
@@ -407,7 +407,7 @@ namespace LightningProtection.Views
                 var annotationFamily = new FilteredElementCollector(doc)
                 .OfClass(typeof(Family))
                 .Cast<Family>()
-                .Where(f => f.FamilyCategoryId.GetValue() == (long)BuiltInCategory.SOLVITIX_GenericAnnotation)
+                .Where(f => f.FamilyCategoryId.GetValue() == (long)BuiltInCategory.OST_GenericAnnotation)
                 .Where(s => s.Name.Equals(familyName))
                 .ToList();
                 if (annotationFamily == null || annotationFamily.Count() == 0)

@@ -13,7 +13,7 @@ namespace SolvoRio.Filters
         public ElementOfBICFilter()
         {
             // With no arguments, only walls can be picked.
-            _builtInCategories = new List<BuiltInCategory>() { BuiltInCategory.SOLVITIX_Walls};
+            _builtInCategories = new List<BuiltInCategory>() { BuiltInCategory.OST_Walls};
         }
         public ElementOfBICFilter(List<BuiltInCategory> builtInCategories)
         {

@@ -74,7 +74,7 @@ namespace LightningProtection.Handlers
                     {
                         // Only duct fitting symbols are kept, so a FamilyPlusTypes entry naming a
                         // symbol in another category is skipped.
-                        if (familySymbol.Category?.Id.IntegerValue == (int)BuiltInCategory.SOLVITIX_DuctFitting)
+                        if (familySymbol.Category?.Id.IntegerValue == (int)BuiltInCategory.OST_DuctFitting)
                         {
                             allFamilySymbols.Add(familySymbol);
                         }

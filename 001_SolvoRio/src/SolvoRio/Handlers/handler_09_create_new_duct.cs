@@ -51,7 +51,7 @@ public class handler_09_create_new_duct : RevitAsync.ExternalEvents.SyncGenericE
             UIDocument uiDoc = uiapp.ActiveUIDocument;
             // The first duct system type found is taken, and the first duct type below; if either
             // is missing, Duct.Create throws and the error is logged.
-            Element tempElement = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_DuctSystem).ToArray().FirstOrDefault();
+            Element tempElement = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctSystem).ToArray().FirstOrDefault();
 
             
             DuctType ductTypeCurrent = new FilteredElementCollector(doc)

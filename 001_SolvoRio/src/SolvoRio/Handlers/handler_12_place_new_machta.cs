@@ -80,7 +80,7 @@ public class handler_12_place_new_machta : RevitAsync.ExternalEvents.SyncGeneric
                             // Without a view level the offset becomes the elevation of the highest
                             // level, because the order is ascending and Last is taken; an empty
                             // collector throws here, and the transaction is then rolled back.
-                            Level baseLevel = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.SOLVITIX_Levels).WhereElementIsNotElementType().Cast<Level>().OrderBy(l => l.Elevation).ToArray().Last();
+                            Level baseLevel = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Levels).WhereElementIsNotElementType().Cast<Level>().OrderBy(l => l.Elevation).ToArray().Last();
                             famInstance?.LookupParameter("Смещение от уровня")?.Set(baseLevel.Elevation);
                         }
                     }

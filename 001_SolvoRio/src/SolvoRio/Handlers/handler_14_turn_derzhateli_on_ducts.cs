@@ -55,7 +55,7 @@ namespace SolvoRio.Handlers
             var sel = uidoc.Selection;
             var ducts_filter = new ElementOfBICFilter(new List<BuiltInCategory>()
             {
-                BuiltInCategory.SOLVITIX_DuctCurves // воздуховоды
+                BuiltInCategory.OST_DuctCurves // воздуховоды
             });
 
             // The same raw category id is used here and in the category test in the conductor

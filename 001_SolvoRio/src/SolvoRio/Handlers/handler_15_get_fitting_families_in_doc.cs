@@ -49,7 +49,7 @@ namespace SolvoRio.Handlers
                     new FilteredElementCollector(doc)
                         .OfClass(typeof (Family))
                         .Cast<Family>()
-                        .Where(f => f.FamilyCategoryId.IntegerValue == (int) BuiltInCategory.SOLVITIX_DuctFitting)
+                        .Where(f => f.FamilyCategoryId.IntegerValue == (int) BuiltInCategory.OST_DuctFitting)
                         .ToList();
                 List<Family> deskFamilies = new List<Family>();
 
@@ -60,7 +60,7 @@ namespace SolvoRio.Handlers
                     Document familyDoc = doc.EditFamily(f);
                     try
                     {
-                        var connectors = new FilteredElementCollector(familyDoc).OfCategory(BuiltInCategory.SOLVITIX_ConnectorElem).Cast<ConnectorElement>().ToArray();
+                        var connectors = new FilteredElementCollector(familyDoc).OfCategory(BuiltInCategory.OST_ConnectorElem).Cast<ConnectorElement>().ToArray();
                         if (connectors.Count() == 2)
                         {
                             // Opposite Z axes mean the connectors face away from each other, as on a

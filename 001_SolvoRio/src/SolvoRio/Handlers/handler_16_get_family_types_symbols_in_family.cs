@@ -57,7 +57,7 @@ namespace LightningProtection.Handlers
                     new FilteredElementCollector(doc)
                         .OfClass(typeof(FamilySymbol))
                         .Cast<FamilySymbol>()
-                        .Where(f => f.Category.Id.IntegerValue == (int)BuiltInCategory.SOLVITIX_DuctFitting).Where(
+                        .Where(f => f.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctFitting).Where(
                             s => s.FamilyName.Equals(family.Name)).ToList();
                 // Ordering by name gives the list a stable order between calls.
                 allFamilySymbols = (from x in allFamilySymbols
@@ -92,7 +92,7 @@ namespace LightningProtection.Handlers
                 // must run outside an open transaction. The document is closed without saving once
                 // the connectors are read.
                 var familyDocument = doc.EditFamily(family);
-                var connectors = new FilteredElementCollector(familyDocument).OfCategory(BuiltInCategory.SOLVITIX_Connector).Cast<ConnectorElement>().ToList();
+                var connectors = new FilteredElementCollector(familyDocument).OfCategory(BuiltInCategory.OST_ConnectorElem).Cast<ConnectorElement>().ToList();
 
                 // The 400 mm default stays in place unless the family has exactly two connectors.
                 double distanceBtwConnecors = 400.MMIntoFeet(); ;

@@ -45,7 +45,7 @@ namespace SolvoRio.Handlers
             if (sel == null) return "";
 
 
-            ElementOfBICFilter filter = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_DuctCurves });
+            ElementOfBICFilter filter = new ElementOfBICFilter(new List<BuiltInCategory> { BuiltInCategory.OST_DuctCurves });
 
             IList<Reference> selRefList = null;
             Reference selRef = null;
@@ -69,7 +69,7 @@ namespace SolvoRio.Handlers
             FamilySymbol symbleFitting = (new FilteredElementCollector(doc)
                 .OfClass(typeof(FamilySymbol))
                     .Cast<FamilySymbol>().ToList())
-                .Where(s => ((Element)s).Category.Id.IntegerValue == (int)BuiltInCategory.SOLVITIX_DuctFitting)
+                .Where(s => ((Element)s).Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctFitting)
                 .Where(s => s.FamilyName.Equals(parameter.FamilySymbolFitting.FamilyName))
                     .Where(s => ((Element)s).Name.Equals(parameter.FamilySymbolFitting.Name))
                     .First();
@@ -104,7 +104,7 @@ namespace SolvoRio.Handlers
                             List<FamilyInstance> allFittingsOfDucts = new List<FamilyInstance>();
 
                             FilteredElementCollector coll = new FilteredElementCollector(doc).OfCategory(
-                                BuiltInCategory.SOLVITIX_DuctFitting);
+                                BuiltInCategory.OST_DuctFitting);
                             foreach (var item in coll)
                             {
                                 if (item is FamilyInstance)
@@ -115,7 +115,7 @@ namespace SolvoRio.Handlers
 
                             //all ducts
                             FilteredElementCollector coll2 = new FilteredElementCollector(doc).OfCategory(
-                                BuiltInCategory.SOLVITIX_DuctCurves);
+                                BuiltInCategory.OST_DuctCurves);
                             List<Duct> allDucts = new List<Duct>();
                             foreach (var item in coll2)
                             {

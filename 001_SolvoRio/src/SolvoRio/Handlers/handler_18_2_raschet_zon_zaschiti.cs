@@ -45,7 +45,7 @@ public class handler_18_2_raschet_zon_zaschiti : SyncGenericExternalEventHandler
             }
 
             // Only Generic Model elements can be picked.
-            ElementOfBICFilter selFilter = new(new List<BuiltInCategory> { BuiltInCategory.SOLVITIX_GenericModel });
+            ElementOfBICFilter selFilter = new(new List<BuiltInCategory> { BuiltInCategory.OST_GenericModel });
             IList<Reference> selectedElements = null;
             try
             {

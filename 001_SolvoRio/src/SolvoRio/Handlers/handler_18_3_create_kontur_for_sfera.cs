@@ -370,7 +370,7 @@ namespace SolvoRio.Handlers
 
                             // Вершины
                             var pointCenters = new FilteredElementCollector(doc)
-                                ?.OfCategory(BuiltInCategory.SOLVITIX_SecurityDevices)
+                                ?.OfCategory(BuiltInCategory.OST_SecurityDevices)
                                 ?.OfClass(typeof(FamilyInstance))?.ToElements();
                             var collectionFI = new List<FamilyInstance>();
                             if (pointCenters != null && pointCenters.Count > 0)
@@ -480,7 +480,7 @@ namespace SolvoRio.Handlers
     /// </summary>
     public class handler_18_3_parameter
     {
-        public BuiltInCategory BuiltInCategory { get; set; } = BuiltInCategory.SOLVITIX_GenericModel;
+        public BuiltInCategory BuiltInCategory { get; set; } = BuiltInCategory.OST_GenericModel;
         public FamilySymbol FamilySymbolVertex { get; set; }
         public FamilySymbol FamilySymbolLine { get; set; }
 

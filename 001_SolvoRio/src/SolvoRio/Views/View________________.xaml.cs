@@ -91,7 +91,7 @@ namespace SolvoRio.Views
                         {
                             var p = new handler_18_parameter
                             {
-                                BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel,
+                                BuiltInCategory = BuiltInCategory.OST_GenericModel,
                                 FamilyName = "Тело_защиты_от_двух_молниеприемников_СО_153_34_21_122_2003",
                                 Method = RMethod.CO
                             };
@@ -105,7 +105,7 @@ namespace SolvoRio.Views
                         {
                             var p = new handler_18_parameter
                             {
-                                BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel,
+                                BuiltInCategory = BuiltInCategory.OST_GenericModel,
                                 FamilyName = "Тело_защиты_от_двух_молниеприемников_РД_34_21_122_87",
                                 Method = RMethod.RD
                             };
@@ -119,7 +119,7 @@ namespace SolvoRio.Views
 
                             var p = new handler_18_3_parameter
                             {
-                                BuiltInCategory = BuiltInCategory.SOLVITIX_GenericModel,
+                                BuiltInCategory = BuiltInCategory.OST_GenericModel,
                                 FamilyNameVertex = "Сфера одиночная",
                                 SferaRadiusText = this.TBSferaRadius.Text,
                                 SferaVisotaText = this.TBSferaVisota.Text,

@@ -78,7 +78,7 @@ namespace SolvoRio.Views
                         double ploskiMinZ = 0;
                         var ploskiProvodniki = new List<Duct>();
                         IList<Element> ducts = new FilteredElementCollector(uiapp.ActiveUIDocument.Document)
-                            .OfCategory(BuiltInCategory.SOLVITIX_DuctCurves)
+                            .OfCategory(BuiltInCategory.OST_DuctCurves)
                             .WhereElementIsNotElementType()
                             .ToElements();
                         if (ducts != null && ducts.Count > 0)
@@ -144,7 +144,7 @@ namespace SolvoRio.Views
                         double depth = 0;
                         double maxDiameter = 0;
                         IList<Element> devices = new FilteredElementCollector(uiapp.ActiveUIDocument.Document)
-                            .OfCategory(BuiltInCategory.SOLVITIX_SecurityDevices)
+                            .OfCategory(BuiltInCategory.OST_SecurityDevices)
                             .WhereElementIsNotElementType()
                             .ToElements();
                         if (devices != null && devices.Count > 0)
@@ -325,7 +325,7 @@ namespace SolvoRio.Views
                 var families = new FilteredElementCollector(doc)
                 .OfClass(typeof(Family))
                 .Cast<Family>()
-                .Where(f => f.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_GenericAnnotation)
+                .Where(f => f.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_GenericAnnotation)
                 .Where(s => s.Name.Equals(familyName))
                 .ToList();
                 // A family is reused only if it is in the Generic Annotation category with an

@@ -158,9 +158,9 @@ namespace LightningProtection.Views
                                 // Only families in the duct, fabrication ductwork and cable tray
                                 // categories count as present. A catalogue family of any other
                                 // category is never hidden.
-                                if (family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_DuctCurves ||
-                                    family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_FabricationDuctwork ||
-                                    family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_CableTray)
+                                if (family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_DuctCurves ||
+                                    family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_FabricationDuctwork ||
+                                    family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_CableTray)
                                 {
                                     familyNamesInDoc.Add(item.Name);
                                 }
@@ -269,9 +269,9 @@ namespace LightningProtection.Views
                                 var family = item as Family;
                                 if (family != null)
                                 {
-                                    if (family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_DuctCurves ||
-                                        family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_FabricationDuctwork ||
-                                        family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.SOLVITIX_CableTray)
+                                    if (family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_DuctCurves ||
+                                        family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_FabricationDuctwork ||
+                                        family.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_CableTray)
                                     {
                                         familyNamesInDoc.Add(item.Name);
                                     }
