@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
-using ELTARO;
 
 namespace SolvoRio.Handlers;
 
@@ -109,7 +108,7 @@ public class handler_09_create_new_duct : RevitAsync.ExternalEvents.SyncGenericE
                 uiDoc.Selection.SetElementIds(new List<ElementId> { TempDuct.Id });
                 RevitCommandId commandId = 
                 RevitCommandId.LookupPostableCommandId(PostableCommand.Duct);
-                uiDoc.Application.PeltaRo(commandId);
+                uiDoc.Application.PostCommand(commandId);
             }
         }
         catch (Exception ex)

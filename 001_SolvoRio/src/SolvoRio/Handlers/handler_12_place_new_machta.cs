@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using ELTARO;
 
 namespace SolvoRio.Handlers;
 
