@@ -154,8 +154,8 @@ namespace LightningProtection
                     // The handler is attached before the command is posted, and only when a seed
                     // exists.
                     uIApp.Idling += Uiapp_Idling;
-                    RevitCommandId commandTempDelete = RevitCommandId.LookupPostableCommandId(PostableCommand.Duct);
-                    uiDoc.Application.PostCommand(commandTempDelete);
+                    RevitCommandId commandId = RevitCommandId.LookupPostableCommandId(PostableCommand.Duct);
+                    uiDoc.Application.PostCommand(commandId);
                 }
             }
             catch (Exception ex)
