@@ -246,6 +246,13 @@ namespace Autodesk.Revit.DB
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
         public Transform Transform { get; set; } = Transform.Identity;
+
+        /// <summary>The box around the points.</summary>
+        internal static BoundingBoxXYZ Around(ICollection<XYZ> points) => new BoundingBoxXYZ
+        {
+            Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
+            Max = new XYZ(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z))
+        };
     }
 
     public enum SolidCurveIntersectionMode { CurveSegmentsInside = 0 }
@@ -270,15 +277,7 @@ namespace Autodesk.Revit.DB
         internal List<XYZ[]> Triangles { get; }
 
         /// <summary>The box around the solid's corners, in model coordinates.</summary>
-        public BoundingBoxXYZ GetBoundingBox()
-        {
-            var points = Triangles.SelectMany(t => t).ToList();
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
-                Max = new XYZ(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z))
-            };
-        }
+        public BoundingBoxXYZ GetBoundingBox() => BoundingBoxXYZ.Around(Triangles.SelectMany(t => t).ToList());
 
         /// <summary>The parts of a line inside the solid: the boundary crossings split the line.</summary>
         public SolidCurveIntersection IntersectWithCurve(Curve curve, SolidCurveIntersectionOptions options)

@@ -22,15 +22,7 @@ namespace Autodesk.Revit.DB
         public IList<CurveLoop> GetBoundaries() => boundaries.ToList();
 
         /// <summary>The box around the boundary's curves (as polygons).</summary>
-        public BoundingBoxXYZ get_BoundingBox(View? view)
-        {
-            var points = boundaries.SelectMany(l => l.Polygon()).ToList();
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
-                Max = new XYZ(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z))
-            };
-        }
+        public BoundingBoxXYZ get_BoundingBox(View? view) => BoundingBoxXYZ.Around(boundaries.SelectMany(l => l.Polygon()).ToList());
     }
 }
 
