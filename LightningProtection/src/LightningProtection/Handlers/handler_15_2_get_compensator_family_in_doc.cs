@@ -57,17 +57,22 @@ namespace LightningProtection.Handlers
                         // Each matching family is opened for editing to read its connector
                         // elements, and the opened document is closed without saving.
                         Document fdoc = doc.EditFamily(f);
-                        ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.OST_ConnectorElem).Cast<ConnectorElement>().ToArray();
-                        if (connector_elements.Count() == 2)
+                        try
                         {
-                            if (connector_elements[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connector_elements[1].CoordinateSystem.BasisZ))
+                            ConnectorElement[] connector_elements = new FilteredElementCollector(fdoc).OfCategory(BuiltInCategory.OST_ConnectorElem).Cast<ConnectorElement>().ToArray();
+                            if (connector_elements.Count() == 2)
                             {
-                                h = f;
-                                fdoc.Close(false);
-                                break;
+                                if (connector_elements[0].CoordinateSystem.BasisZ.IsAlmostEqualTo(-connector_elements[1].CoordinateSystem.BasisZ))
+                                {
+                                    h = f;
+                                    break;
+                                }
                             }
                         }
-                        fdoc.Close(false);
+                        finally
+                        {
+                            fdoc.Close(false);
+                        }
                     }
                 }
             }
