@@ -109,6 +109,24 @@ namespace LightningProtection.Tests
             Assert.DoesNotContain(across, line => line.Evaluate(0.5, true).X is > 20 and < 25);
         }
 
+        [Fact]
+        public void A_region_drawn_in_a_section_facing_along_Y_becomes_conductors_in_its_plane()
+        {
+            var (doc, uiapp) = Project();
+            // The section's direction lies along Y, so its angle to Y is zero and only the tilt is turned back.
+            uiapp.ActiveUIDocument!.ActiveView = doc.Add(new ViewSection { ViewDirection = XYZ.BasisY });
+            var corners = new[] { new XYZ(0, 0, 0), new XYZ(-20, 0, 0), new XYZ(-20, 0, 12), new XYZ(0, 0, 12) };
+            var wall = new CurveLoop();
+            for (int i = 0; i < 4; i++) wall.Append(Line.CreateBound(corners[i], corners[(i + 1) % 4]));
+            Run(new ExCom_02_ПроводникиПоКонтуруЗаземления(), uiapp, wall);
+
+            var lines = Host.All<Duct>(doc).Select(Path).ToList();
+            Assert.All(lines, line => Assert.True(Math.Abs(line.GetEndPoint(0).Y) + Math.Abs(line.GetEndPoint(1).Y) < 1e-6));
+            // The four sides, one line across at 5000 mm and one at 3000 mm.
+            Assert.Equal(64 + 12 + 20, lines.Sum(line => line.Length), 6);
+            Assert.Empty(Host.All<FilledRegion>(doc));
+        }
+
         [Theory]
         [InlineData(typeof(ExCom_01_ОдиночныйПроводник), Lightning)]
         [InlineData(typeof(ExCom_01_ОдиночныйПроводникЗаземления), Grounding)]

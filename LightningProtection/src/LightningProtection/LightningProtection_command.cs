@@ -309,10 +309,8 @@ namespace LightningProtection
                             Line perpendicularLine = Line.CreateBound(rotationPoint, rotationPoint + new XYZ(0.1, 0, 0));
                             foreach (var item in p0_points_op)
                             {
-                                // Points are kept only when the vertical angle exceeds 0.0001. If
-                                // the view has no tilt, p1 lists stay empty, points_op and
-                                // points_ro end up empty, and the array indexing further down
-                                // throws.
+                                // Points are turned back only when the vertical angle exceeds
+                                // 0.0001, as rotation 2 was; otherwise they are kept as they are.
                                 if (Math.Abs(verticalRotationAngle) > 0.0001)
                                 {
                                     // This undoes rotation 2. It uses the same axis and point,
@@ -321,6 +319,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p1_points_op.Add(res);
                                 }
+                                else p1_points_op.Add(item);
                             }
                             foreach (var item in p0_points_ro)
                             {
@@ -330,6 +329,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p1_points_ro.Add(res);
                                 }
+                                else p1_points_ro.Add(item);
                             }
 
                             List<XYZ> p_points_op = new List<XYZ>();
@@ -337,9 +337,8 @@ namespace LightningProtection
                             Line zAxisLine = Line.CreateBound(rotationPoint, rotationPoint + new XYZ(0, 0, 0.1));
                             foreach (var item in p1_points_op)
                             {
-                                // The same applies to the in-plane angle: with a zero angle,
-                                // p_points stay empty. Both angles must be non-zero for the
-                                // section path to produce corners.
+                                // The same applies to the in-plane angle: with a zero angle the
+                                // points are kept as they are.
                                 if (Math.Abs(PerpendicularRotationAngle) > 0.0001)
                                 {
                                     // This undoes rotation 1 with the opposite sign. The inverse
@@ -349,6 +348,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p_points_op.Add(res);
                                 }
+                                else p_points_op.Add(item);
                             }
                             foreach (var item in p1_points_ro)
                             {
@@ -358,6 +358,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p_points_ro.Add(res);
                                 }
+                                else p_points_ro.Add(item);
                             }
 
 
@@ -986,6 +987,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p1_points_op.Add(res);
                                 }
+                                else p1_points_op.Add(item);
                             }
                             foreach (var item in p0_points_ro)
                             {
@@ -995,6 +997,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p1_points_ro.Add(res);
                                 }
+                                else p1_points_ro.Add(item);
                             }
 
                             List<XYZ> p_points_op = new List<XYZ>();
@@ -1008,6 +1011,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p_points_op.Add(res);
                                 }
+                                else p_points_op.Add(item);
                             }
                             foreach (var item in p1_points_ro)
                             {
@@ -1017,6 +1021,7 @@ namespace LightningProtection
                                     var res = Xform_1.OfPoint(item);
                                     p_points_ro.Add(res);
                                 }
+                                else p_points_ro.Add(item);
                             }
 
 
