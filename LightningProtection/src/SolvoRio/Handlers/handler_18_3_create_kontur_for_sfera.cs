@@ -419,6 +419,14 @@ namespace SolvoRio.Handlers
                                     {
                                         continue;
                                     }
+                                    // Only the devices inside the drawn outline get a marker: a
+                                    // vertical probe through the device must cross the lofted
+                                    // outline.
+                                    var probe = new XYZ(locationPoint.Point.X, locationPoint.Point.Y, listCurve[0].GetEndPoint(0).Z);
+                                    if (res.IntersectWithCurve(Line.CreateBound(probe - XYZ.BasisZ, probe + XYZ.BasisZ), new SolidCurveIntersectionOptions { ResultType = SolidCurveIntersectionMode.CurveSegmentsInside }).SegmentCount == 0)
+                                    {
+                                        continue;
+                                    }
 
                                     var point = new XYZ(locationPoint.Point.X, locationPoint.Point.Y, fieldOffsetTop - visota);
 
