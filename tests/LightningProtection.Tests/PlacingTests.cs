@@ -22,6 +22,14 @@ namespace LightningProtection.Tests
 
         private static double Offset(Element element) => element.get_Parameter(BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM).AsDouble();
 
+        /// <summary>Opens a window's view-model as its command does, inside Revit's API context, where the loads it starts wait their turn.</summary>
+        private static T Opened<T>(Func<T> open)
+        {
+            T window = default!;
+            RevitAsync.RevitTask.RunAsync(_ => { window = open(); return Task.CompletedTask; }).Wait();
+            return window;
+        }
+
         [Fact]
         public void The_mast_window_lists_the_mast_families_and_places_the_chosen_type_at_the_picked_point_until_Esc()
         {
@@ -32,7 +40,7 @@ namespace LightningProtection.Tests
             AddFamily(doc, "Шина", "Шина заземления", "100");
             var picks = Host.Open(doc).ActiveUIDocument!.Selection.Picks;
 
-            var mastWindow = new View_ВставкаМачты_DC();
+            var mastWindow = Opened(() => new View_ВставкаМачты_DC());
             Assert.Equal(new[] { masts[0].Family }, mastWindow.Families);
             Assert.Equal(masts, mastWindow.FamilySymbols);
 
@@ -71,7 +79,7 @@ namespace LightningProtection.Tests
             Host.Change(doc, () => duct = Duct.Create(doc, ElementId.InvalidElementId, ductType.Id, level.Id, XYZ.Zero, new XYZ(10000 / 304.8, 0, 0)));
             var picks = Host.Open(doc).ActiveUIDocument!.Selection.Picks;
 
-            var rodsWindow = new View_ВставкаЗаземлителей_DC { OnConductor = true, ShagText = "3000", NizheUrovniaText = "500" };
+            var rodsWindow = Opened(() => new View_ВставкаЗаземлителей_DC { OnConductor = true, ShagText = "3000", NizheUrovniaText = "500" });
             Assert.Equal(rod, rodsWindow.SelectedFamilySymbol);
             picks.Enqueue(duct);
             rodsWindow.Action();
@@ -103,7 +111,8 @@ namespace LightningProtection.Tests
             var bus = AddFamily(doc, "Шина", "Шина заземления", "100")[0];
             Host.Open(doc).ActiveUIDocument!.Selection.Picks.Enqueue(new XYZ(3, 4, 0));
 
-            var busWindow = new View_ВставкаШины_DC { VisheUrovniaText = "300" };
+            var busWindow = Opened(() => new View_ВставкаШины_DC { VisheUrovniaText = "300" });
+            Assert.Equal(bus, busWindow.SelectedFamilySymbol);
             busWindow.Action();
 
             var placed = Assert.Single(Placed(doc, bus));

@@ -105,10 +105,10 @@ public class View_ВставкаМачты_DC : INotifyPropertyChanged
     #endregion
 
     /// <summary>
-    /// Handlers are registered before the two fill calls because both calls raise them through
+    /// Handlers are registered before the fill call because both fill methods raise them through
     /// ScopedRevitTask. The fill methods are async void, so the constructor returns before the
-    /// lists arrive. SetItemsToSymbolsCombobox reads SelectedFamily, which SetItemsToFamilyComboBox
-    /// sets.
+    /// lists arrive. SetItemsToSymbolsCombobox reads SelectedFamily, so SetItemsToFamilyComboBox
+    /// starts it once it has set it.
     /// </summary>
     public View_ВставкаМачты_DC()
     {
@@ -119,7 +119,6 @@ public class View_ВставкаМачты_DC : INotifyPropertyChanged
         ScopedRevitTask.Register(new handler_12_1_place_new_instance());
 
         SetItemsToFamilyComboBox();
-        SetItemsToSymbolsCombobox();
 
         VisheUrovniaText = "0";
         BtnActionEnabled = true;
@@ -209,6 +208,8 @@ public class View_ВставкаМачты_DC : INotifyPropertyChanged
                     }
                     Families = collection;
                     SelectedFamily = Families?.Cast<RvtDynamyc.Family>().FirstOrDefault();
+                    // The types are asked for only once the family is chosen.
+                    SetItemsToSymbolsCombobox();
                 }
                 catch (Exception ex) { AppMain.LoggerShow(ex.ToString()); }
             });

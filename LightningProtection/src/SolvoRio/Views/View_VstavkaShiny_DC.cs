@@ -153,10 +153,9 @@ namespace LightningProtection.Views
             ScopedRevitTask.Register<Family, ObservableCollection<FamilySymbol>>(new handler_11_get_family_types_symbols_in_family());
             ScopedRevitTask.Register<handler_12_1_parameter, handler_12_1_result>(new handler_12_1_place_new_instance());
 
-            // Both are async void and start without waiting. The symbol list reads SelectedFamily,
-            // which the family list sets.
+            // This is async void and starts without waiting. The symbol list, which reads
+            // SelectedFamily, is filled once the family list has set it.
             SetItemsToFamilyComboBox();
-            SetItemsToSymbolsCombobox();
 
             // Height in millimetres. "0" places the fitting on the level.
             VisheUrovniaText = "0";
@@ -238,6 +237,8 @@ namespace LightningProtection.Views
                         // First throws on an empty list. The catch below logs it and
                         // SelectedFamily keeps its old value.
                         SelectedFamily = Families?.Cast<Family>().First();
+                        // The types are asked for only once the family is chosen.
+                        SetItemsToSymbolsCombobox();
                     }
                     catch (Exception exc)
                     {

@@ -164,7 +164,6 @@ namespace LightningProtection.Views
             _ScopedRevitTask.Register<handler_13_1_parameter, handler_13_1_result>(new handler_13_1_place_zazemliteli_on_ducts());
 
             SetItemsToFamilyComboBox();
-            SetItemsToSymbolsCombobox();
 
             Center = false;
             StartOtherSide = false;
@@ -206,6 +205,8 @@ namespace LightningProtection.Views
 
                         Families = _Families;
                         SelectedFamily = Families?.FirstOrDefault();
+                        // The types are asked for only once the family is chosen.
+                        SetItemsToSymbolsCombobox();
 
                     }
                     catch (Exception ex)
